@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty type with no state or behaviour.
+/// </summary>
+public class AppletCall
+{
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+
+/// <summary>
+/// Registers the box with a Rotator while it is inside a trigger tagged "Rotator".
+/// </summary>
+public class RotatorDetection : MonoBehaviour
+{
+    [SerializeField]
+    private PushableObject pushableObject;
+
+    private Rotator currentRotator;
+
+    public InteractableObject GetInteractable()
+    {
+        return pushableObject.ReturnInteractable();
+    }
+
+    private void OnTriggerEnter(Collider other)
+    {
+        if (other.gameObject.tag == "Rotator")
+        {
+            currentRotator = other.gameObject.GetComponent<Rotator>();
+            if (currentRotator == null)
+            {
+                return;
+            }
+            // Contains check stops the same box being added twice when triggers re-enter.
+            if (!currentRotator.m_rotatingInteractables.Contains(this))
+            {
+                currentRotator.m_rotatingInteractables.Add(this);
+            }
+        }
+    }
+
+    private void OnTriggerExit(Collider other)
+    {
+        if (other.gameObject.tag == "Rotator")
+        {
+            // Uses the rotator stored on enter, not the collider leaving.
+            currentRotator.m_rotatingInteractables.Remove(this);
+            currentRotator = null;
+        }
+    }
+}
