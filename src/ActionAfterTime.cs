@@ -32,8 +32,8 @@ public class ActionAfterTime : MonoBehaviour
     private void Update()
     {
         // When no GameManager exists the timer still runs. It pauses only when a manager exists
-        // and the level state is not GAME.
-        if(GameManager.m_instance != null && GameManager.m_instance.levelState != GameManager.LEVEL_STATE.GAME)
+        // and the level state is not IDLE.
+        if(GameManager.m_instance != null && GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -157,7 +157,7 @@ public class Boat : MonoBehaviour
 
     void Update()
     {
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.GAME)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

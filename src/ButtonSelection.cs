@@ -73,7 +73,7 @@ public class ButtonSelection : MonoBehaviour, IPointerEnterHandler, IPointerExit
     /// Pass -1 as _oldIndex when no button was selected before; _index must be a valid index into
     /// _array.
     /// </summary>
-    public static void SelectButtonFromGroupByIndex(ButtonSelection[] _array,int _index, int _oldIndex)
+    public static void SelectButtonFromGroupByIndex(ButtonSelection[] _array,int _index, int _oldIndex = -1)
     {
         ButtonSelection.DeselectButtonFromArray(_array, _oldIndex);
         _array[_index].GetBtn().Select();
@@ -114,9 +114,10 @@ public class ButtonSelection : MonoBehaviour, IPointerEnterHandler, IPointerExit
     {
         m_selectionTitle.text = _value;
     }
-    public void SetupButton(ClickAction _onClick,string _action)
+    public void SetupButton(ClickAction _onClick,string _action = null)
     {
-        if(m_actionText != null)
+        // A null label keeps the existing text, so only the action changes.
+        if(m_actionText != null && _action != null)
         {
             m_actionText.text = _action;
         }

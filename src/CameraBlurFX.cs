@@ -40,7 +40,7 @@ public class CameraBlurFX : MonoBehaviour
 		instance = this;
 	}
 
-	public void SetBlurTargets (float _blurStart, float _blurTarget, OnFinish _onfinishAction) {
+	public void SetBlurTargets (float _blurStart, float _blurTarget, OnFinish _onfinishAction = null) {
 		enabled = true;
 		blurStart = _blurStart;
 		blurTarget = _blurTarget;

@@ -25,7 +25,7 @@ public class ChaptersLock : MonoBehaviour
         }
         return null;
     }
-    public static bool IsLevelLockedByChapter(LevelObject _obj, out string _chapterName, bool _addChapterColor)
+    public static bool IsLevelLockedByChapter(LevelObject _obj, out string _chapterName, bool _addChapterColor = true)
     {
         // Levels 1-5 map to chapter 0, 6-10 to 1 and so on, clamped to 0..5; level 6 is locked by
         // chapter 0's completion (index -1 below refers to the previous chapter).

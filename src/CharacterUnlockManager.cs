@@ -131,7 +131,7 @@ public class CharacterUnlockManager : MonoBehaviour
         {
             if(LevelSelectionManager.instance != null)
             {
-                LevelSelectionManager.instance.PauseMusic(true, false);
+                LevelSelectionManager.instance.PauseMusic(true);
             }
             
 
@@ -182,7 +182,7 @@ public class CharacterUnlockManager : MonoBehaviour
 
             if (LevelSelectionManager.instance != null)
             {
-                LevelSelectionManager.instance.PauseMusic(false, false);
+                LevelSelectionManager.instance.PauseMusic(false);
             }
             
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Achievements;
 using CustomCamera;
 using FMOD;
 using FMODUnity;

@@ -47,7 +47,7 @@ public class ConveyorActionIndicator : MonoBehaviour
     public void SetButton(GameSettings.InputType _inputType, string _action, GameSettings.CONTROLLER_TYPE _controllerType)
     {
         //Deciding to set keyboard button or gamepad button
-        if (_inputType == GameSettings.InputType.KEYBOARD)
+        if (_inputType == GameSettings.InputType.Keyboard)
         {
             m_keybindText.enabled = true;
             m_keybindText.text = UISystem.FormKeyboardInputString(_action.ToString());

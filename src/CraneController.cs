@@ -586,7 +586,7 @@ public class CraneController : MonoBehaviour
 
     void Update()
     {
-        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.PLAY)
+        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }
@@ -598,7 +598,7 @@ public class CraneController : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.PLAY)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -232,7 +232,7 @@ public class CranePlierCollider : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        if (GameManager.m_instance.levelState != GameManager.GAME_MODE.GAME)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -140,7 +140,7 @@ public class CraneRopeController : MonoBehaviour
 
     private void Update()
     {
-        if (GameManager.m_instance.levelState != GameManager.GAME_MODE.GAME)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -73,7 +73,7 @@ public class DecompressionRoom : MonoBehaviour
 
     void Update()
     {
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.GAME)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -268,7 +268,7 @@ public class Dialog : MonoBehaviour
             m_proceedText_suffix.text = GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.DIALOG_SKIP_TEXT)[1];
         }
         // Only player 1's device decides whether the prompt shows a key label or a button sprite.
-        if(inputMgr[0].inputType == GameSettings.InputType.KEYBOARD)
+        if(inputMgr[0].inputType == GameSettings.InputType.Keyboard)
         {
             m_proceedText_preffix.margin = new Vector4(0, 0, -10, 0);
             clickTextCont.SetActive(true);
@@ -446,7 +446,7 @@ public class Dialog : MonoBehaviour
             {
                 // A second keyboard player is ignored, probably because both players share the
                 // same keyboard, so one key press is not counted twice.
-                if (inputMgr[i].playerIndex == Player.PLAYER_INDEX.PLAYER_1 || inputMgr[i].inputType != GameSettings.InputType.KEYBOARD)
+                if (inputMgr[i].playerIndex == Player.PLAYER_INDEX.PLAYER_1 || inputMgr[i].inputType != GameSettings.InputType.Keyboard)
                 { 
                     if (inputMgr[i].ListenForClick(InputManager.PLAYER_ACTION.CLICK))
                     {

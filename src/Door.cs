@@ -306,7 +306,7 @@ public class Door : MonoBehaviour
 
         // While the level is not running the animation is frozen, not skipped, and it resumes from
         // the same progress.
-        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.RUNNING)
+        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -147,7 +147,7 @@ public class Elevator : MonoBehaviour
         }
 
         // While inactive or the level is not playing the sound fades out and progress is frozen.
-        if (!isActive || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.PLAYING)
+        if (!isActive || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             if(withSound && playbackTransition != PLAYBACK_STATE.STOPPED)
             {

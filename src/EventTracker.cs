@@ -76,7 +76,7 @@ public static class EventTracker
         /// </summary>
         /// <param name="_eventType">Event type to be set.</param>
         /// <param name="_eventObject">Event object if required.</param>
-        public GameEvent(EVENT_TYPE _eventType, GameObject _eventObject)
+        public GameEvent(EVENT_TYPE _eventType, GameObject _eventObject = null)
         {
             eventType = _eventType;
             m_eventObject = _eventObject;

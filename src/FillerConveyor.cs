@@ -159,7 +159,7 @@ public class FillerConveyor : DriveableConveyor
     }
 
     private void Update() {
-         if(Dialog.isDialogEnabled || !GameManager.enablePlayerInput || WinScreenUI.instance.isWinActive || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.RUNNING)
+         if(Dialog.isDialogEnabled || !GameManager.enablePlayerInput || WinScreenUI.instance.isWinActive || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -126,7 +126,7 @@ public class FirstLevelControlMapping : MonoBehaviour
                 }
                 break;
             case ControlsUI.CONTROL_TYPE.KEYBOARD_CONTROLLER: // A mixed type of controlls
-                if (tempPlayer1.inputType == GameSettings.InputType.KEYBOARD) //Player 1
+                if (tempPlayer1.inputType == GameSettings.InputType.Keyboard) //Player 1
                 {
                     SetObjectActive(true, keyboardMappingP1);
                 }
@@ -150,7 +150,7 @@ public class FirstLevelControlMapping : MonoBehaviour
                     }
                 }
                 // This case assumes tempPlayer2 is not null.
-                if (tempPlayer2.inputType == GameSettings.InputType.KEYBOARD)  //Player 2
+                if (tempPlayer2.inputType == GameSettings.InputType.Keyboard)  //Player 2
                 {
                     SetObjectActive(true, keyboardMappingP2WASD);
                 }

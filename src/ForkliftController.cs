@@ -499,7 +499,7 @@ public class ForkliftController : MonoBehaviour
         m_frontWheelRTransform.localEulerAngles += Vector3.right * (m_frontWheelR.rpm / 60);
         m_frontWheelLTransform.localEulerAngles += Vector3.right * (m_frontWheelR.rpm / 60);
         float inputDirection = 0;
-        if (m_playerDriving.inputManager.inputType == InputManager.InputType.Keyboard)
+        if (m_playerDriving.inputManager.inputType == GameSettings.InputType.Keyboard)
         {
             // Keyboard input is rounded to -1, 0 or 1; triggers give a continuous
             // accelerate-minus-decelerate value.
@@ -567,7 +567,7 @@ public class ForkliftController : MonoBehaviour
 
     private void Update()
     {
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.RUNNING)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }
@@ -576,7 +576,7 @@ public class ForkliftController : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.RUNNING)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -67,6 +67,20 @@ public class GameLanguage {
         SECONDARY_CONTROLLER_PROMPT
     }
 
+    // Indices into the levelSelection array for the controller input line.
+    public enum LEVEL_SELECTION {
+        SELECT = 7,
+        RETURN = 8,
+        CHANGE_LEVEL = 10,
+        CHANGE_LEVEL_VISUAL = 11,
+        CHANGE_CHARACTER = 12
+    }
+
+    // Index of a language in GameSettings.LANGUAGE.
+    public enum LANGUAGE_INDEX {
+        ENGLISH = 0
+    }
+
     public delegate void OnLanguageChange();
 
 

@@ -299,7 +299,7 @@ public class GameManager : MonoBehaviour
     /// seconds; zero skips the destroy or the delayed appear. Needs m_instance to run the
     /// coroutines.
     /// </summary>
-    public static UnityEngine.GameObject CreateFX(string _FXname, Vector3 _FXposition, Transform _parent, float _destroyTime, float _appearTime)
+    public static UnityEngine.GameObject CreateFX(string _FXname, Vector3 _FXposition, Transform _parent = null, float _destroyTime = 0, float _appearTime = 0)
     {
         UnityEngine.GameObject fx = null;
 

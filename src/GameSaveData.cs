@@ -32,7 +32,7 @@ public class GameSaveData
         public List<int> skinsUnlocked;
         public LevelChapter[] levelChaptersSP;
         /// <summary>
-        /// SINGLE_PLAYER maps to the SP array; any other type maps to the COOP one.
+        /// SINGLEPLAYER maps to the SP array; any other type maps to the COOP one.
         /// </summary>
         public LevelChapter[] levelChaptersCOOP;
 
@@ -40,7 +40,7 @@ public class GameSaveData
 
         public LevelChapter[] GetChapterByType(LevelObject.LEVEL_TYPE _type)
         {
-            return (_type == LevelObject.LEVEL_TYPE.SINGLE_PLAYER ? levelChaptersSP : levelChaptersCOOP);
+            return (_type == LevelObject.LEVEL_TYPE.SINGLEPLAYER ? levelChaptersSP : levelChaptersCOOP);
         }
     }
 

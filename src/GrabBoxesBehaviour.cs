@@ -187,7 +187,7 @@ public class GrabBoxesBehaviour : MonoBehaviour
     void Update()
     {
         // Pause actions
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.Play)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
             return;
 
         if (isOnGrab)

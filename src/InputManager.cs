@@ -64,7 +64,7 @@ public class InputManager : MonoBehaviour
         RefreshInputs();
 
         // DualSense trigger haptics are only set up for player one, and only once per component.
-        if (haptic == null && controllerType == GameSettings.CONTROLLER_TYPE.PLAYSTATION5 && _playerIndex == Player.PLAYER_INDEX.One)
+        if (haptic == null && controllerType == GameSettings.CONTROLLER_TYPE.PLAYSTATION5 && _playerIndex == Player.PLAYER_INDEX.PLAYER_1)
         {
             haptic = gameObject.AddComponent<DualSenseSample.Inputs.DualSenseTrigger>();
             haptic.DualSense = device as DualSenseGamepadHID;
@@ -151,7 +151,7 @@ public class InputManager : MonoBehaviour
 
         // When running on a Steam Deck, player one is tagged as DECK no matter which device name
         // was matched.
-        if (playerIndex == Player.PLAYER_INDEX.One && SteamManager.Initialized && SteamManager.Initialized && SteamUtils.IsSteamRunningOnSteamDeck())
+        if (playerIndex == Player.PLAYER_INDEX.PLAYER_1 && SteamManager.Initialized && SteamManager.Initialized && SteamUtils.IsSteamRunningOnSteamDeck())
         {
             controllerType = GameSettings.CONTROLLER_TYPE.DECK;
             return;
@@ -340,7 +340,7 @@ public class InputManager : MonoBehaviour
         {
             if (gamepads.Count == 0)
             {
-                if (_playerIndex == Player.PLAYER_INDEX.One)
+                if (_playerIndex == Player.PLAYER_INDEX.PLAYER_1)
                     return "Keyboard&Mouse";
                 else
                     return "LeftKeyboard";
@@ -351,7 +351,7 @@ public class InputManager : MonoBehaviour
             }
         }
 
-        if (_playerIndex == Player.PLAYER_INDEX.One)
+        if (_playerIndex == Player.PLAYER_INDEX.PLAYER_1)
         {
             if (gamepads.Count >= 1)
                 return "Gamepad";
@@ -461,7 +461,7 @@ public class InputManager : MonoBehaviour
         }
         else
         {
-            if (_playerIndex == Player.PLAYER_INDEX.One)
+            if (_playerIndex == Player.PLAYER_INDEX.PLAYER_1)
             {
                 if (gamepads.Count > 0)
                 {

@@ -45,7 +45,7 @@ public class KeyBindPopup {
 
         GameObject fx = null;
         Transform canvas = UISystem.ReturnCanvas();
-        if (_inputType == GameSettings.InputType.KeyboardMouse) {
+        if (_inputType == GameSettings.InputType.Keyboard) {
             fx = GameManager.CreateFX("ButtonPopupKeyboard", Vector3.zero, canvas);
             m_keycodeText = fx.GetComponentInChildren<TextMeshProUGUI>();
         }
@@ -169,7 +169,7 @@ public class KeyBindPopup {
             return;
         }
         actionKey = _actionKey;
-        if (inputType == GameSettings.InputType.KeyboardMouse) {
+        if (inputType == GameSettings.InputType.Keyboard) {
             m_keycodeText.text = UISystem.FormKeyboardInputString(_actionKey.ToString());
         }
         else {

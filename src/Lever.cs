@@ -209,7 +209,7 @@ public class Lever : MonoBehaviour
             return;
         }
 
-        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.Active)
+        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

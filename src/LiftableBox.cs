@@ -298,7 +298,7 @@ public class LiftableBox : MonoBehaviour
 	void Update()
 	{
 		//check for opening level
-		if (GameManager.m_instance.levelState != GameManager.GAME_STATE.IN_LEVEL)
+		if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
 		{
 			return;
 		}

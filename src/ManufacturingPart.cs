@@ -665,7 +665,7 @@ public class ManufacturingPart : MonoBehaviour
 
     void Update()
     {
-        if(GameManager.m_instance.levelState!=GameManager.LEVEL_STATE.PLAYING)
+        if(GameManager.m_instance.levelState!=GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

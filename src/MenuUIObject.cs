@@ -21,7 +21,7 @@ public class MenuUIObject : MonoBehaviour {
         gameObject.SetActive(false);
         OnComplete?.Invoke();
     }
-    public void SetActive(bool _state, OnAnimationComplete _onComplete) {
+    public void SetActive(bool _state, OnAnimationComplete _onComplete = null) {
 
         if (m_animator == null) {
             return;

@@ -246,7 +246,7 @@ public class PauseScreen : MonoBehaviour
     {
         if (inputMgr != null)
         {
-            if (inputMgr.inputType == INPUT_TYPE.DEVICE)
+            if (inputMgr.inputType == GameSettings.InputType.Controller)
                 m_backBtn.gameObject.SetActive(true);
         }
         m_pauseText.enabled = false;

@@ -605,7 +605,7 @@ public class Player : MonoBehaviour
     /// </summary>
     /// <param name="trigger"> the animation to trigger</param>
     /// <param name="_animationAction"> a callback pointer that is called once the animation has finished</param>
-    public void SetTrigger(string trigger, CheckAnimationAction _animationAction)
+    public void SetTrigger(string trigger, CheckAnimationAction _animationAction = null)
     {
         m_animator.SetTrigger(trigger);
 

@@ -379,7 +379,7 @@ public class PushableObject : MonoBehaviour
             return;
         }
 
-        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.RUNNING)
+        if(GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

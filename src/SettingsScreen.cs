@@ -1,5 +1,4 @@
 using FMOD.Studio;
-using Instant.Language.Internal;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

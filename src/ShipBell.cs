@@ -78,7 +78,7 @@ public class ShipBell : MonoBehaviour
 
         // The state is read before CallShip or SwimAway runs, so one ring triggers at most one of
         // the two branches.
-        if (boats[currentBoat].shipState == Boat.SHIP_STATE.IDLE)
+        if (boats[currentBoat].shipState == Boat.SHIP_STATE.IN_ACTIVE)
         {
             boats[currentBoat].CallShip();
 

@@ -89,7 +89,7 @@ public class ShipCrane : MonoBehaviour
     private void FixedUpdate()
     {
         // Movement and delays pause while the level is not in gameplay.
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.GAMEPLAY) return;
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE) return;
 
         if (!isMoving) return;
 

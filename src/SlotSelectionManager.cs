@@ -1,4 +1,3 @@
-using Instant.Language.Internal;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

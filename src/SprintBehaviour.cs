@@ -84,7 +84,7 @@ public class SprintBehaviour : MonoBehaviour
             return;
         }
 
-        if (GameManager.m_instance.levelState != LEVEL_STATE.GAMEPLAY)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
             return;
 
         // Tilts the indicator around X to face the camera, from the player-to-camera z and y

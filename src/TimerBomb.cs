@@ -77,7 +77,7 @@ public class TimerBomb : MonoBehaviour
 
     private void Update()
     {
-        if (GameManager.m_instance == null || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.ACTIVE)
+        if (GameManager.m_instance == null || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             // Outside the active level state the dynamite is frozen kinematic, so pausing stops
             // both the fall and the countdown.

@@ -74,7 +74,7 @@ public class TimerBombManager : MonoBehaviour
 
     private void Update()
     {
-        if (GameManager.m_instance == null || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.ACTIVE)
+        if (GameManager.m_instance == null || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             return;
         }

@@ -382,7 +382,7 @@ public class TimerUI : MonoBehaviour
     
     void Update()
     {
-        if (!isTimerActive || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.GAMING || 
+        if (!isTimerActive || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE || 
             Dialog.isDialogEnabled || !GameManager.ReturnCurrentLevelStage().GetIsStageStarted())
         {
             return;

@@ -24,7 +24,7 @@ public class TransitionEffect : MonoBehaviour
 
     OnTransitionFinished finishedAction;
 
-    public static void Init (TRANSITION_TYPE _type, Transform _canvas, float _duration, OnTransitionFinished _action)
+    public static void Init (TRANSITION_TYPE _type, Transform _canvas, float _duration, OnTransitionFinished _action = null)
     {
         // Placed as the last child of the canvas so it draws over every other UI element.
         TransitionEffect _transition = Instantiate(Resources.Load("LoadableObjects/Transition", typeof(TransitionEffect)), _canvas) as TransitionEffect;

@@ -56,7 +56,7 @@ public class TwoOptionPopUp : MonoBehaviour
         }
     }
 
-    public void SetPopUp(string _title, Action _accept, Action _cancel)
+    public void SetPopUp(string _title, Action _accept, Action _cancel = null)
     {
         m_Text.text = _title;
         Decline = _cancel;

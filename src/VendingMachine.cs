@@ -82,7 +82,7 @@ public class VendingMachine : MonoBehaviour
     {
         // While the level is not active the animator is frozen and timers and input stop, so
         // pausing does not let the drink finish.
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.ACTIVE)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
         {
             if (vendorAnimator.speed != 0)
                 vendorAnimator.speed = 0;

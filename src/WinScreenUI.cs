@@ -267,10 +267,10 @@ public class WinScreenUI : MonoBehaviour
         if (!GameManager.specificStage)
         {
             CustomEventSample.SendLevelCompletionData(
-                level: levelObject.LevelIndex(),
-                coop: GameSettings.isP2Joined,
-                bestTime: allStagesTimeSpent,
-                starCount: allStarCout
+                _levelIndex: levelObject.LevelIndex(),
+                _isCoop: GameSettings.isP2Joined,
+                _time: allStagesTimeSpent,
+                _starsCount: allStarCout
             );
         }
 

@@ -322,7 +322,7 @@ public class WindArea : MonoBehaviour
     private void Update()
     {
         // nothing to do in these conditions
-        if (!isInteracting || playerInteracting == null || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.ACTIVE)
+        if (!isInteracting || playerInteracting == null || GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
             return;
 
         float currentDelta = 0;

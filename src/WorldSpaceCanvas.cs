@@ -45,7 +45,7 @@ public class WorldSpaceCanvas : MonoBehaviour
     {
         // The countdown only advances while playing; LevelComplete sets the state to COMPLETED, so
         // it fires once.
-        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.PLAYING)
+        if (GameManager.m_instance.levelState != GameManager.LEVEL_STATE.IDLE)
             return;
         if (levelCompleteTriggered)
         {
