@@ -20,7 +20,7 @@ public abstract class GameTest : IDisposable {
         Application.persistentDataPath = DataPath;
     }
 
-    public void Dispose() {
+    public virtual void Dispose() {
         Engine.Reset();
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
     }
