@@ -96,7 +96,7 @@ public class Conveyer : MonoBehaviour
 
     private List<Truck> trucksInitial;
     private int currentIndexSequence = 0;
-    private int sequenceElementSpawnedCount = 0;
+    private int sequenceElementSpawnedCount = -1;
     private float currentDelayTime = 0f;
 
     private bool isSet;
@@ -525,8 +525,8 @@ public class Conveyer : MonoBehaviour
         }
 
         // spawningOrder holds counts per entry. An entry with count 3 returns its index for two
-        // calls here, and on the third call the sequence moves to the next entry, or wraps to 0
-        // after the last one.
+        // calls here after the call that moved to it (three at the very start), and on the next
+        // call the sequence moves to the next entry, or wraps to 0 after the last one.
         if (sequenceElementSpawnedCount < spawningOrder[Mathf.Clamp(currentIndexSequence, 0, boxesToSpawn.Count - 1)] - 1)
         {
             sequenceElementSpawnedCount++;

@@ -146,7 +146,7 @@ public class ConveyerButton : MonoBehaviour
 
     private void ClearInvalidTargets()
     {
-        if (m_holdingWeight == null)
+        if (m_holdingWeight == null || !needsWeight)
         {
             return;
         }

@@ -96,9 +96,8 @@ public class Truck : MonoBehaviour
         {
             if (_boxType == boxTypes[_i])
             {
-                // Rejects a box only once the count already exceeds the monitor maximum. When the
-                // count equals the maximum, one more box is still accepted.
-                if (m_monitor != null && m_monitor.GetMaxCount() < boxesInside)
+                // Rejects a box once the count has reached the monitor maximum.
+                if (m_monitor != null && m_monitor.GetMaxCount() <= boxesInside)
                 {
                     return false;
                 }
@@ -315,9 +314,8 @@ public class Truck : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        // Only non-field trucks are gated here, and only when the field flag is off. FIELD_ENTER
-        // trucks always handle box triggers.
-        if (truckType != TRUCK_TYPE.FIELD_ENTER && !isFieldActive)
+        // Only FIELD_ENTER trucks handle box triggers, and only once their field is active.
+        if (truckType != TRUCK_TYPE.FIELD_ENTER || !isFieldActive)
         {
             //Return to deny further actions before i activate the field
             return;
@@ -354,7 +352,7 @@ public class Truck : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        if (truckType != TRUCK_TYPE.FIELD_ENTER && !isFieldActive)
+        if (truckType != TRUCK_TYPE.FIELD_ENTER || !isFieldActive)
         {
             //Return to deny further actions before i activate the field
             return;
@@ -362,9 +360,12 @@ public class Truck : MonoBehaviour
 
         if (other.gameObject.layer == boxMask)
         {
-            // Exit looks only on the collider's own object, while enter also checks the parent; a
-            // capacity box found through its parent on entry is not subtracted here.
             ICapacityBox _capacityBox = other.gameObject.GetComponent<ICapacityBox>();
+
+            if (_capacityBox == null && other.transform.parent != null)
+            {
+                _capacityBox = other.transform.parent.GetComponent<ICapacityBox>();
+            }
 
             if (_capacityBox != null && boxesWithCapacityInsideTheTruck.Contains(_capacityBox))
             {
