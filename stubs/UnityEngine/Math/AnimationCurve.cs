@@ -15,6 +15,7 @@ namespace UnityEngine {
     public class AnimationCurve {
         [SerializeField] Keyframe[] m_Curve;
 
+        public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys {
