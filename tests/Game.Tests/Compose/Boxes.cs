@@ -6,24 +6,13 @@ using UnityEngine;
 // its liftable outline and a child collider on the Box layer, registered under Resources/Boxes for GameManager's
 // look-up by id), conveyors (spawn point, a ConveyerTrack piece under "ConveyerTrack", lamp, button), trucks
 // (placeholders, monitor), capacity boxes and the shredder. Build them inside Engine.Build, in a level whose
-// GameManager holds the conveyor materials.
+// GameManager holds the belt materials (LevelScene's).
 public static class Boxes {
     public static GameObject Child(Transform parent, string name, string layer = null) {
         var go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent, false);
         if (layer != null) go.layer = LayerMask.NameToLayer(layer);
         return go;
-    }
-
-    static Material Mat(string texture) {
-        var m = new Material { name = texture };
-        m.SetTexture("_MainTex", new Texture2D(4, 4) { name = texture });
-        return m;
-    }
-    /// <summary>The belt materials GameManager holds (m_conveyerMaterialActive / InActive).</summary>
-    public static void SetBeltMaterials(GameManager gm) {
-        gm.m_conveyerMaterialActive = Mat("ConveyorOn");
-        gm.m_conveyerMaterialInActive = Mat("ConveyorOff");
     }
 
     /// <summary>A box prefab: ManufacturingPart + LiftableBox + Rigidbody on the root, its collider on a Box-layer child.</summary>
@@ -78,7 +67,7 @@ public static class Boxes {
         root.AddComponent<BoxCollider>();
         var tracks = Child(root.transform, "ConveyerTrack");
         var piece = Child(tracks.transform, "Track", "Conveyour");
-        piece.AddComponent<MeshRenderer>().sharedMaterial = GameManager.m_instance.m_conveyerMaterialInActive;
+        piece.AddComponent<MeshRenderer>().sharedMaterial = LevelScene.Belt("BeltInactive");
         piece.AddComponent<Rigidbody>().isKinematic = true;
         b.track = piece.AddComponent<ConveyerTrack>();
         b.spawnPoint = Child(root.transform, "SpawnPoint").transform;

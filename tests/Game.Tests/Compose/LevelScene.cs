@@ -246,7 +246,7 @@ public static class LevelScene {
         return c.AddComponent<Conveyer>().Set("boxesToSpawn", new List<Conveyer.BoxSpawn> { new Conveyer.BoxSpawn { count = boxes, m_truckBinded = new[] { truck } } });
     }
 
-    static Material Belt(string texture) {
+    public static Material Belt(string texture) {
         var m = new Material(Shader.Find("Conveyor"));
         m.SetTexture("_MainTex", new Texture2D(4, 4) { name = texture });
         return m;
