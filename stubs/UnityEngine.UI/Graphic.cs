@@ -10,7 +10,12 @@ namespace UnityEngine.UI {
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
 
-        public virtual Material defaultMaterial => s_DefaultUI ??= new Material(Shader.Find("UI/Default"));
+        public virtual Material defaultMaterial {
+            get {
+                if (s_DefaultUI == null) s_DefaultUI = new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
+                return s_DefaultUI;
+            }
+        }
 
         public virtual Material material {
             get => m_Material != null ? m_Material : defaultMaterial;

@@ -63,7 +63,10 @@ namespace UnityEngine {
                 if (!(m_transform is RectTransform)) ReplaceTransform(new RectTransform());
                 return m_transform;
             }
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in r.m_types) if (GetComponent(t) == null) AddComponent(t);
             var c = (Component)Cloner.CreateInstance(type);
+            Cloner.FillSerialized(c, 0);
             c.m_gameObject = this;
             m_components.Add(c);
             if (c is MonoBehaviour mb) Engine.Register(mb);

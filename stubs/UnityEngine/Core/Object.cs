@@ -131,6 +131,21 @@ namespace UnityEngine {
 
         internal static object CreateInstance(Type t) => Activator.CreateInstance(t, true);
 
+        // Unity's serializer leaves no serialized string, array, list or [Serializable] class of a script null.
+        internal static void FillSerialized(object o, int depth) {
+            if (depth > 7) return;
+            foreach (var f in Fields(o.GetType())) {
+                if (IsStubType(f.DeclaringType) || !Copied(f) || f.GetValue(o) != null) continue;
+                Type t = f.FieldType;
+                if (t == typeof(string)) f.SetValue(o, "");
+                else if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+                else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, CreateInstance(t));
+                else if (t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) {
+                    var v = CreateInstance(t); FillSerialized(v, depth + 1); f.SetValue(o, v);
+                }
+            }
+        }
+
         static bool IsStubType(Type t) => t.Assembly == typeof(Object).Assembly;
 
         static IEnumerable<FieldInfo> Fields(Type t) {
