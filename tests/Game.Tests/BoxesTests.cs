@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public class BoxesTests : GameTest {
@@ -169,5 +170,38 @@ public class BoxesTests : GameTest {
         }
         Assert.Equal(new[] { 1, 1, 1, 7, 7, 7 }, ids);
         Assert.Equal("0", belt.capacityText.text);
+    }
+
+    [Fact]
+    public void PlayerGrabsABoxInReachCarriesItAndThrowsItWithTheChargedForce() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        var l = Level(() => new[] { Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck })).conveyer });
+        var player = l.Players[0];
+        var grab = player.GetGrabBehaviour();
+        var part = Object.Instantiate(box);
+        part.transform.position = player.ReturnPosition() + new Vector3(0, 0, 0.8f);
+        Engine.Run(0.1f);
+        Assert.Same(part, grab.currentBoxInRange);
+
+        InputTest.Tap(Keyboard.current, "enter");
+        Engine.Run(0.2f);
+        Assert.True(grab.isHolding);
+        Assert.Equal(ManufacturingPart.BOX_STATE.GRABBED, part.GetState());
+        var placeholder = (Transform)Engine.Get(grab, "boxPlaceholder");
+        Assert.Same(placeholder, part.transform.parent);
+        player.transform.position += Vector3.right * 3;           // carried along
+        Engine.Step(1);
+        Assert.Equal(placeholder.position, part.transform.position);
+
+        InputTest.Press(Keyboard.current, "backspace");
+        Engine.Run(1f);
+        InputTest.Release(Keyboard.current, "backspace");
+        Engine.Run(0.3f);
+        Assert.False(grab.isHolding);
+        Assert.Null(part.transform.parent);
+        Assert.True(part.isInAir);
+        var v = part.m_rigidbody.velocity;
+        Assert.InRange(v.magnitude, 0.45f * 25 * 0.86f, 0.55f * 25 * 0.86f);   // about half the full throw
+        Assert.Equal(1.4f, v.y / v.z, 3);
     }
 }
