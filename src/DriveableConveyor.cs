@@ -321,6 +321,7 @@ public class DriveableConveyor : MonoBehaviour
     {
         for (int i = 0; i < m_barrierColliders.Length; i++)
         {
+            m_barrierColliders[i].enabled = _state;
         }
     }
 

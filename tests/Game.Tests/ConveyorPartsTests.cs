@@ -49,4 +49,46 @@ public class ConveyorPartsTests : GameTest {
         Assert.Contains(part.GetComponentInChildren<Renderer>(), (List<Renderer>)Engine.Get(l.Conveyors[0], "m_conveyerRenderers"));
         Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
     }
+
+    [Fact]
+    public void PushedStationIsPlacedThenSatAtDrivenAndLeft() {
+        PushableObject push = null; Placement place = null;
+        var l = Level(c => { place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)); push = ConveyorParts.Station<PackingConveyor>(new Vector3(-1, 0, -0.8f), PushableObject.PUSHABLE_TYPE.PACKING); },
+            GRAB, PLACE);
+        var p = l.Players[0];
+        var station = push.GetComponent<PackingConveyor>();
+        var barriers = (Collider[])Engine.Get(station, "m_barrierColliders");
+        Assert.All(barriers, b => Assert.False(b.enabled));
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pushing, 3));
+        Assert.Same(p.transform, push.transform.parent);
+
+        p.transform.position += place.transform.position - push.transform.position + new Vector3(0.3f, 0, 0);   // pushed next to it
+        Engine.Run(1.1f);
+        Tap("enter");
+        Assert.Equal(State.CONSTRUCTING, push.ReturnInteractable().objState);
+        Assert.True(((Animator)Engine.Get(station, "m_barrierExitAnimator")).GetBool("IsOpened"));
+        Engine.Run(0.5f);
+        Assert.Equal(State.CONSTRUCTING, push.ReturnInteractable().objState);   // waits for the animation
+        push.SetPlacedAfterAnimation();
+        Engine.Step();
+        Assert.Equal(State.PLACED, push.ReturnInteractable().objState);
+        Assert.Equal(place.transform.position, push.transform.position);
+        Assert.Equal(2, l.Mission.GetCurrentObjectiveIndex());
+        Engine.Run(0.5f);
+        Assert.All(barriers, b => Assert.True(b.enabled));
+
+        Tap("rightShift");
+        Assert.True(Engine.RunUntil(() => station.isSitting, 3));
+        Assert.Equal(Player.PLAYER_STATE.Driving, p.GetPlayerState());
+        Assert.Equal(State.DRIVEN, push.ReturnInteractable().objState);
+        Assert.True(((Animator)Engine.Get(station, "m_barrierEntryAnimator")).GetBool("IsOpened"));
+
+        Tap("backspace");
+        Engine.Run(0.6f);
+        Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
+        Assert.Null(p.transform.parent);
+        Assert.Equal(State.PLACED, push.ReturnInteractable().objState);
+        Assert.False(((Animator)Engine.Get(station, "m_barrierEntryAnimator")).GetBool("IsOpened"));
+    }
 }

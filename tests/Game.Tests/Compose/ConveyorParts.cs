@@ -31,6 +31,10 @@ public static class ConveyorParts {
         model.AddComponent<MeshCollider>();
         return r;
     }
+    // The belt the piece adds to its conveyor when placed.
+    static void Track(GameObject root) {
+        LevelScene.Child(root, "Track").AddComponent<ConveyerTrack>();
+    }
 
     // A pullable track piece (prefab Conveyer/<name>) with grab points at its two ends.
     public static PullableObject Pullable(string name, Vector3 position) {
@@ -41,7 +45,7 @@ public static class ConveyorParts {
         var grab = LevelScene.Child(root, "GrabPoints");
         LevelScene.Child(grab, "Grab0", new Vector3(0, 0, -0.6f));
         LevelScene.Child(grab, "Grab1", new Vector3(0, 0, 0.6f)).transform.localRotation = Quaternion.Euler(0, 180, 0);
-        LevelScene.Child(root, "Track").AddComponent<ConveyerTrack>();
+        Track(root);
         var prefab = Engine.Prefab(name);
         Engine.RegisterPrefab("Conveyer/" + name, prefab);
         var part = root.AddComponent<PullableObject>();
@@ -73,6 +77,7 @@ public static class ConveyorParts {
         LevelScene.Child(g, "Stand", new Vector3(0, 0, -0.4f));
         var arrows = LevelScene.Child(root, "Arrows");
         LevelScene.Child(arrows, "Arrow").AddComponent<ParticleSystem>();
+        Track(root);
         var push = root.AddComponent<PushableObject>().Set("type", type).Set("m_arrowIndicatorPlaceholder", arrows.transform);
         push.m_grabPlaceholder = grab.transform;
         if (typeof(T) == typeof(DriveableConveyor) && type == PushableObject.PUSHABLE_TYPE.SIMPLE) return push;
