@@ -50,45 +50,70 @@ public class ConveyorPartsTests : GameTest {
         Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
     }
 
-    [Fact]
-    public void PushedStationIsPlacedThenSatAtDrivenAndLeft() {
+    // A station of type T pushed from beside the player onto the conveyor's placement and settled there.
+    static (LevelScene.Level, PushableObject, Placement) PushedOntoPlacement<T>(PushableObject.PUSHABLE_TYPE type, params EventTracker.GameEvent.EVENT_TYPE[] events) where T : DriveableConveyor {
         PushableObject push = null; Placement place = null;
-        var l = Level(c => { place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)); push = ConveyorParts.Station<PackingConveyor>(new Vector3(-1, 0, -0.8f), PushableObject.PUSHABLE_TYPE.PACKING); },
-            GRAB, PLACE);
+        var l = Level(c => { place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)); push = ConveyorParts.Station<T>(new Vector3(-1, 0, -0.8f), type); }, events);
         var p = l.Players[0];
-        var station = push.GetComponent<PackingConveyor>();
-        var barriers = (Collider[])Engine.Get(station, "m_barrierColliders");
-        Assert.All(barriers, b => Assert.False(b.enabled));
         Tap("enter");
         Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pushing, 3));
         Assert.Same(p.transform, push.transform.parent);
-
+        Assert.All((Collider[])Engine.Get(push.GetComponent<T>(), "m_barrierColliders"), b => Assert.False(b.enabled));   // not in the pusher's way
         p.transform.position += place.transform.position - push.transform.position + new Vector3(0.3f, 0, 0);   // pushed next to it
         Engine.Run(1.1f);
         Tap("enter");
         Assert.Equal(State.CONSTRUCTING, push.ReturnInteractable().objState);
-        Assert.True(((Animator)Engine.Get(station, "m_barrierExitAnimator")).GetBool("IsOpened"));
         Engine.Run(0.5f);
         Assert.Equal(State.CONSTRUCTING, push.ReturnInteractable().objState);   // waits for the animation
         push.SetPlacedAfterAnimation();
         Engine.Step();
         Assert.Equal(State.PLACED, push.ReturnInteractable().objState);
         Assert.Equal(place.transform.position, push.transform.position);
-        Assert.Equal(2, l.Mission.GetCurrentObjectiveIndex());
         Engine.Run(0.5f);
-        Assert.All(barriers, b => Assert.True(b.enabled));
+        return (l, push, place);
+    }
+
+    static ManufacturingPart BoxArrives(PushableObject station, bool folded) {
+        var box = Object.Instantiate(Boxes.BoxPrefab("Box", 1, folded: folded, filled: false), station.transform.position + new Vector3(0, 0.5f, -1.5f), Quaternion.identity);
+        Engine.Step();
+        Engine.Send(box.gameObject, "OnTriggerEnter", station.transform.Find("BoxTarget").GetComponent<Collider>());
+        return box;
+    }
+
+    [Fact]
+    public void PushedStationIsPlacedThenSatAtFoldsABoxAndIsLeft() {
+        var (l, push, place) = PushedOntoPlacement<PackingConveyor>(PushableObject.PUSHABLE_TYPE.PACKING, GRAB, PLACE);
+        var p = l.Players[0];
+        var station = push.GetComponent<PackingConveyor>();
+        Animator entry = (Animator)Engine.Get(station, "m_barrierEntryAnimator"), exit = (Animator)Engine.Get(station, "m_barrierExitAnimator");
+        Assert.Equal(2, l.Mission.GetCurrentObjectiveIndex());
+        Assert.All((Collider[])Engine.Get(station, "m_barrierColliders"), b => Assert.True(b.enabled));
+        Assert.True(exit.GetBool("IsOpened"));
 
         Tap("rightShift");
         Assert.True(Engine.RunUntil(() => station.isSitting, 3));
         Assert.Equal(Player.PLAYER_STATE.Driving, p.GetPlayerState());
         Assert.Equal(State.DRIVEN, push.ReturnInteractable().objState);
-        Assert.True(((Animator)Engine.Get(station, "m_barrierEntryAnimator")).GetBool("IsOpened"));
+        Assert.True(entry.GetBool("IsOpened"));
+
+        var box = BoxArrives(push, false);
+        Assert.Same(box, station.m_boxTarget);
+        Assert.False(entry.GetBool("IsOpened"));
+        Engine.Run(0.5f);
+        Assert.True(box.boxIsReadyForAction);
+        Tap("enter");
+        Assert.True(box.boxFolded);
+        Assert.Null(station.m_boxTarget);
+        Assert.True(((Animator)Engine.Get(station, "m_wrapperAnimator")).GetBool("Wrap"));
+        Assert.False(exit.GetBool("IsOpened"));
+        Engine.Run(0.7f);
+        Assert.True(exit.GetBool("IsOpened"));
 
         Tap("backspace");
         Engine.Run(0.6f);
         Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
         Assert.Null(p.transform.parent);
         Assert.Equal(State.PLACED, push.ReturnInteractable().objState);
-        Assert.False(((Animator)Engine.Get(station, "m_barrierEntryAnimator")).GetBool("IsOpened"));
+        Assert.False(entry.GetBool("IsOpened"));
     }
 }

@@ -82,6 +82,10 @@ public static class ConveyorParts {
         push.m_grabPlaceholder = grab.transform;
         if (typeof(T) == typeof(DriveableConveyor) && type == PushableObject.PUSHABLE_TYPE.SIMPLE) return push;
 
+        // Where a box on the belt is drawn in to be worked on (its collider is what the box's trigger meets).
+        var target = LevelScene.Child(root, "BoxTarget", new Vector3(0, 0.5f, 0));
+        target.layer = LayerMask.NameToLayer("Interacting");
+        target.AddComponent<BoxCollider>();
         var keys = LevelScene.Child(root, "Keybinds");
         var seat = LevelScene.Child(root, "Seat", new Vector3(0, 0.5f, 0.8f));
         var entry = LevelScene.Child(root, "BarrierEntry");
