@@ -116,4 +116,34 @@ public class ConveyorPartsTests : GameTest {
         Assert.Equal(State.PLACED, push.ReturnInteractable().objState);
         Assert.False(entry.GetBool("IsOpened"));
     }
+
+    [Fact]
+    public void FillerStationSendsAnUnfilledBoxOnAfterItsTimeAndFillsTheNextOnAClick() {
+        var (l, push, _) = PushedOntoPlacement<FillerConveyor>(PushableObject.PUSHABLE_TYPE.FILLER);
+        var station = push.GetComponent<FillerConveyor>();
+        var exit = (Animator)Engine.Get(station, "m_barrierExitAnimator");
+        Tap("rightShift");
+        Assert.True(Engine.RunUntil(() => station.isSitting, 3));
+
+        var late = BoxArrives(push, true);
+        Engine.Run(0.5f);
+        exit.SetBool("IsOpened", false);
+        Engine.Run(DriveableConveyor.TARGET_TIMER);
+        Assert.Null(station.m_boxTarget);
+        Assert.False(late.boxFilled);
+        Assert.True(exit.GetBool("IsOpened"));
+
+        var box = BoxArrives(push, true);
+        Engine.Run(0.5f);
+        Tap("enter");
+        Assert.True(box.boxFilled);
+        var foam = (Transform)Engine.Get(station, "m_foamFill");
+        Engine.Run(1.1f);
+        Assert.Equal(-0.03f, foam.localPosition.y, 3);
+        Assert.True(exit.GetBool("IsOpened"));
+
+        Tap("backspace");
+        Engine.Run(0.6f);
+        Assert.True(((Animator)Engine.Get(station, "m_screensAnimator")).GetBool("Inactive"));
+    }
 }
