@@ -5,10 +5,14 @@ using Xunit;
 
 public class BoxesTests : GameTest {
     // A one-stage level whose stage holds the conveyors `compose` builds (and the players of PlayerPrefab).
-    static LevelScene.Level Level(System.Func<Conveyer[]> compose) => LevelScene.Load(new LevelScene.Options {
-        Boxes = new[] { 0 }, PlayerPrefab = id => PlayerPrefab.Create(),
-        Stage = (stage, i) => stage.GetComponent<LevelStage>().Set("m_allConveyers", compose()),
-    });
+    static LevelScene.Level Level(System.Func<Conveyer[]> compose) {
+        var l = LevelScene.Load(new LevelScene.Options {
+            Boxes = new[] { 0 }, PlayerPrefab = id => PlayerPrefab.Create(),
+            Stage = (stage, i) => stage.GetComponent<LevelStage>().Set("m_allConveyers", compose()),
+        });
+        Engine.Step(1);
+        return l;
+    }
 
     static ManufacturingPart[] Spawned() => Object.FindObjectsOfType<ManufacturingPart>();
 
@@ -203,5 +207,192 @@ public class BoxesTests : GameTest {
         var v = part.m_rigidbody.velocity;
         Assert.InRange(v.magnitude, 0.45f * 25 * 0.86f, 0.55f * 25 * 0.86f);   // about half the full throw
         Assert.Equal(1.4f, v.y / v.z, 3);
+    }
+
+    [Fact]
+    public void ShredderTakesPartsBoxesAndPlayersAndAShreddedBoxIsReplacedOnItsConveyor() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        var recycled = Engine.Prefab("RecycledBox");
+        var burger = Engine.Prefab("BurgerStack");
+        Boxes.Belt belt = null;
+        Shredder shredder = null;
+        PullableObject part = null;
+        var l = Level(() => {
+            shredder = Boxes.Shredder(recycled, burger);
+            shredder.transform.position = new Vector3(5, 0, 0);
+            part = ConveyorParts.Pullable("Belt", new Vector3(5, 0, 2));
+            part.transform.Find("Model").gameObject.layer = LayerMask.NameToLayer("Interacting");
+            belt = Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            return new[] { belt.conveyer };
+        });
+        var output = shredder.transform.Find("Output");
+        belt.conveyer.SetConveyorRunning();
+        var first = NextBox(belt);
+        Engine.Send(shredder.gameObject, "OnTriggerStay", first.GetCollider());
+        Engine.Step(1);
+        Assert.True(first == null);
+        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "RecycledBox(Clone)" && t.position == output.position);
+        Assert.NotNull(NextBox(belt));
+
+        Engine.Send(shredder.gameObject, "OnTriggerStay", part.transform.Find("Model").GetComponent<Collider>());
+        Engine.Run(0.3f);
+        Assert.True(part == null);
+        var remade = Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "Belt");
+        Assert.Equal(output.position, remade.position);
+
+        var player = l.Players[0];
+        Engine.Send(shredder.gameObject, "OnTriggerStay", player.GetComponent<Collider>());
+        Assert.Equal(Player.PLAYER_STATE.Dead, player.GetPlayerState());
+        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "BurgerStack(Clone)");
+        Engine.Run(2.1f);
+        Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "BurgerStack(Clone)");
+    }
+
+    [Fact]
+    public void FinishedBoxBreaksOnAHardLandingAndIsReplacedOnItsConveyorOrWhereItStood() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Boxes.Belt belt = null;
+        GameObject floor = null;
+        Level(() => {
+            floor = Boxes.Child(null, "Floor", "MainLevel");
+            floor.AddComponent<BoxCollider>();
+            belt = Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            return new[] { belt.conveyer };
+        });
+        var hit = new Collision(floor.GetComponent<Collider>(), Vector3.up * 4);
+        belt.conveyer.SetConveyorRunning();
+        var spawned = NextBox(belt);
+        spawned.transform.position += Vector3.forward * 5;
+        var loose = Object.Instantiate(box, new Vector3(3, 1, 0), Quaternion.identity);
+        Engine.Step(1);
+        var soft = Object.Instantiate(box, new Vector3(-3, 1, 0), Quaternion.identity);
+        Engine.Step(2);
+        foreach (var p in new[] { spawned, loose }) {
+            p.m_rigidbody.velocity = Vector3.down * 4;
+            Engine.Send(p.gameObject, "OnCollisionEnter", hit);
+            Assert.Equal(ManufacturingPart.BOX_STATE.DEAD, p.GetState());
+            Assert.True(p.GetComponentInChildren<Animator>().GetBool("Damage"));
+        }
+        soft.m_rigidbody.velocity = Vector3.down * 0.2f;
+        Engine.Send(soft.gameObject, "OnCollisionEnter", hit);
+        Assert.Equal(ManufacturingPart.BOX_STATE.MOVING, soft.GetState());
+
+        Engine.Run(2.1f);
+        Assert.True(spawned == null && loose == null);
+        Assert.NotNull(NextBox(belt));
+        Assert.Single(Spawned(), p => p.transform.position == new Vector3(3, 1.5f, 0));
+    }
+
+    [Fact]
+    public void ParachuteStationGivesAFilledBoxItsParachuteAndOnlySuchABoxFliesOffAndCounts() {
+        var box = Boxes.BoxPrefab("Box", 1, parachute: true);
+        Boxes.Van heli = null;
+        ConveyorParachute station = null;
+        var l = Level(() => {
+            heli = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD, Truck.TRUCK_TYPE.FLY_AWAY);
+            station = Boxes.ParachuteStation();
+            station.transform.position = new Vector3(4, 1, 0);
+            return new[] { Boxes.Conveyor((box, 2, new[] { heli.truck })).conveyer };
+        });
+        var chuted = Object.Instantiate(box, new Vector3(3, 0, 0), Quaternion.identity);
+        var bare = Object.Instantiate(box, new Vector3(-3, 0, 0), Quaternion.identity);
+        Engine.Step(1);
+        var mesh = chuted.transform.Find("Parachute").gameObject;
+        Assert.False(mesh.activeSelf);
+
+        Engine.Send(station.gameObject, "OnTriggerStay", chuted.GetCollider());
+        Engine.Run(0.3f);
+        Assert.Equal(station.transform.Find("BoxTarget").position, chuted.transform.position);
+        var arm = station.GetComponent<Animator>();
+        Assert.True(arm.GetBool("Drop"));
+        station.AddParachuteToTarget();                              // the arm's animation event
+        Assert.True(chuted.isBoxParachuteAdded && mesh.activeSelf);
+        Assert.Equal(ManufacturingPart.BOX_STATE.MOVING, chuted.GetState());
+
+        var stage = l.Stages[0];
+        Engine.Send(chuted.gameObject, "OnTriggerStay", heli.trigger);
+        Engine.Send(bare.gameObject, "OnTriggerStay", heli.trigger);
+        Assert.Equal(1, stage.boxesShipped);
+        Assert.Equal(1, stage.boxesDestroyed);
+        Assert.Equal("1/2", heli.count.text);
+        Assert.True(chuted.transform.Find("Parachute").GetComponent<Animator>().GetBool("Open"));
+        var start = chuted.transform.position;
+        Engine.Run(1f);
+        Assert.NotEqual(start, chuted.transform.position);
+        Engine.Run(5.5f);
+        Assert.True(chuted == null);
+        Assert.False(bare == null);
+    }
+
+    [Fact]
+    public void BreakableBeltWarnsIsRepairedWithEditAndBreaksWhenNotRepaired() {
+        BreakableConveyor belt = null;
+        var l = Level(() => {
+            belt = Boxes.BreakablePart(3f, 1f);
+            belt.transform.position = new Vector3(-1, 0, -1);
+            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck })).conveyer };
+        });
+        var player = l.Players[0];
+        Engine.Run(1.5f);
+        Assert.False(belt.CheckIfConveyerIsGoingToBreak());
+        Engine.Run(1f);
+        Assert.True(belt.CheckIfConveyerIsGoingToBreak());
+
+        InputTest.Tap(Keyboard.current, "rightShift");
+        Engine.Step(2);
+        Assert.Equal(Player.PLAYER_STATE.Repairing, player.GetPlayerState());
+        Engine.Run(0.8f);
+        Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
+        Assert.False(belt.CheckIfConveyerIsGoingToBreak());
+
+        Engine.Run(3.1f);
+        var broken = belt.transform.Find("Broken");
+        Assert.Null(broken);
+        Assert.True(GameObject.Find("Broken").activeSelf);
+        Assert.Null(belt.transform.Find("Regular"));
+    }
+
+    [Fact]
+    public void BellCallsTheShipWhichDocksTakesBoxesAndSailsAwayWithThemCountingThemShipped() {
+        var box = Boxes.BoxPrefab("Box", 1, type: ManufacturingPart.BOX_TYPE.BLUE);
+        Boat boat = null;
+        Boxes.Van van = null;
+        ShipBell bell = null;
+        var l = Level(() => {
+            (boat, van) = Boxes.Ship(ManufacturingPart.BOX_TYPE.BLUE, new Vector3(30, 0, 10), new Vector3(5, 0, 10), new Vector3(-30, 0, 10));
+            bell = Boxes.Bell(boat);
+            return new[] { Boxes.Conveyor((box, 2, new[] { van.truck })).conveyer };
+        });
+        var monitor = (string name) => ((GameObject)Engine.Get(bell, name)).activeSelf;
+        Assert.False(boat.gameObject.activeSelf);
+        Assert.True(monitor("callShipMonitor"));
+
+        bell.BellAction();
+        Assert.Equal(Boat.SHIP_STATE.COMMING, boat.shipState);
+        Assert.True(monitor("sailingShipMonitor"));
+        Engine.Run(6.1f);
+        Assert.Equal(Boat.SHIP_STATE.DOCKING, boat.shipState);
+        Assert.True(monitor("anchorMonitor"));
+        Engine.Run(4f);
+        Assert.Equal(Boat.SHIP_STATE.WAITING, boat.shipState);
+        Assert.Equal(new Vector3(5, 0, 10), boat.transform.position);
+        Assert.True(monitor("waitMonitor"));
+
+        var loaded = new[] { Object.Instantiate(box, new Vector3(5, 1, 10), Quaternion.identity), Object.Instantiate(box, new Vector3(6, 1, 10), Quaternion.identity) };
+        Engine.Step(1);
+        foreach (var p in loaded) Engine.Send(p.gameObject, "OnTriggerStay", van.trigger);
+        Assert.Equal(2, van.truck.boxesInside);
+        Assert.Equal(0, l.Stages[0].boxesShipped);
+
+        bell.BellAction();
+        Assert.Equal(Boat.SHIP_STATE.SWIMMING_AWAY, boat.shipState);
+        Assert.True(monitor("completedMonitor"));
+        Assert.Equal(2, l.Stages[0].boxesShipped);
+        Assert.True(van.truck.isCompleted);
+        Assert.All(loaded, p => Assert.Same(boat.transform, p.transform.parent));
+        Engine.Run(10.1f);
+        Assert.Equal(new Vector3(-30, 1, 10), loaded[0].transform.position);
+        Assert.Equal(Boat.SHIP_STATE.IN_ACTIVE, boat.shipState);
+        Assert.False(boat.gameObject.activeSelf);
     }
 }

@@ -133,4 +133,82 @@ public static class Boxes {
         v.truck.m_monitor = v.monitor;
         return v;
     }
+
+    static ConveyerTrack Track(Transform parent, string name) {
+        var go = Child(parent, name, "Conveyour");
+        go.AddComponent<MeshRenderer>().sharedMaterial = LevelScene.Belt("BeltInactive");
+        go.AddComponent<Rigidbody>().isKinematic = true;
+        return go.AddComponent<ConveyerTrack>();
+    }
+
+    /// <summary>A running shredder (its tracks, rotor, lamp, particles, output point) that leaves `recycled` for boxes and `burger` for players.</summary>
+    public static Shredder Shredder(GameObject recycled, GameObject burger) {
+        var root = Child(null, "Shredder");
+        root.AddComponent<BoxCollider>();
+        var particles = Child(root.transform, "Particles");
+        Child(particles.transform, "Sparks").AddComponent<ParticleSystem>();
+        var lamp = Child(root.transform, "Lamp");
+        lamp.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(), new Material() };
+        Child(lamp.transform, "LampFX").AddComponent<Animator>();
+        return root.AddComponent<Shredder>().Set("m_rotorAnimator", Child(root.transform, "Rotor").AddComponent<Animator>())
+            .Set("m_shredderTrack", Track(root.transform, "ShredderTrack")).Set("m_spawnerTrack", Track(root.transform, "SpawnerTrack"))
+            .Set("m_trackRenderer", Child(root.transform, "Inside").AddComponent<MeshRenderer>()).Set("m_spawnPoint", Child(root.transform, "Output").transform)
+            .Set("m_shredderParticleCont", particles.transform).Set("m_burgerStack", burger).Set("m_recycledBox", recycled)
+            .Set("m_lamp", lamp.AddComponent<ConveyorLamp>()).Set("foamParticle", Child(root.transform, "Foam").AddComponent<ParticleSystem>())
+            .Set("isAutoWorking", true);
+    }
+
+    /// <summary>The parachute station over a belt: its trigger, the point a box is drawn to, the dropping arm.</summary>
+    public static ConveyorParachute ParachuteStation() {
+        var root = Child(null, "ParachuteStation");
+        root.AddComponent<BoxCollider>();
+        return root.AddComponent<ConveyorParachute>().Set("boxTarget", Child(root.transform, "BoxTarget").transform).Set("animator", root.AddComponent<Animator>());
+    }
+
+    /// <summary>A breakable belt piece installed from the start: its regular and broken models, its running track,
+    /// the repair indicator (ConveyorParts' prefab) and particles; it breaks `lifespan` s in, warning `fixTime` s before.</summary>
+    public static BreakableConveyor BreakablePart(float lifespan, float fixTime) {
+        var root = Child(null, "BreakableBelt");
+        root.AddComponent<Animator>();
+        var regular = Child(root.transform, "Regular");
+        var broken = Child(root.transform, "Broken");
+        broken.SetActive(false);
+        var track = Track(Child(root.transform, "TrackParent").transform, "Track").Set("isTrackStarted", true);
+        var warn = Child(root.transform, "Warning");
+        Child(warn.transform, "Smoke").AddComponent<ParticleSystem>();
+        return root.AddComponent<BreakableConveyor>().Set("m_regularPart", regular).Set("m_breakablePart", broken).Set("m_conveyorTrack", track)
+            .Set("m_actionIndicator", ConveyorParts.Indicator()).Set("m_fixParticle", Child(root.transform, "FixFx").AddComponent<ParticleSystem>())
+            .Set("m_startBreakingParticleCont", warn.transform).Set("customBreakingTime", new Vector2(lifespan, lifespan)).Set("customTimeToFixConveyor", fixTime);
+    }
+
+    /// <summary>A ship (hidden until called) carrying a field truck for `accepts`, that docks at `dock` and sails to `end`.</summary>
+    public static (Boat boat, Van van) Ship(ManufacturingPart.BOX_TYPE accepts, Vector3 start, Vector3 dock, Vector3 end) {
+        var root = Child(null, "Ship");
+        root.transform.position = start;
+        var hull = Child(root.transform, "Hull");
+        var van = Truck(accepts, global::Truck.TRUCK_TYPE.FIELD_ENTER);
+        van.truck.transform.SetParent(root.transform, false);
+        van.truck.Set("type", global::Truck.TYPE.BOAT).Set("fieldCont", Child(root.transform, "Field"));
+        var boat = root.AddComponent<Boat>().Set("rb", root.AddComponent<Rigidbody>()).Set("shipRbCont", hull.transform).Set("boxType", accepts)
+            .Set("shipStandTarget", Child(null, "Dock").transform).Set("shipEndTarget", Child(null, "SeaEnd").transform).Set("truckCont", van.truck)
+            .Set("swimInCurvePos", AnimationCurve.Linear(0, 0, 1, 1)).Set("swimInCurveRot", AnimationCurve.Linear(0, 0, 1, 1))
+            .Set("swimAwayCurve", AnimationCurve.Linear(0, 0, 1, 1)).Set("wobbleRotationSpeed", 1f).Set("amplitudeRot", 2f).Set("amplitudeY", 0.01f);
+        ((Transform)Engine.Get(boat, "shipStandTarget")).position = dock;
+        ((Transform)Engine.Get(boat, "shipEndTarget")).position = end;
+        return (boat, van);
+    }
+
+    /// <summary>The bell by the dock with its monitors; the ships' dock and wait events switch its monitors, as the scenes wire them.</summary>
+    public static ShipBell Bell(params Boat[] boats) {
+        var root = Child(null, "ShipBell");
+        var bell = root.AddComponent<ShipBell>().Set("bell", Child(root.transform, "Bell").AddComponent<Animator>()).Set("boats", boats)
+            .Set("monitorAnimator", root.AddComponent<Animator>());
+        foreach (var m in new[] { "callShipMonitor", "sailingShipMonitor", "anchorMonitor", "waitMonitor", "completedMonitor" }) bell.Set(m, Child(root.transform, m));
+        foreach (var i in new[] { "boxIcon", "anchorIcon", "commingShipIcon", "callShipIcon" }) bell.Set(i, Child(root.transform, i).AddComponent<UnityEngine.UI.Image>());
+        foreach (var b in boats) {
+            ((UnityEngine.Events.UnityEvent)Engine.Get(b, "OnDock")).AddListener(bell.SetDockingMonitor);
+            ((UnityEngine.Events.UnityEvent)Engine.Get(b, "OnWait")).AddListener(bell.SetWaitForLoadMonitor);
+        }
+        return bell;
+    }
 }

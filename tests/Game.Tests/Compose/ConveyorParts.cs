@@ -105,7 +105,7 @@ public static class ConveyorParts {
     }
 
     // The station's action indicator prefab (fill, key text or button image).
-    static ConveyorActionIndicator Indicator() {
+    public static ConveyorActionIndicator Indicator() {
         var i = Engine.Prefab("ConveyorActionIndicator");
         i.AddComponent<RectTransform>();
         return i.AddComponent<ConveyorActionIndicator>().Set("m_animator", i.AddComponent<Animator>()).Set("m_fill", LevelScene.Img(i, "Fill"))
