@@ -395,4 +395,40 @@ public class BoxesTests : GameTest {
         Assert.Equal(Boat.SHIP_STATE.IN_ACTIVE, boat.shipState);
         Assert.False(boat.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void AutoStartConveyorRunsFromTheStartAndAPulledLeverStartsAndStopsAnother() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Boxes.Belt auto = null, pulled = null;
+        Lever lever = null;
+        var l = Level(() => {
+            var van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            auto = Boxes.Conveyor((box, 1, new[] { van.truck }));
+            auto.conveyer.Set("autoStart", true);
+            pulled = Boxes.Conveyor((box, 1, new[] { van.truck }));
+            pulled.conveyer.transform.position = new Vector3(0, 0, 6);
+            lever = Boxes.Lever(pulled.conveyer);
+            lever.transform.position = new Vector3(-1, 0, -1);
+            return new[] { auto.conveyer, pulled.conveyer };
+        });
+        var player = l.Players[0];
+        Assert.NotNull(NextBox(auto));
+        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
+
+        InputTest.Tap(Keyboard.current, "enter");
+        Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
+        Assert.True(lever.GetComponent<Animator>().GetBool("Enable"));
+        lever.SetLeverState();                                       // the lever animation's event
+        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, pulled.conveyer.ReturnConveyerState());
+        Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
+        Assert.NotNull(NextBox(pulled));
+
+        Engine.Run(0.5f);
+        InputTest.Tap(Keyboard.current, "enter");
+        Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
+        lever.SetLeverState();
+        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.False(pulled.track.IsTrackStarted);
+        Assert.True(auto.track.IsTrackStarted);
+    }
 }

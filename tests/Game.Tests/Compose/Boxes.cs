@@ -211,4 +211,19 @@ public static class Boxes {
         }
         return bell;
     }
+
+    /// <summary>A lever whose toggle events start and stop the conveyor, as the scenes wire them.</summary>
+    public static Lever Lever(Conveyer conveyer) {
+        var root = Child(null, "Lever");
+        var lever = root.AddComponent<Lever>();
+        root.AddComponent<Animator>();
+        lever.m_leverWithBase = Child(root.transform, "Base");
+        lever.m_lever = Child(lever.m_leverWithBase.transform, "Handle").transform;
+        lever.placeholder = Child(root.transform, "Hand").transform;
+        lever.placeholder.localPosition = new Vector3(0, 0, -0.6f);
+        lever.m_customEventOnToggleOn.AddListener(() => conveyer.SetConveyorRunning(true));
+        lever.m_customEventOnToggleOff.AddListener(() => conveyer.SetConveyorRunning(false));
+        conveyer.Set("conveyerLever", lever);
+        return lever;
+    }
 }
