@@ -66,6 +66,7 @@ public class CinematicsSkip : MonoBehaviour
 
     private void Awake()
     {
+        isPaused = false;
         // Lets the cutscene scene run without going through the menu that normally initialises the
         // settings.
         if (GameSettingData.instance == null)

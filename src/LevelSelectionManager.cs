@@ -401,7 +401,7 @@ public class LevelSelectionManager : MonoBehaviour
 
     /// <summary>
     /// Picks the first level that is locked or not completed. A locked level selects the one before
-    /// it, unless it is also not completed, which then wins. If every level is completed, the last
+    /// it; an open level not completed is selected itself. If every level is completed, the last
     /// one is selected. With item 7: page 7/5 floored = 1, index 7 - 5 = 2.
     /// </summary>
     private void SetCurrentSelectedAtStart()
@@ -415,7 +415,7 @@ public class LevelSelectionManager : MonoBehaviour
 
                 if (m_levelsList[i].isLocked) newItem = Mathf.Clamp(i - 1, 0, m_levelsList.Length - 1);
 
-                if (!m_levelsList[i].IsCompleted()) newItem = Mathf.Clamp(i, 0, m_levelsList.Length - 1);
+                else if (!m_levelsList[i].IsCompleted()) newItem = Mathf.Clamp(i, 0, m_levelsList.Length - 1);
 
                 currentPage = Mathf.FloorToInt(newItem / (float)GROUP_SIZE);
                 currentSelectionIndex = newItem - currentPage * GROUP_SIZE;
