@@ -161,4 +161,46 @@ public class AchievementTests : GameTest {
         Get(T.ENVIRONMENTAL_FRIENDLY)?.HandleStats(stages);
         Assert.True(SteamTest.Achievements["ENVIRONMENTAL_FRIENDLY"]);
     }
+
+    // A level scene as GameManager.Awake finds it after the menus: save, settings and phrases loaded.
+    internal static LevelScene.Level Level(int[] timers = null, System.Action extra = null) {
+        GameSaveData.Init();
+        GameSettingData.Init();
+        GameSettings.Init();
+        return LevelScene.Load(new LevelScene.Options { Timers = timers, Extra = extra });
+    }
+
+    [Theory]
+    [InlineData(119, false)]
+    [InlineData(120, true)]
+    [InlineData(126, true)]
+    [InlineData(127, false)]
+    public void ResultsUnlockBeatTheBuzzerWithinSevenSecondsOfTheGoldTime(int total, bool unlocked) {
+        AchievementScene.Compose();
+        var l = Level(timers: new[] { 120, 30, 30 });
+        Engine.Step();
+        l.Stages[0].timeSpent = 40;
+        l.Stages[1].timeSpent = 40;
+        l.Stages[2].timeSpent = total - 80;
+        l.Win.Init();
+        Assert.Equal(unlocked, SteamTest.Achievements.ContainsKey("BEAT_THE_BUZZER"));
+    }
+
+    [Fact]
+    public void BossLevelGivesFirewallOnlyWithoutADeath() {
+        System.Action bossLevel = () => new GameObject("BossLevelMgr").AddComponent<BossLevelMgr>().Set("forceGameplay", true)
+            .Set("itemsToDisable", new GameObject[0]).Set("itemsToEnable", new GameObject[0]).Set("eventOnGameplay", new UnityEngine.Events.UnityEvent());
+        AchievementScene.Compose();
+        Level(extra: bossLevel);
+        Engine.Step();
+        BossLevelMgr.instance.SetDeadForAchievement();      // RespawnZone, LaserWall, LaserTurret, TimerBomb: a player died
+        BossLevelMgr.LoadOutBossLevel();                    // Boss: last hit on the last stage
+        Assert.True(SteamTest.Achievements["WHAT_IS_THIS_LAG"]);
+        Assert.False(SteamTest.Achievements.ContainsKey("FIREWALL"));
+
+        Level(extra: bossLevel);
+        Engine.Step();
+        BossLevelMgr.LoadOutBossLevel();
+        Assert.True(SteamTest.Achievements["FIREWALL"]);
+    }
 }

@@ -15,21 +15,33 @@ public class AnalyticsTests : GameTest {
     }
 
     [Fact]
-    public void LevelCompletedCarriesItsTimerGoalOnlyWhenATimerExists() {
-        // WinScreenUI.SetData's arguments: level index, P2 joined, rounded total time, stars earned.
-        CustomEventSample.SendLevelCompletionData(_levelIndex: 4, _isCoop: false, _time: 96, _starsCount: 7);
-        var timer = new GameObject("Timer").AddComponent<TimerUI>().Set("levelTimers", new[] { 90, 30, 30 });
-        CustomEventSample.SendLevelCompletionData(_levelIndex: 4, _isCoop: true, _time: 96, _starsCount: 7);
+    public void LevelStartedAndCompletedEventsCarryTheLevelsResults() {
+        var l = AchievementTests.Level(timers: new[] { 120, 30, 30 });
+        Engine.Step();
+        var started = Assert.Single(ServicesTest.Events);
+        Assert.Equal("LevelStarted", started.Name);
+        Assert.Equal(4, started.Parameters["LevelBuildIndex"]);
 
-        Assert.Equal(new[] { "LEVEL_COMPLETED", "LEVEL_COMPLETED" }, ServicesTest.Events.Select(e => e.Name));
-        var solo = ServicesTest.Events[0].Parameters;
-        Assert.False(solo.ContainsKey("TIMER_GOAL"));
-        Assert.Equal(4, solo["LEVEL_INDEX"]);
-        Assert.Equal(false, solo["IS_COOP"]);
-        Assert.Equal(96f, solo["LEVEL_COMPLETION_TIME"]);
-        Assert.Equal(7, solo["STARS_COUNT"]);
-        Assert.Equal("YELLOW", ServicesTest.Events[1].Parameters["TIMER_GOAL"]);
-        Assert.Equal(true, ServicesTest.Events[1].Parameters["IS_COOP"]);
+        for (int i = 0; i < 3; i++) {
+            l.Stages[i].timeSpent = 40 + i * 5;             // 40 + 45 + 50 = 135 s: yellow
+            l.Stages[i].starsEarned = 3 - i;
+        }
+        l.Win.Init();
+        var done = ServicesTest.Events.Last();
+        Assert.Equal("LEVEL_COMPLETED", done.Name);
+        Assert.Equal(l.LevelObject.LevelIndex(), done.Parameters["LEVEL_INDEX"]);
+        Assert.Equal(false, done.Parameters["IS_COOP"]);
+        Assert.Equal(135f, done.Parameters["LEVEL_COMPLETION_TIME"]);
+        Assert.Equal(6, done.Parameters["STARS_COUNT"]);
+        Assert.Equal("YELLOW", done.Parameters["TIMER_GOAL"]);
+    }
+
+    [Fact]
+    public void LevelCompletedWithoutATimerHasNoTimerGoal() {
+        CustomEventSample.SendLevelCompletionData(_levelIndex: 4, _isCoop: true, _time: 96, _starsCount: 7);
+        var e = Assert.Single(ServicesTest.Events);
+        Assert.False(e.Parameters.ContainsKey("TIMER_GOAL"));
+        Assert.Equal(true, e.Parameters["IS_COOP"]);
     }
 
     [Fact]
