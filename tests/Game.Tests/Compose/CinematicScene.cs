@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
+using static LevelScene;
 
 // A cinematic scene: its director, one entry per language (EN, FR; FR's voice waits FrVoiceDelay s) with timeline
 // "Cinematic<index>_<LANG>" and voice "event:/Voice/Cinematic<index>_<LANG>", music, the pause and hold-to-skip
@@ -14,19 +14,19 @@ public static class CinematicScene {
     public const float FrVoiceDelay = 0.5f;
 
     public static void Register(int index, int customLoadOutIndex = 0) {
-        TransitionPrefab.Register();
+        RegisterPrefabs();
         SceneManager.Register(index, "Cinematic" + index, () => Compose(index, customLoadOutIndex));
     }
 
     static void Compose(int index, int customLoadOutIndex) {
-        var root = Ui.Go("Cinematic" + index).transform;
-        var inputGo = Ui.Go("P1Input", root);
+        var root = Ui(null, "Cinematic" + index);
+        var inputGo = Ui(root, "P1Input");
         var input = inputGo.AddComponent<InputManager>();
         input.inputScheme = inputGo.AddComponent<PlayerInput>();
         input.inputScheme.actions = PlayerActions.Create();
 
-        var transition = Ui.Add<CinematicsTransitionControl>("Transition", root).Set("customLoadOutIndex", customLoadOutIndex);
-        var skip = Ui.Add<CinematicsSkip>("Skip", root);
+        var transition = Ui(root, "Transition").AddComponent<CinematicsTransitionControl>().Set("customLoadOutIndex", customLoadOutIndex);
+        var skip = Ui(root, "Skip").AddComponent<CinematicsSkip>();
         CinematicsSkip.CinematicLocalization Lang(GameSettings.LANGUAGE_SHORTENED lang, float delay) {
             object l = new CinematicsSkip.CinematicLocalization();
             var timeline = ScriptableObject.CreateInstance<PlayableAsset>();
@@ -36,17 +36,17 @@ public static class CinematicScene {
                 .Set("voice", new EventReference { Path = "event:/Voice/Cinematic" + index + "_" + lang });
             return (CinematicsSkip.CinematicLocalization)l;
         }
-        skip.Set("pauseScreen", Ui.Add<Animator>("PauseScreen", root)).Set("controllerCont", Ui.Go("PadSkip", root, false).AddComponent<Animator>().gameObject)
-            .Set("keyboardCont", Ui.Go("KeySkip", root, false).AddComponent<Animator>().gameObject).Set("playerInput", input).Set("customMusicVol", 0.5f)
-            .Set("controllerBtnFill", Ui.Image("PadFill", root)).Set("keyboardBtnFill", Ui.Image("KeyFill", root)).Set("keybindController", Ui.Image("PadKey", root))
-            .Set("transitionControl", transition).Set("playable", Ui.Add<PlayableDirector>("Director", root))
-            .Set("music", new EventReference { Path = "event:/Music/Cinematic" + index }).Set("pausedText", Ui.Text("Paused", root))
-            .Set("holdToSkipKeyboard", Ui.Text("SkipKeys", root)).Set("holdToSkipController", Ui.Text("SkipPad", root))
+        GameObject Prompt(string name) { var go = Ui(root, name); go.AddComponent<Animator>(); go.SetActive(false); return go; }
+        skip.Set("pauseScreen", Ui(root, "PauseScreen").AddComponent<Animator>()).Set("controllerCont", Prompt("PadSkip")).Set("keyboardCont", Prompt("KeySkip")).Set("playerInput", input).Set("customMusicVol", 0.5f)
+            .Set("controllerBtnFill", Img(root, "PadFill")).Set("keyboardBtnFill", Img(root, "KeyFill")).Set("keybindController", Img(root, "PadKey"))
+            .Set("transitionControl", transition).Set("playable", Ui(root, "Director").AddComponent<PlayableDirector>())
+            .Set("music", new EventReference { Path = "event:/Music/Cinematic" + index }).Set("pausedText", Text(root, "Paused"))
+            .Set("holdToSkipKeyboard", Text(root, "SkipKeys")).Set("holdToSkipController", Text(root, "SkipPad"))
             .Set("localization", new[] { Lang(GameSettings.LANGUAGE_SHORTENED.EN, 0), Lang(GameSettings.LANGUAGE_SHORTENED.FR, FrVoiceDelay) });
 
         var timers = ScriptableObject.CreateInstance<SubtitleTimers>();
         timers.subtitleTimers = Enumerable.Repeat(new SubtitleTimers.Subtitle { fillTime = 0.5f, duration = 10 }, 3).ToArray();
-        Ui.Add<SubtitlesManager>("Subtitles", root).Set("cinematicIndex", index).Set("subtitleTmp", Ui.Text("Subtitle", root))
+        Ui(root, "Subtitles").AddComponent<SubtitlesManager>().Set("cinematicIndex", index).Set("subtitleTmp", Text(root, "Subtitle"))
             .Set("customTimers", timers).Set("cinematicsSkip", skip);
     }
 }

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using static LevelScene;
 
 // Scene 2, level selection: the level list and its item prefab, the selected level's panel, the stage picker, the
 // chapter lock with its ChapterObject (chapter i: cinematic 65 + i, skin 2 + i), the character-unlock screen (inactive),
@@ -29,10 +30,10 @@ public static class LevelSelectionScene {
         return LevelSelectionManager.instance;
     }
 
-    // Registers the scene with what it loads: the Transition prefab, the "Loading" scene and the data assets' art.
+    // Registers the scene with what it loads: the Resources prefabs (transition), the "Loading" scene and the data assets' art.
     public static void Register() {
-        TransitionPrefab.Register();
-        LoadingScene.Register();
+        RegisterPrefabs();
+        SceneManager.Register(3, "Loading", Loading);
         DataArt.Give();
         var chapters = ScriptableObject.CreateInstance<ChapterObject>().Set("chapter", Enumerable.Range(0, 6).Select(i => {
             object c = new ChapterObject.ChapterData();
@@ -43,82 +44,87 @@ public static class LevelSelectionScene {
         SceneManager.Register(Index, "LevelSelection", () => Compose(chapters, listPrefab));
     }
 
+    static T[] Many<T>(GameObject parent, string name, int count) where T : Component =>
+        Enumerable.Range(0, count).Select(i => Ui(parent, name + i).AddComponent<T>()).ToArray();
+    static T Add<T>(GameObject parent, string name) where T : Component => Ui(parent, name).AddComponent<T>();
+    static GameObject Off(GameObject go) { go.SetActive(false); return go; }
+    public static Sprite Sprite(string name) => Resources.Load<Sprite>("Art/" + name);
+
     static void Compose(ChapterObject chapters, LevelListItem listPrefab) {
-        var canvas = Ui.Go("Canvas").transform;
-        var music = Emitter("Music", canvas, "event:/Music/LevelSelection");
-        var emitter = Emitter("Ambience", canvas, "event:/Ambience/LevelSelection");
-        var inputGo = Ui.Go("P1Input", canvas);
+        var canvas = Ui(null, "Canvas");
+        var music = Emitter(canvas, "Music", "event:/Music/LevelSelection");
+        var emitter = Emitter(canvas, "Ambience", "event:/Ambience/LevelSelection");
+        var inputGo = Ui(canvas, "P1Input");
         var input = inputGo.AddComponent<InputManager>();
         input.inputScheme = inputGo.AddComponent<PlayerInput>();
         input.inputScheme.actions = PlayerActions.Create();
 
-        var picker = Ui.Go("StagePicker", canvas, false).transform;
-        var stagePicker = picker.gameObject.AddComponent<StageSelectionUI>();
+        var picker = Off(Ui(canvas, "StagePicker"));
+        var stagePicker = picker.AddComponent<StageSelectionUI>();
         StageSelectionButton Button(string name, bool whole, int stage) {
-            var b = Ui.Add<StageSelectionButton>(name, picker);
-            var btn = b.gameObject.AddComponent<Button>();
+            var go = Ui(picker, name);
+            var b = go.AddComponent<StageSelectionButton>();
+            var btn = go.AddComponent<Button>();
             btn.onClick.AddListener(() => b.LoadCurrent(stage));
-            return b.Set("wholeLevelButton", whole).Set("stageSelectionUI", stagePicker).Set("stageTime", Ui.Text("Time", b.transform))
-                .Set("stageText", Ui.Text("Text", b.transform)).Set("starIcon", Ui.Many<Image>("Star", b.transform, 3)).Set("clockIcon", Ui.Image("Clock", b.transform))
-                .Set("mainSelection", Ui.Image("Frame", b.transform)).Set("starEmpty", Ui.Sprite("starEmpty")).Set("starYellow", Ui.Sprite("starYellow")).Set("btn", btn);
+            return b.Set("wholeLevelButton", whole).Set("stageSelectionUI", stagePicker).Set("stageTime", Text(go, "Time")).Set("stageText", Text(go, "Text"))
+                .Set("starIcon", Many<Image>(go, "Star", 3)).Set("clockIcon", Img(go, "Clock")).Set("mainSelection", Img(go, "Frame"))
+                .Set("starEmpty", Sprite("starEmpty")).Set("starYellow", Sprite("starYellow")).Set("btn", btn);
         }
         stagePicker.Set("wholeLevelButton", Button("WholeLevel", true, 0)).Set("stageSelectionButtons", new[] { Button("Stage1", false, 0), Button("Stage2", false, 1), Button("Stage3", false, 2) })
-            .Set("animator", picker.gameObject.AddComponent<Animator>()).Set("topTableText", Ui.Text("Top", picker)).Set("topTableLevelText", Ui.Text("TopLevel", picker))
-            .Set("p1Input", input).Set("timerGoals", Ui.Many<TMPro.TextMeshProUGUI>("Goal", picker, 3))
+            .Set("animator", picker.AddComponent<Animator>()).Set("topTableText", Text(picker, "Top")).Set("topTableLevelText", Text(picker, "TopLevel"))
+            .Set("p1Input", input).Set("timerGoals", Many<TMPro.TextMeshProUGUI>(picker, "Goal", 3))
             .Set("nonSelectedTextColor", new Color32(20, 20, 20, 255)).Set("selectedElementColor", new Color32(255, 160, 0, 255)).Set("nonSelectedColor", new Color32(255, 255, 255, 255));
 
-        var panel = Ui.Add<CurrentSelectedLevelUI>("CurrentSelected", canvas);
-        var p = panel.transform;
-        panel.Set("m_currentLevelSelectedIndex", Ui.Text("Index", p)).Set("m_stagesIMG", Ui.Many<Image>("StageImg", p, 3))
-            .Set("m_stage1Stars", Ui.Many<Image>("S1Star", p, 3)).Set("m_stage2Stars", Ui.Many<Image>("S2Star", p, 3)).Set("m_stage3Stars", Ui.Many<Image>("S3Star", p, 3))
-            .Set("stageTimeCont", Enumerable.Range(0, 3).Select(i => Ui.Go("StageTime" + i, p)).ToArray()).Set("stageTimeText", Ui.Many<TMPro.TextMeshProUGUI>("StageTimeText", p, 3))
-            .Set("m_backgroundImage", Ui.Image("Background", p)).Set("m_bestTimeTimerText", Ui.Text("BestTimeTimer", p)).Set("m_bestTimeText", Ui.Text("BestTime", p))
-            .Set("m_timerIcon", Ui.Image("TimerIcon", p)).Set("m_animator", panel.gameObject.AddComponent<Animator>()).Set("toUnlockText", Ui.Text("ToUnlock", p))
-            .Set("starsCountToUnlockText", Ui.Text("StarsToUnlock", p)).Set("chapterLockText", Ui.Text("ChapterLock", p)).Set("countLockCont", Ui.Go("CountLock", p))
-            .Set("lockCont", Ui.Add<Animator>("Lock", p));
+        var p = Ui(canvas, "CurrentSelected");
+        var panel = p.AddComponent<CurrentSelectedLevelUI>();
+        panel.Set("m_currentLevelSelectedIndex", Text(p, "Index")).Set("m_stagesIMG", Many<Image>(p, "StageImg", 3))
+            .Set("m_stage1Stars", Many<Image>(p, "S1Star", 3)).Set("m_stage2Stars", Many<Image>(p, "S2Star", 3)).Set("m_stage3Stars", Many<Image>(p, "S3Star", 3))
+            .Set("stageTimeCont", Enumerable.Range(0, 3).Select(i => Ui(p, "StageTime" + i)).ToArray()).Set("stageTimeText", Many<TMPro.TextMeshProUGUI>(p, "StageTimeText", 3))
+            .Set("m_backgroundImage", Img(p, "Background")).Set("m_bestTimeTimerText", Text(p, "BestTimeTimer")).Set("m_bestTimeText", Text(p, "BestTime"))
+            .Set("m_timerIcon", Img(p, "TimerIcon")).Set("m_animator", p.AddComponent<Animator>()).Set("toUnlockText", Text(p, "ToUnlock"))
+            .Set("starsCountToUnlockText", Text(p, "StarsToUnlock")).Set("chapterLockText", Text(p, "ChapterLock")).Set("countLockCont", Ui(p, "CountLock"))
+            .Set("lockCont", Add<Animator>(p, "Lock"));
 
-        var unlockGo = Ui.Go("CharacterUnlock", canvas, false);
-        var u = unlockGo.transform;
-        var unlock = unlockGo.AddComponent<CharacterUnlockManager>();
-        unlockGo.AddComponent<Animator>();
-        unlock.Set("charCamera", Ui.Add<Camera>("CharCamera", u)).Set("characterRaw", Ui.Add<RawImage>("CharacterRaw", u)).Set("animator", unlockGo.GetComponent<Animator>())
-            .Set("boxCartAnimator", Ui.Add<Animator>("Cart", u)).Set("rayAnimator", Ui.Add<Animator>("Ray", u)).Set("boxAnimator", Ui.Add<Animator>("Box", u))
-            .Set("playerSpawnCont", Ui.Go("Spawn", u).transform).Set("pInput", input).Set("charUnlockText", Ui.Text("Title", u)).Set("selectText", Ui.Text("SelectText", u))
-            .Set("continueText", Ui.Text("ContinueText", u)).Set("selectBtn", Ui.Image("SelectBtn", u)).Set("continueBtn", Ui.Image("ContinueBtn", u))
-            .Set("fillContinueController", Ui.Image("FillPad", u)).Set("fillContinueKeyboard", Ui.Image("FillKeys", u)).Set("controllerCont", Ui.Go("PadHints", u))
-            .Set("keyboardCont", Ui.Go("KeyHints", u)).Set("cartShadow", Ui.Go("CartShadow", u)).Set("charBuildUpSfxCurve", AnimationCurve.Linear(0, 0, 1, 1));
+        var u = Off(Ui(canvas, "CharacterUnlock"));
+        var unlock = u.AddComponent<CharacterUnlockManager>();
+        unlock.Set("charCamera", Add<Camera>(u, "CharCamera")).Set("characterRaw", Add<RawImage>(u, "CharacterRaw")).Set("animator", u.AddComponent<Animator>())
+            .Set("boxCartAnimator", Add<Animator>(u, "Cart")).Set("rayAnimator", Add<Animator>(u, "Ray")).Set("boxAnimator", Add<Animator>(u, "Box"))
+            .Set("playerSpawnCont", Ui(u, "Spawn").transform).Set("pInput", input).Set("charUnlockText", Text(u, "Title")).Set("selectText", Text(u, "SelectText"))
+            .Set("continueText", Text(u, "ContinueText")).Set("selectBtn", Img(u, "SelectBtn")).Set("continueBtn", Img(u, "ContinueBtn"))
+            .Set("fillContinueController", Img(u, "FillPad")).Set("fillContinueKeyboard", Img(u, "FillKeys")).Set("controllerCont", Ui(u, "PadHints"))
+            .Set("keyboardCont", Ui(u, "KeyHints")).Set("cartShadow", Ui(u, "CartShadow")).Set("charBuildUpSfxCurve", AnimationCurve.Linear(0, 0, 1, 1));
 
-        var chaptersLock = Ui.Add<ChaptersLock>("ChaptersLock", canvas).Set("chapterData", chapters).Set("m_UnlockManager", unlock).Set("musicEmitter", music);
+        var chaptersLock = Add<ChaptersLock>(canvas, "ChaptersLock").Set("chapterData", chapters).Set("m_UnlockManager", unlock).Set("musicEmitter", music);
 
-        var selection = Ui.Add<RectTransform>("Selection", canvas);
-        selection.gameObject.AddComponent<Animator>();
-        var managerGo = Ui.Go("LevelSelection", canvas);
+        var selection = Ui(canvas, "Selection");
+        selection.AddComponent<Animator>();
+        var managerGo = Ui(canvas, "LevelSelection");
         var paper = managerGo.AddComponent<Animator>(); // the foldable paper: its events call RefreshPage and SetInteractable
         var manager = managerGo.AddComponent<LevelSelectionManager>();
         manager.lockedColor = LockedColor;
         manager.notCompletedColor = NotCompletedColor;
         manager.timerColors = TimerColors;
         manager.timerBackgroundColors = TimerBackgrounds;
-        manager.starActive = Ui.Sprite("starActive");
-        manager.starInactive = Ui.Sprite("starInactive");
+        manager.starActive = Sprite("starActive");
+        manager.starInactive = Sprite("starInactive");
         manager.m_listPrefab = listPrefab;
-        manager.Set("stageSelectionUI", stagePicker).Set("m_selectionMovementCurve", AnimationCurve.Linear(0, 0, 1, 1)).Set("m_selectionCont", selection)
-            .Set("m_listCont", Ui.Go("List", canvas).transform).Set("m_levelSelectionText", Ui.Text("Title", canvas)).Set("m_pagesIndexText", Ui.Text("Pages", canvas))
-            .Set("m_currentSelected", panel).Set("m_foldablePaperAnim", paper).Set("m_transitionCanvas", canvas).Set("m_levelSelectionType", Ui.Text("Mode", canvas))
-            .Set("m_playBtn", Ui.Add<Button>("Play", canvas)).Set("m_playBtnText", Ui.Text("PlayText", canvas)).Set("m_allStarsText", Ui.Text("AllStars", canvas))
-            .Set("m_keyboardCont", Ui.Go("KeyboardHints", canvas)).Set("m_nextPageBtn", Ui.Add<Button>("Next", canvas)).Set("m_prevPageBtn", Ui.Add<Button>("Prev", canvas))
-            .Set("chaptersLockManager", chaptersLock).Set("musicEmitter", music).Set("p1Cont", Ui.Go("P1", canvas).transform).Set("p2Cont", Ui.Go("P2", canvas).transform)
+        manager.Set("stageSelectionUI", stagePicker).Set("m_selectionMovementCurve", AnimationCurve.Linear(0, 0, 1, 1)).Set("m_selectionCont", selection.transform)
+            .Set("m_listCont", Ui(canvas, "List").transform).Set("m_levelSelectionText", Text(canvas, "Title")).Set("m_pagesIndexText", Text(canvas, "Pages"))
+            .Set("m_currentSelected", panel).Set("m_foldablePaperAnim", paper).Set("m_transitionCanvas", canvas.transform).Set("m_levelSelectionType", Text(canvas, "Mode"))
+            .Set("m_playBtn", Add<Button>(canvas, "Play")).Set("m_playBtnText", Text(canvas, "PlayText")).Set("m_allStarsText", Text(canvas, "AllStars"))
+            .Set("m_keyboardCont", Ui(canvas, "KeyboardHints")).Set("m_nextPageBtn", Add<Button>(canvas, "Next")).Set("m_prevPageBtn", Add<Button>(canvas, "Prev"))
+            .Set("chaptersLockManager", chaptersLock).Set("musicEmitter", music).Set("p1Cont", Ui(canvas, "P1").transform).Set("p2Cont", Ui(canvas, "P2").transform)
             .Set("globalValue", LevelSelectionManager.LEVEL_SELECTION_GLOBAL_PARAM).Set("emitter", emitter)
-            .Set("audioFadeOut", Ui.Add<AudioFadeOutController>("FadeOut", canvas)).Set("playerInput", input).Set("charUnlockManager", unlock);
+            .Set("audioFadeOut", Add<AudioFadeOutController>(canvas, "FadeOut")).Set("playerInput", input).Set("charUnlockManager", unlock);
         // after the manager: its Start pairs player 1's device, which the hint line's Start reads
-        Ui.Add<ControllerInputLineMainMenu>("ControllerLine", canvas).Set("isOnLevelSelection", true)
-            .Set("m_selectText", Ui.Text("Select", canvas)).Set("m_cancelText", Ui.Text("Cancel", canvas)).Set("m_upDownText", Ui.Text("UpDown", canvas))
-            .Set("m_rightLeftText", Ui.Text("RightLeft", canvas)).Set("versionText", new TMPro.TextMeshProUGUI[0]).Set("upDown", Ui.Image("UpDownImg", canvas))
-            .Set("rightLeft", Ui.Image("RightLeftImg", canvas)).Set("backImg", Ui.Image("BackImg", canvas)).Set("SelectImg", Ui.Image("SelectImg", canvas)).Set("inputMgr", input);
+        Add<ControllerInputLineMainMenu>(canvas, "ControllerLine").Set("isOnLevelSelection", true)
+            .Set("m_selectText", Text(canvas, "Select")).Set("m_cancelText", Text(canvas, "Cancel")).Set("m_upDownText", Text(canvas, "UpDown"))
+            .Set("m_rightLeftText", Text(canvas, "RightLeft")).Set("versionText", new TMPro.TextMeshProUGUI[0]).Set("upDown", Img(canvas, "UpDownImg"))
+            .Set("rightLeft", Img(canvas, "RightLeftImg")).Set("backImg", Img(canvas, "BackImg")).Set("SelectImg", Img(canvas, "SelectImg")).Set("inputMgr", input);
     }
 
-    static StudioEventEmitter Emitter(string name, Transform parent, string path) {
-        var e = Ui.Add<StudioEventEmitter>(name, parent);
+    static StudioEventEmitter Emitter(GameObject parent, string name, string path) {
+        var e = Add<StudioEventEmitter>(parent, name);
         e.EventReference = new EventReference { Path = path };
         e.PlayEvent = EmitterGameEvent.ObjectStart;
         return e;
@@ -130,14 +136,13 @@ public static class LevelSelectionScene {
         root.AddComponent<Animator>();
         var item = root.AddComponent<LevelListItem>();
         item.m_rectTransform = rect;
-        var t = root.transform;
-        return item.Set("m_fill", Ui.Image("Fill", t)).Set("m_levelIndexText", Ui.Text("Level", t)).Set("m_stageIndex1", Ui.Text("Stage1", t))
-            .Set("m_stageIndex2", Ui.Text("Stage2", t)).Set("m_stageIndex3", Ui.Text("Stage3", t)).Set("m_timerCont", Ui.Go("Timer", t))
-            .Set("m_lockedCont", Ui.Go("Locked", t, false)).Set("m_notCompletedCont", Ui.Go("NotCompleted", t, false)).Set("m_completedCont", Ui.Go("Completed", t))
-            .Set("m_chapterLockCont", Ui.Go("ChapterLock", t, false)).Set("m_coffeeDrinkIcon", Ui.Go("Coffee", t, false)).Set("m_lockedText", Ui.Text("LockedText", t))
-            .Set("m_chapterLockText", Ui.Text("ChapterLockText", t)).Set("m_toUnlockText", Ui.Text("ToUnlock", t)).Set("m_unlockCountText", Ui.Text("UnlockCount", t))
-            .Set("notCompletedText", Ui.Text("NotCompletedText", t)).Set("unlockChapterText", Ui.Text("UnlockChapter", t)).Set("m_timeText", Ui.Text("Time", t))
-            .Set("m_timerIconIMG", Ui.Image("TimerIcon", t)).Set("m_stage1Stars", Ui.Many<Image>("S1Star", t, 3)).Set("m_stage2Stars", Ui.Many<Image>("S2Star", t, 3))
-            .Set("m_stage3Stars", Ui.Many<Image>("S3Star", t, 3));
+        return item.Set("m_fill", Img(root, "Fill")).Set("m_levelIndexText", Text(root, "Level")).Set("m_stageIndex1", Text(root, "Stage1"))
+            .Set("m_stageIndex2", Text(root, "Stage2")).Set("m_stageIndex3", Text(root, "Stage3")).Set("m_timerCont", Ui(root, "Timer"))
+            .Set("m_lockedCont", Off(Ui(root, "Locked"))).Set("m_notCompletedCont", Off(Ui(root, "NotCompleted"))).Set("m_completedCont", Ui(root, "Completed"))
+            .Set("m_chapterLockCont", Off(Ui(root, "ChapterLock"))).Set("m_coffeeDrinkIcon", Off(Ui(root, "Coffee"))).Set("m_lockedText", Text(root, "LockedText"))
+            .Set("m_chapterLockText", Text(root, "ChapterLockText")).Set("m_toUnlockText", Text(root, "ToUnlock")).Set("m_unlockCountText", Text(root, "UnlockCount"))
+            .Set("notCompletedText", Text(root, "NotCompletedText")).Set("unlockChapterText", Text(root, "UnlockChapter")).Set("m_timeText", Text(root, "Time"))
+            .Set("m_timerIconIMG", Img(root, "TimerIcon")).Set("m_stage1Stars", Many<Image>(root, "S1Star", 3)).Set("m_stage2Stars", Many<Image>(root, "S2Star", 3))
+            .Set("m_stage3Stars", Many<Image>(root, "S3Star", 3));
     }
 }
