@@ -9,8 +9,7 @@ public class ColliderCheck : MonoBehaviour
     float collCheckDelta;
 
     /// <summary>
-    /// Tries 8 points one unit around the player, 45 apart; the angles are used as radians, so they
-    /// do not form an even ring.
+    /// Tries 8 points one unit around the player, 45 degrees apart.
     /// </summary>
     Vector3 FindNewAvailablePos()
     {
@@ -18,7 +17,7 @@ public class ColliderCheck : MonoBehaviour
         
         for (int i = 0; i < 8; i++)
         {
-            Vector3 sinCosPos = transform.position + Vector3.up * 0.2f + new Vector3(Mathf.Sin(lastRot), 0f, Mathf.Cos(lastRot));
+            Vector3 sinCosPos = transform.position + Vector3.up * 0.2f + new Vector3(Mathf.Sin(lastRot * Mathf.Deg2Rad), 0f, Mathf.Cos(lastRot * Mathf.Deg2Rad));
             if (CheckIfPosAvailable(sinCosPos))
             {
                 return sinCosPos;

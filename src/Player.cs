@@ -215,16 +215,20 @@ public class Player : MonoBehaviour
         m_keybindPopUp.SetPopUpFlipped(false);
         m_keybindPopUpExtra = new KeyBindPopup(inputManager.inputType);
 
-        // The second player's popups render through the split-screen camera only when that camera
-        // is active.
+        currentCamera = CameraController.m_instance.ReturnCamera();
+        // The second player's popups, rotation UI and sprint indicator go through the split-screen
+        // camera only when that camera is active.
         if(inputManager.playerIndex == PLAYER_INDEX.PLAYER_2)
         {
             if (CameraController.m_instance.SplitScreenCamera != null && CameraController.m_instance.SplitScreenCamera.isActiveAndEnabled == true)
             {
+                currentCamera = CameraController.m_instance.SplitScreenCamera.Camera;
                 m_keybindPopUp.cameraCurrent = CameraController.m_instance.SplitScreenCamera.Camera;
                 m_keybindPopUpExtra.cameraCurrent = CameraController.m_instance.SplitScreenCamera.Camera;
             }
         }
+        if (currentRotationUI != null)
+            currentRotationUI.cameraCurrent = currentCamera;
 
     }
 

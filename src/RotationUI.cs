@@ -46,6 +46,7 @@ public class RotationUI : MonoBehaviour {
 
 
         rotationUIView.m_playerBinded = _playerBinded;
+        rotationUIView.cameraCurrent = _playerBinded.currentCamera;
 
         rotationUIView.transform.SetParent(_parent, false);
 

@@ -177,6 +177,7 @@ public class SprintBehaviour : MonoBehaviour
             isOnCoffeeBoost = false;
             sprintCurrentDuration = 0f;
             coffeeBoostDelta = 0f;
+            coffeeCupsDrank = 0;
             return;
         }
         sprintCurrentDuration = 0f;

@@ -108,12 +108,11 @@ public class VendingMachine : MonoBehaviour
 
         m_playersWithinDistance = PlayerManager.PlayersWithinRange(interactionPoint.position, INTERACTION_DISTANCE);
 
-        // A player holding a box or dead stops the scan for everyone after them in this frame.
         for (int i = 0; i < m_playersWithinDistance.Length; i++)
         {
             // if the player is holding a box, or is dead, don't allow interction
             if (m_playersWithinDistance[i].GetGrabBehaviour().currentBoxInRange || m_playersWithinDistance[i].GetPlayerState() == Player.PLAYER_STATE.Dead)
-                return;
+                continue;
 
             //set the buttons and Images of the tooltip
             SetKeyBindsInDistance(m_playersWithinDistance[i]);

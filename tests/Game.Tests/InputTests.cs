@@ -76,4 +76,33 @@ public class InputTests : GameTest {
         Assert.Equal(DualSenseTriggerEffectType.Section, pad.gamepadState.RightTrigger.Value.EffectType);
         Assert.Equal(0f, pad.lowFrequencyMotorSpeed);
     }
+
+    [Fact]
+    public void CoopPlayersSplitTheKeyboardAndAreRePairedWhenAPadIsAddedOrRemoved() {
+        var prefab = PlayerPrefab.Create();
+        var level = LevelScene.Load(new LevelScene.Options { P2Joined = true, PlayerPrefab = id => prefab });
+        var p1 = level.Players[0].inputManager;
+        var p2 = level.Players[1].inputManager;
+        Assert.Equal("Keyboard&Mouse", p1.inputScheme.currentControlScheme);
+        Assert.Equal("LeftKeyboard", p2.inputScheme.currentControlScheme);
+        Assert.Equal("E", p2.GetAction(InputManager.PLAYER_ACTION.INTERACTION));
+        InputTest.Press(Keyboard.current, "d");
+        Engine.Step();
+        Assert.Equal(new Vector2(1, 0), p2.GetAxis(InputManager.PLAYER_ACTION.MOVE));
+        Assert.Equal(Vector2.zero, p1.GetAxis(InputManager.PLAYER_ACTION.MOVE));
+
+        var pad = InputTest.Add<Gamepad>("XInputControllerWindows");
+        Assert.Same(pad, p1.GetDevice());
+        Assert.Equal("Gamepad", p1.inputScheme.currentControlScheme);
+        Assert.Equal(GameSettings.CONTROLLER_TYPE.XBOX, p1.controllerType);
+        Assert.Equal("Keyboard&Mouse", p2.inputScheme.currentControlScheme);
+        Assert.Equal(Vector2.zero, p2.GetAxis(InputManager.PLAYER_ACTION.MOVE));
+        Assert.Equal(GameSettings.InputType.Controller, Engine.Get(level.Players[0].m_keybindPopUp, "inputType"));
+
+        InputSystem.RemoveDevice(pad);
+        Assert.Same(Keyboard.current, p1.GetDevice());
+        Assert.Equal("Keyboard&Mouse", p1.inputScheme.currentControlScheme);
+        Assert.Equal("LeftKeyboard", p2.inputScheme.currentControlScheme);
+        Assert.Equal(GameManager.LEVEL_STATE.PAUSED, level.Manager.levelState);
+    }
 }

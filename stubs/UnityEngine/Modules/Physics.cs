@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (physics): rigidbodies, colliders and joints keep their state; forces change velocity by their mode; bounds are real; queries find nothing; nothing is simulated.
+// Stand-in for UnityEngine (physics): rigidbodies, colliders and joints keep their state; forces change velocity by their mode; bounds are real; rays hit collider bounds, other queries find nothing; nothing is simulated.
 using System;
 
 namespace UnityEngine {
@@ -179,12 +179,40 @@ namespace UnityEngine {
         public Collider collider { get; set; }
     }
 
-    // No physics world: every query finds nothing.
+    // No physics world: a ray hits the nearest world box (bounds) of the enabled colliders on the mask's layers, not one
+    // it starts inside (as in Unity); every other query finds nothing.
     public static class Physics {
         public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) { hitInfo = default; return false; }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
+            hitInfo = default;
+            float best = maxDistance;
+            foreach (var c in Object.FindObjectsOfType<Collider>()) {
+                Bounds b = c.bounds;
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || b.Contains(ray.origin)) continue;
+                // Slab test: the distance at which the ray is inside the box on every axis.
+                float near = 0f, far = best;
+                int axis = -1;
+                float[] O = { ray.origin.x, ray.origin.y, ray.origin.z }, D = { ray.direction.x, ray.direction.y, ray.direction.z };
+                float[] L = { b.min.x, b.min.y, b.min.z }, H = { b.max.x, b.max.y, b.max.z };
+                for (int i = 0; i < 3; i++) {
+                    float o = O[i], d = D[i], lo = L[i], hi = H[i];
+                    if (Math.Abs(d) < 1e-8f) { if (o < lo || o > hi) { near = float.MaxValue; break; } continue; }
+                    float t0 = (lo - o) / d, t1 = (hi - o) / d;
+                    if (t0 > t1) (t0, t1) = (t1, t0);
+                    if (t0 > near) { near = t0; axis = i; }
+                    far = Math.Min(far, t1);
+                }
+                if (axis < 0 || near > far || near > best) continue;
+                best = near;
+                float[] n = new float[3];
+                n[axis] = -Math.Sign(D[axis]);
+                hitInfo = new RaycastHit { point = ray.GetPoint(near), normal = new Vector3(n[0], n[1], n[2]), collider = c };
+            }
+            return hitInfo.collider != null;
+        }
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => false;
         public static bool SphereCast(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => false;
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
