@@ -212,14 +212,18 @@ public class LevelStage : MonoBehaviour
             return;
         }
 
-        isStageStarted = false;
-
         if (!GameManager.specificStage)
         {
             LevelStageSaveData.SetStageValuesToSavedData(stageIndex, starsEarned, boxesShipped, allStageBoxes, Mathf.RoundToInt(timeSpent));
             // TimerUI.instance must exist when not playing a specific stage.
             LevelStageSaveData.lastTimer = (int)TimerUI.instance.GetCurrentTimer();
         }
+
+        // A stage completes once; later calls (one per box a truck ships) only update its saved values.
+        if (!isStageStarted)
+            return;
+
+        isStageStarted = false;
 
         for (int j = 0; j < m_allConveyers.Length; j++)
         {
