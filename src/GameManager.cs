@@ -114,7 +114,7 @@ public class GameManager : MonoBehaviour
         // Global FMOD parameters persist across scenes, so each level resets them to 0 before its
         // music starts.
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("LS Coming From Level", 0);
-        FMODUnity.RuntimeManager.StudioSystem.setParameterByName("One Minute Left", 0);
+        FMODUnity.RuntimeManager.StudioSystem.setParameterByName("1 Minute Left", 0);
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("Speed", 0);
         FMODUnity.RuntimeManager.StudioSystem.setParameterByName("Conveyor Off-On", 0);
 

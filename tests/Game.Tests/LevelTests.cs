@@ -7,14 +7,14 @@ using Xunit;
 using EV = EventTracker.GameEvent.EVENT_TYPE;
 
 public class LevelTests : GameTest {
-    static LevelScene.Level Load(bool p2 = false, List<Mission.Objective> objectives = null, int[] timers = null, System.Action<GameObject, int> stage = null) {
+    static LevelScene.Level Load(bool p2 = false, List<Mission.Objective> objectives = null, int[] timers = null, System.Action<GameObject, int> stage = null, int[] boxes = null) {
         GameSaveData.Init();
         GameSettingData.Init();
         GameSettings.Init();
         var slot = GameSaveData.ReturnCurrentSaveSlot();
         slot.p1SelectedSkinID = 3;
         slot.p2SelectedSkinID = 5;
-        return LevelScene.Load(new LevelScene.Options { P2Joined = p2, Objectives = objectives, Timers = timers, Stage = stage });
+        return LevelScene.Load(new LevelScene.Options { P2Joined = p2, Objectives = objectives, Timers = timers, Stage = stage, Boxes = boxes ?? new[] { 3, 3, 3 } });
     }
 
     // What a box delivered to the stage's truck does (ManufacturingPart): count it and refresh the progress bar.
@@ -49,6 +49,7 @@ public class LevelTests : GameTest {
         var dialog = Object.FindObjectOfType<Dialog>();
         Assert.Equal("Pick up the boxes from the conveyor.", dialog.m_dialogText.text);
         Assert.Equal(0f, l.Stages[0].timeSpent);
+        Assert.Equal(0f, l.Timer.GetCurrentTimer());
         foreach (var line in new[] { "Carry each box to the truck.", "Fill the truck before time runs out!", "" }) {
             InputTest.Tap(Keyboard.current, "space");
             Engine.Run(0.6f);
@@ -158,5 +159,68 @@ public class LevelTests : GameTest {
         Assert.True(Reloaded(l));
         Assert.Equal(3, l.Stages[0].boxesShipped);
         Assert.Equal(3, l.Stages[0].starsEarned);
+    }
+
+    [Fact]
+    public void TimerGoesGreenYellowRedAndRunningOutShowsTheResults() {
+        var l = Load(timers: new[] { 2, 2, 2 });
+        Color32 Clock() => l.Timer.ReturnTimerColor();
+        Engine.Run(1.2f);
+        Assert.Equal(l.Timer.Green, Clock());
+        Assert.Equal("00:02", ((TMPro.TextMeshProUGUI)Engine.Get(l.Timer, "m_targetTime")).text);
+        Assert.Equal(1f, FMODTest.GlobalParameters["1 Minute Left"]);
+        Engine.Run(2);
+        Assert.Equal(l.Timer.Yellow, Clock());
+        Assert.Equal("00:03", ((TMPro.TextMeshProUGUI)Engine.Get(l.Timer, "m_currentTime")).text);
+        Engine.Run(2);
+        Assert.Equal(l.Timer.Red, Clock());
+        Assert.Equal(2, l.Timer.GetTimerIndex());
+
+        Assert.True(Engine.RunUntil(() => l.Manager.levelState == GameManager.LEVEL_STATE.OUT_OF_TIME, 2));
+        var outOfTime = (TMPro.TextMeshProUGUI)Engine.Get(l.Canvas, "m_outOfTimeText");
+        Assert.True(outOfTime.gameObject.activeSelf);
+        Assert.Contains(outOfTime.text, new[] { "OUT OF TIME!", "TIME'S UP!" });
+        Assert.False(GameManager.enablePlayerInput);
+        Assert.True(Engine.RunUntil(() => l.Win.isWinActive, 5));
+        Assert.False(outOfTime.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => Time.timeScale == 1f, 3));
+    }
+
+    [Fact]
+    public void LastMinuteIsSignalledUnderTheNameTheLevelResets() {
+        FMODTest.GlobalParameters["1 Minute Left"] = 1;
+        var l = Load(timers: new[] { 30, 20, 20 });
+        Assert.Equal(0f, FMODTest.GlobalParameters["1 Minute Left"]);
+        Assert.False(FMODTest.GlobalParameters.ContainsKey("One Minute Left"));
+        Engine.Run(9.5f);
+        Assert.Equal(0f, FMODTest.GlobalParameters["1 Minute Left"]);
+        Engine.Run(1);
+        Assert.Equal(1f, FMODTest.GlobalParameters["1 Minute Left"]);
+    }
+
+    [Fact]
+    public void StarsAreEarnedAtTheBoxThresholds() {
+        var l = Load(boxes: new[] { 10, 3, 3 });
+        Engine.Run(1);
+        var texts = (TMPro.TextMeshProUGUI[])Engine.Get(l.Bar, "m_requirementText");
+        Assert.Equal(new[] { "4", "7", "10" }, texts.Select(t => t.text));
+        Ship(l, 3);
+        Assert.Equal(0, l.Stages[0].starsEarned);
+        Ship(l, 1);
+        Assert.Equal(1, l.Stages[0].starsEarned);
+        var star = Object.FindObjectOfType<Star>();
+        Assert.NotNull(star);
+        var slot = l.Bar.GetStagePropertyByStageIndex(0).m_starsImagesInStageProperty[0];
+        Assert.NotSame(Engine.Get(l.Bar, "m_starActive"), slot.sprite);
+        Engine.Run(3.5f);
+        Assert.Same(Engine.Get(l.Bar, "m_starActive"), slot.sprite);
+        Assert.True(star == null);
+        Ship(l, 3);
+        Assert.Equal(2, l.Stages[0].starsEarned);
+        Ship(l, 2);
+        Assert.True(l.Stages[0].GetIsStageStarted());
+        Ship(l, 1);
+        Assert.Equal(3, l.Stages[0].starsEarned);
+        Assert.False(l.Stages[0].GetIsStageStarted());
     }
 }
