@@ -1,31 +1,13 @@
-using System.Reflection;
-using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
-// The player prefab as the skins' playerPrefab holds it (Player, its input, sprint indicator, emote wheel, grab
-// placeholder, collider, animator, outlined body, death timer), and the prefabs that Player.Init and its updates load
-// from Resources: the key popups, the rotation UI, the standing indicator and the death particle.
-//   PlayerPrefab.Register() before the level scene loads; GameManager then instantiates it per player.
+// The player prefab as the skins' playerPrefab holds it: Player, its input, sprint indicator, emote wheel, grab
+// placeholder, collider, animator, outlined body and death timer. The Resources prefabs Player.Init loads (key popups,
+// rotation UI, death particle) come with LevelScene:
+//   LevelScene.Load(new LevelScene.Options { PlayerPrefab = id => prefab }) with prefab = PlayerPrefab.Create().
 public static class PlayerPrefab {
     public const string P1Outline = "P1Outline", P2Outline = "P2Outline";
-
-    // Registers the Resources prefabs and sets the player prefab on every skin; returns it.
-    public static GameObject Register() {
-        RegisterResources();
-        var prefab = Create();
-        foreach (var skin in Skin.GetAllSkins()) skin.playerPrefab = prefab;
-        return prefab;
-    }
-
-    public static void RegisterResources() {
-        Engine.RegisterPrefab("LoadableObjects/Fx/ButtonPopupKeyboard", Popup("ButtonPopupKeyboard", typeof(TextMeshProUGUI)));
-        Engine.RegisterPrefab("LoadableObjects/Fx/ButtonPopUpController", Popup("ButtonPopUpController", typeof(Image)));
-        Engine.RegisterPrefab("LoadableObjects/Fx/DieParticle", Asset("DieParticle", typeof(ParticleSystem)));
-        Engine.RegisterPrefab("LoadableObjects/RotationUI", RotationUIPrefab());
-        Engine.RegisterPrefab("LoadableObjects/StandIndicator", Asset("StandIndicator", typeof(RectTransform), typeof(StandingInidcator)));
-    }
 
     public static GameObject Create() {
         var root = Engine.Prefab("Player");
@@ -85,35 +67,6 @@ public static class PlayerPrefab {
         var manager = go.AddComponent<InputManager>();
         manager.inputScheme = input;
         return manager;
-    }
-
-    // A key popup: the animated root, the key (text for keyboards, button sprite for pads) inside the button container
-    // at child 0, and the action icon as the last child.
-    static GameObject Popup(string name, System.Type key) {
-        var root = Asset(name, typeof(RectTransform), typeof(Animator));
-        var button = Part<RectTransform>(root, "Button");
-        Part(button.gameObject, "Key", key);
-        Part<Image>(root, "Icon");
-        return root;
-    }
-
-    // The rotation hint with its controller and keyboard views; every part a view names is a child of its own.
-    static GameObject RotationUIPrefab() {
-        var root = Asset("RotationUI", typeof(RectTransform), typeof(RotationUI));
-        root.GetComponent<RotationUI>().Set("controllerRotationUI", View(new RotationUI.ControllerRotationUI(), root, "Controller"))
-            .Set("keyboardRotationUI", View(new RotationUI.KeyboardRotationUI(), root, "Keyboard"));
-        return root;
-    }
-
-    static T View<T>(T parts, GameObject root, string name) {
-        // The view shown is the one the player's input type picks: its own animated object.
-        var view = Part<Animator>(root, name).gameObject;
-        foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public)) {
-            if (f.Name == "rotationUIgameObject") f.SetValue(parts, view);
-            else if (f.FieldType == typeof(GameObject)) f.SetValue(parts, Part<RectTransform>(view, f.Name).gameObject);
-            else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(parts, Part(view, f.Name, f.FieldType));
-        }
-        return parts;
     }
 
     static GameObject Asset(string name, params System.Type[] components) {
