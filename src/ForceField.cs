@@ -151,9 +151,7 @@ public class ForceField : MonoBehaviour
                     // Above 4 m/s velocity is damped 2 percent per step to cap speed.
                     _array[i].velocity = new Vector3(_array[i].velocity.x * .98f, _array[i].velocity.y * .98f, _array[i].velocity.z * .98f);
                 }
-                // Returns after the first non-kinematic body, so constant-force mode pushes only
-                // one body per list each step.
-                return;
+                continue;
             }
             // Bodies on the +x side are pulled toward the field centre; others get the raw force
             // without the multiplier.

@@ -191,9 +191,8 @@ public class LaserWall : MonoBehaviour
         if (!isActive) return;
 
         deltaTimer += Time.deltaTime;
-        // Because of operator precedence this is deltaTimer plus a small fraction, so it reaches 1
-        // after about one second rather than over the whole duration.
-        increaseSpeedDelta = Mathf.Clamp01(deltaTimer + Time.deltaTime / LASER_FOLLOW_DURATION);
+        // Ramps from 0 to 1 over the whole follow duration.
+        increaseSpeedDelta = Mathf.Clamp01(deltaTimer / LASER_FOLLOW_DURATION);
 
 
         if (deltaTimer >= LASER_FOLLOW_DURATION)

@@ -24,6 +24,7 @@ public class NoGravityZone : MonoBehaviour
                 {
                     continue;
                 }
+                rigidbodies[i].useGravity = false;
                 // Integer Random.Range excludes the maximum, so each axis is -1 or 0.
                 rigidbodies[i].AddForce(new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)), ForceMode.Impulse);
             }
@@ -48,8 +49,7 @@ public class NoGravityZone : MonoBehaviour
             if (!rigidbodies.Contains(rb))
             {
                 rigidbodies.Add(rb);
-                // Bodies entering while inactive are tracked but keep gravity; activating later
-                // does not turn it off.
+                // Bodies entering while inactive are tracked and keep gravity until the zone turns on.
                 if (isActive)
                 {
                     rb.useGravity = false;

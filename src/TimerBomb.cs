@@ -51,6 +51,10 @@ public class TimerBomb : MonoBehaviour
     {
         isActive = true;
         isOnAppearDelta = true;
+        dynamiteFellDown = false;
+        detonationDelta = 0f;
+        radialImage.fillAmount = 0f;
+        fillImage.enabled = radialImage.enabled = true;
         dynamite.gameObject.SetActive(true);
         dynamite.angularVelocity = new Vector3(Random.Range(-10, 10), Random.Range(-10, 10), Random.Range(-10, 10));
         dynamite.velocity += -Vector3.up * 8f;
