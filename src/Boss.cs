@@ -80,6 +80,7 @@ public class Boss : MonoBehaviour
     public void NextBossStage()
     {
         currentBossStage++;
+        health = 2;
     }
 
     public void ConveyorAppear()

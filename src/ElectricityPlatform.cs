@@ -152,10 +152,8 @@ public class ElectricityPlatform : MonoBehaviour
                 _interactable = isConveyorPart.interactableObject;
                 return false;
             }
-            else
+            else if (isConveyorPartPushable != null)
             {
-                // Reached with a null pullable or one that is a conveyor part, so this
-                // dereferences the pushable.
                 _interactable = isConveyorPartPushable.ReturnInteractable();
             }
 

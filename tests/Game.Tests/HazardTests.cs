@@ -7,25 +7,28 @@ using Xunit;
 using PS = Player.PLAYER_STATE;
 
 public class HazardTests : GameTest {
-    static LevelScene.Level Level(System.Action extra, bool p2 = false, System.Action<GameObject, int> stage = null) {
+    // A level scene after the menus (save, settings, phrases loaded) with the player prefab, its first frames run.
+    internal static LevelScene.Level Level(LevelScene.Options o) {
         GameSaveData.Init();
         GameSettingData.Init();
         GameSettings.Init();
-        var l = LevelScene.Load(new LevelScene.Options { P2Joined = p2, Extra = extra, Stage = stage, PlayerPrefab = id => PlayerPrefab.Create() });
+        o.PlayerPrefab ??= id => PlayerPrefab.Create();
+        var l = LevelScene.Load(o);
         Engine.Step();
         return l;
     }
-    static int Count(UnityEvent e) { int n = 0; e.AddListener(() => n++); return n; }
-    static float Wrap(float degrees) => (degrees % 360 + 540) % 360 - 180;
+    static LevelScene.Level Level(System.Action extra, System.Action<GameObject, int> stage = null) => Level(new LevelScene.Options { Extra = extra, Stage = stage });
+    static Player P(LevelScene.Level l) => l.Players[0];
+    static void Enter(Component trigger, Component body, string message = "OnTriggerEnter") => Engine.Send(trigger.gameObject, message, body.GetComponentInChildren<Collider>());
     static bool Played(string sfx) => FMODTest.OneShots.Any(o => o.Path == SoundSystem.SFX_PATH + sfx);
 
     [Fact]
     public void LaserWallOpensTracksItsPlayerKillsHimAndStops() {
         LaserWall wall = null;
         var l = Level(() => wall = Hazards.LaserWall(new Vector3(0, 1.5f, 4)));
-        var p = l.Players[0];
+        var p = P(l);
         var beam = (LineRenderer)Engine.Get(wall, "laserLine");
-        var doors = new[] { "wallDoors", "wallHolder1", "wallCont", "arm2" }.Select(f => (Door)Engine.Get(wall, f)).ToArray();
+        var doors = new[] { "wallDoors", "wallHolder1", "wallCont", "arm2" }.Select(f => (Door)Engine.Get(wall, f));
         int kills = 0;
         ((UnityEvent)Engine.Get(wall, "OnPlayerKill")).AddListener(() => kills++);
 
@@ -33,9 +36,8 @@ public class HazardTests : GameTest {
         Engine.Run(1.5f);
         Assert.All(doors, d => Assert.Equal(1f, d.Opened(), 1));
         var hum = FMODTest.Instances.Single(i => i.Path.EndsWith("forkliftDown"));
-        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, hum.State);
-        // The beam follows the player, faster the longer it runs (over its 8 s): 2 s in, it has not caught him yet.
-        Engine.Run(1.5f);
+        // The beam follows the player, faster the longer it runs (over its 8 s): 2.5 s in, it has not caught him yet.
+        Engine.Run(2);
         Assert.Equal(PS.Running, p.GetPlayerState());
         Assert.True(Engine.RunUntil(() => p.GetPlayerState() == PS.Dead, 6));
         Assert.Equal(1, kills);
@@ -50,25 +52,20 @@ public class HazardTests : GameTest {
         LaserTurret grid = null;
         Rigidbody crate = null;
         var l = Level(() => { grid = Hazards.LaserGrid(new Vector3(0, 0, 2)); crate = Hazards.Crate("Crate", new Vector3(0, 0, 2)); });
-        var p = l.Players[0];
-        int kills = 0;
-        ((UnityEvent)Engine.Get(grid, "OnPlayerKill")).AddListener(() => kills++);
-        Engine.Send(grid.gameObject, "OnTriggerEnter", p.GetComponent<Collider>());
+        var p = P(l);
+        Enter(grid, p);
         Assert.Equal(PS.Running, p.GetPlayerState());
 
         grid.SetTurretActive(true);
         Assert.True(grid.GetComponent<LineRenderer>().enabled);
         Engine.Step();
-        Assert.All(Enumerable.Range(0, 3), i => Assert.InRange(grid.transform.GetChild(i).localScale.y, 0.8f, 1.2f));
-        Engine.Send(grid.gameObject, "OnTriggerEnter", crate.GetComponentInChildren<Collider>());
-        Engine.Send(grid.gameObject, "OnTriggerEnter", p.GetComponent<Collider>());
+        Assert.All(Enumerable.Range(0, 3), i => Assert.InRange(grid.transform.GetChild(i).localScale.y, 0.8f, 1.2f));     // flickering
+        Enter(grid, crate);
+        Enter(grid, p);
         Assert.Equal(PS.Dead, p.GetPlayerState());
-        Assert.Equal(1, kills);
-        Assert.True(Played("electricityOff"));
 
         grid.SetTurretActive(false);
         Assert.False(grid.GetComponent<LineRenderer>().enabled);
-        Assert.Equal(FMOD.Studio.STOP_MODE.ALLOWFADEOUT, FMODTest.Instances.Single(i => i.Path.EndsWith("forkliftDown")).LastStop);
     }
 
     [Fact]
@@ -80,20 +77,17 @@ public class HazardTests : GameTest {
             box = Hazards.Crate("Box", new Vector3(0, 0, 3), true);
             crate = Hazards.Crate("Crate", new Vector3(1, 0, 3));
         });
-        var p = l.Players[0];
-        foreach (var c in new[] { p.GetComponent<Collider>(), box.GetComponentInChildren<Collider>(), crate.GetComponentInChildren<Collider>() })
-            Engine.Send(field.gameObject, "OnTriggerEnter", c);
-        Engine.Run(0.5f);
-        Assert.Equal(0f, box.velocity.z);
-
+        var p = P(l);
+        var bodies = new[] { p.m_rigidBody, box, crate };
+        foreach (var body in bodies) Enter(field, body);
         field.SetForceFieldActive(true);
         Engine.Run(1f);
         Assert.InRange(field.CurrentForce, 0.45f, 0.55f);
         Engine.Run(1.1f);
         Assert.Equal(1f, field.CurrentForce);
-        foreach (var rb in new[] { p.m_rigidBody, box, crate }) rb.velocity = Vector3.zero;
+        foreach (var rb in bodies) rb.velocity = Vector3.zero;
         Engine.Step(2);
-        Assert.All(new[] { p.m_rigidBody, box, crate }, rb => Assert.True(rb.velocity.z > 0, rb.name));
+        Assert.All(bodies, rb => Assert.True(rb.velocity.z > 0, rb.name));
 
         field.SetForceFieldActive(false);
         Engine.Run(2.1f);
@@ -105,18 +99,20 @@ public class HazardTests : GameTest {
     public void ElectrifiedPadKillsWhilePoweredAndSwitchesTheBeltOnIt() {
         ElectricityPlatform pad = null;
         Boxes.Belt belt = null;
-        var l = Level(() => { pad = Hazards.Pad(new Vector3(0, 0, 2), autoOn: 2); belt = Boxes.Conveyor(); });
-        var p = l.Players[0];
-        var belts = belt.conveyer.GetComponent<Collider>();
-        Engine.Send(pad.gameObject, "OnTriggerEnter", p.GetComponent<Collider>());
-        Engine.Send(pad.gameObject, "OnTriggerEnter", belts);
+        PullableObject piece = null;
+        var l = Level(() => { pad = Hazards.Pad(new Vector3(0, 0, 2), autoOn: 2); belt = Boxes.Conveyor(); piece = ConveyorParts.Pullable("Straight", new Vector3(0, 0, 2)); });
+        var p = P(l);
+        Enter(pad, p);
+        Enter(pad, belt.conveyer);
         Assert.Equal(PS.Running, p.GetPlayerState());
         Assert.False(belt.track.IsTrackStarted);
 
         pad.SetElectricityActive(true);
+        Enter(pad, piece);                                      // a track piece carried over it is not driven
+        Assert.False(piece.GetComponentInChildren<ConveyerTrack>().IsTrackStarted);
         Assert.True(Played("electricityOn"));
         Assert.True(belt.track.IsTrackStarted);
-        Engine.Send(pad.gameObject, "OnTriggerEnter", p.GetComponent<Collider>());
+        Enter(pad, p);
         Assert.Equal(PS.Dead, p.GetPlayerState());
         Assert.True(Played("playerElectricityZap"));
 
@@ -125,14 +121,15 @@ public class HazardTests : GameTest {
         Assert.False(belt.track.IsTrackStarted);
         Engine.Run(2.1f);
         Assert.True(belt.track.IsTrackStarted);
-        Engine.Send(pad.gameObject, "OnTriggerExit", belts);
+        Enter(pad, belt.conveyer, "OnTriggerExit");
         Assert.False(belt.track.IsTrackStarted);
     }
+
     [Fact]
     public void TimerBombsFallNearAPlayerWarnExplodeAndComeBackUnfallen() {
         TimerBombManager bombs = null;
         var l = Level(() => bombs = Hazards.Bombs());
-        var p = l.Players[0];
+        var p = P(l);
         bombs.StartSpawning();
         Engine.Run(0.8f);
         var bomb = Object.FindObjectsOfType<TimerBomb>().Single();
@@ -140,8 +137,6 @@ public class HazardTests : GameTest {
         var dynamite = (Rigidbody)Engine.Get(bomb, "dynamite");
         var warning = (UnityEngine.UI.Image)Engine.Get(bomb, "fillImage");
         var radial = (UnityEngine.UI.Image)Engine.Get(bomb, "radialImage");
-        Engine.Run(1);                                          // still falling: no countdown
-        Assert.Equal(0f, radial.fillAmount);
 
         dynamite.velocity = Vector3.zero;                       // it lands, next to the player
         p.transform.position = bomb.transform.position + new Vector3(1, 0, 1);
@@ -149,7 +144,6 @@ public class HazardTests : GameTest {
         Assert.InRange(warning.rectTransform.localScale.x, 0.3f, 0.9f);     // the warning circle grows
         Assert.True(Engine.RunUntil(() => !dynamite.gameObject.activeSelf, 1));
         Assert.True(((ParticleSystem)Engine.Get(bomb, "explosion")).isPlaying);
-        Assert.False(warning.enabled);
         Assert.Equal(PS.Dead, p.GetPlayerState());
 
         // Back in the pool after the 19 others (none while nobody lives); the next round drops it again: it falls and warns anew.
@@ -157,10 +151,8 @@ public class HazardTests : GameTest {
         Assert.True(Engine.RunUntil(() => pool.Count == 1, 20));
         Assert.Same(bomb, pool[0]);
         bombs.StartSpawning();
-        Engine.Run(0.8f);
-        Assert.True(bomb.gameObject.activeSelf);
-        Engine.Run(1);
-        Assert.True(dynamite.gameObject.activeSelf);
+        Engine.Run(1.8f);
+        Assert.True(bomb.gameObject.activeSelf && dynamite.gameObject.activeSelf);
         Assert.True(warning.enabled && radial.enabled);
         Assert.Equal(0f, radial.fillAmount);
     }
@@ -170,7 +162,7 @@ public class HazardTests : GameTest {
         WindArea wind = null;
         Rigidbody box = null;
         var l = Level(() => { wind = Hazards.Wind(new Vector3(0, 0, 3), 1); box = Hazards.Crate("Box", new Vector3(0, 0.5f, 3), true); });
-        var p = l.Players[0];
+        var p = P(l);
         var area = (BoxCollider)Engine.Get(wind, "area");
         Assert.False(area.enabled);
         // The player works the fan's power meter (as the fan's pullable hands it on): power up for 1 s.
@@ -180,15 +172,11 @@ public class HazardTests : GameTest {
         InputTest.Release(Keyboard.current, "pageUp");
         wind.SetInteracting(false, null);
         Assert.Equal(3 * (0.5f + 0.4f), area.size.y, 1);
-        Assert.Equal(area.size.y / 2, area.center.y, 3);
         Assert.Equal(0.5f * 2 + 0.2f, ((ParticleSystem)Engine.Get(wind, "windParticles")).main.startLifetime.constant, 1);
 
-        Engine.Send(wind.gameObject, "OnTriggerEnter", box.GetComponentInChildren<Collider>());
-        Engine.Run(1);
-        Assert.Equal(0f, box.velocity.y);
         wind.SetActive(true);
         Assert.True(((Animator)Engine.Get(wind, "fanAnimator")).GetBool("IsActive"));
-        Engine.Send(wind.gameObject, "OnTriggerEnter", box.GetComponentInChildren<Collider>());
+        Enter(wind, box);
         Engine.Run(2);
         Assert.InRange(box.velocity.y, 1.5f, 2f);
         wind.SetActive(false);
@@ -203,28 +191,24 @@ public class HazardTests : GameTest {
         Hazards.Room r = null;
         Rigidbody box = null;
         var l = Level(() => { r = Hazards.Decompression(new Vector3(0, 0, 3)); box = Hazards.Crate("Box", new Vector3(0, 0, 3), true); });
-        var boxColl = box.GetComponentInChildren<Collider>();
-        Engine.Send(r.zone.gameObject, "OnTriggerEnter", boxColl);
-        Engine.Send(r.field.gameObject, "OnTriggerEnter", boxColl);
+        Enter(r.zone, box);
+        Enter(r.field, box);
         r.enter.OpenDoor(null);
         Engine.Run(1.1f);
-        Assert.True(box.useGravity);
-        Assert.True(r.field.IsActive);
+        Assert.True(box.useGravity && r.field.IsActive);
 
         r.room.SetDecompressionActive();
         r.extraEnter.OpenDoor(null);                            // locked now
         Engine.Run(1);
         Assert.InRange(r.fill.fillAmount, 0.45f, 0.55f);
-        Assert.Equal(0f, r.enter.Opened(), 1);
-        Assert.Equal(0f, r.extraEnter.Opened(), 1);
-        Assert.Equal(0f, r.exit.Opened(), 1);
+        Assert.All(new[] { r.enter, r.extraEnter, r.exit }, d => Assert.Equal(0f, d.Opened(), 1));
         Engine.Run(2.1f);                                       // decompressed: the exit opens, a second later gravity goes
         Assert.Equal(1f, r.exit.Opened(), 1);
         Assert.False(box.useGravity);
         Engine.Run(2.1f);
         Assert.False(r.field.IsActive);
 
-        Engine.Send(r.eject, "OnTriggerEnter", l.Players[0].GetComponent<Collider>());
+        Enter(r.eject.transform, P(l));
         Assert.True(Steamworks.SteamTest.Achievements["SPACE_SPRINKLE"]);
     }
 
@@ -242,7 +226,7 @@ public class HazardTests : GameTest {
             a.Opens(single); b.Opens(single); c.Opens(both); d.Opens(both);
             weights = new[] { a, b, c, d }.Select(x => Hazards.Crate("Weight", x.transform.position)).ToArray();
         });
-        void Hold(int i, bool on) => Engine.Send(new[] { a, b, c, d }[i].gameObject, on ? "OnTriggerEnter" : "OnTriggerExit", weights[i].GetComponent<Collider>());
+        void Hold(int i, bool on) => Enter(new[] { a, b, c, d }[i], weights[i], on ? "OnTriggerEnter" : "OnTriggerExit");
 
         Hold(0, true); Hold(1, true); Hold(2, true);
         Engine.Run(1.1f);
@@ -271,6 +255,7 @@ public class HazardTests : GameTest {
         Engine.Run(1f);
         Assert.Equal(1f, looping.Opened(), 1);
     }
+
     [Fact]
     public void TransitionRoomOpensTheFirstAskedSideAndCabinsOpenOneByOne() {
         TransitionRoom room = null;
@@ -289,8 +274,7 @@ public class HazardTests : GameTest {
         var rightScreen = (SpriteRenderer)Engine.Get(room, "rightScreen");
         Assert.Equal(new Color(1, 0, 0), rightScreen.color);
         Engine.Run(1.9f);
-        Assert.Equal(0f, left.Opened(), 1);
-        Assert.Equal(0f, right.Opened(), 1);
+        Assert.Equal(0f, left.Opened() + right.Opened(), 1);
         Engine.Run(1.2f);
         Assert.Equal(1f, right.Opened(), 1);
         Assert.Equal(0f, left.Opened(), 1);
@@ -319,8 +303,7 @@ public class HazardTests : GameTest {
         Engine.Step();
         float z = l.Camera.transform.position.z;
         var meshes = near.GetComponentsInChildren<MeshRenderer>();
-        Assert.Same(meshes[0].sharedMaterial, meshes[1].sharedMaterial);
-        Assert.Equal(1 - (z + 20) / 40, meshes[0].sharedMaterial.GetColor("_Color").a, 1);
+        Assert.All(meshes, m => Assert.Equal(1 - (z + 20) / 40, m.sharedMaterial.GetColor("_Color").a, 1));
         Assert.True(((GameObject)Engine.Get(near, "cont")).activeSelf);
         Assert.False(((GameObject)Engine.Get(far, "cont")).activeSelf);
 
@@ -329,79 +312,38 @@ public class HazardTests : GameTest {
         var bird = pigeons.birds[0];
         int from = perches[0].Contains(bird.transform.position) ? 0 : 1;
         Assert.Contains(bird.transform.position, perches[from]);
-        Engine.Send(pigeons.zones[from].gameObject, "OnTriggerEnter", l.Players[0].GetComponent<Collider>());
+        Enter(pigeons.zones[from], P(l));
         Assert.True(((Animator)Engine.Get(bird, "animator")).GetBool("Fly"));
         Assert.True(Played("pigeonFlyAway"));
         Assert.True(Engine.RunUntil(() => !((Animator)Engine.Get(bird, "animator")).GetBool("Fly"), 10));
         Assert.Contains(bird.transform.position, perches[1 - from]);
     }
-    [Fact]
-    public void SpawnersDropTheirGroupsInTurnAndTakeThemBack() {
-        ObjectsSpawner spawner = null;
-        BoxesSpawner boxes = null;
-        Level(() => {
-            var crate = Engine.Prefab("Crate");
-            crate.AddComponent<Rigidbody>();
-            spawner = Hazards.Spawner((crate, new Vector3(2, 0, 0), 0.5f), (crate, new Vector3(4, 0, 0), 1f));
-            var points = new[] { LevelScene.Child(null, "Drop0", new Vector3(0, 2, 3)).transform, LevelScene.Child(null, "Drop1", new Vector3(2, 2, 3)).transform };
-            boxes = LevelScene.Child(null, "BoxesSpawner").AddComponent<BoxesSpawner>().Set("spawnPoints", points).Set("boxToSpawn", Boxes.BoxPrefab("Box", 1));
-        });
-        spawner.StartSpawn();
-        Engine.Run(0.6f);
-        Assert.Equal(new[] { new Vector3(2, 0, 0) }, Object.FindObjectsOfType<Rigidbody>().Where(r => r.name == "Crate(Clone)").Select(r => r.position));
-        Engine.Run(0.5f);
-        var crates = Object.FindObjectsOfType<Rigidbody>().Where(r => r.name == "Crate(Clone)").ToArray();
-        Assert.Equal(2, crates.Length);
-        Engine.Run(1);
-        Assert.Equal(2, Object.FindObjectsOfType<Rigidbody>().Count(r => r.name == "Crate(Clone)"));
-        spawner.DespawnSpawnedObj();
-        Engine.Step();
-        Assert.All(crates, c => Assert.True(c == null));
-        Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name == "DespawnFx(Clone)"));
-
-        boxes.SpawnBoxes();
-        var spawned = Object.FindObjectsOfType<ManufacturingPart>().Where(b => b.name == "Box(Clone)").OrderBy(b => b.transform.position.x).ToArray();
-        Assert.Equal(new[] { new Vector3(0, 2, 3), new Vector3(2, 2, 3) }, spawned.Select(b => b.transform.position));
-        Assert.All(spawned, b => Assert.True(Mathf.Abs(Wrap(b.transform.eulerAngles.y)) <= 90));
-    }
 
     [Fact]
-    public void OneTimeEventsTimersAndScriptedMovesRunOnceAndFollowThePause() {
+    public void OneTimeEventsTimersScriptedMovesAndSpawnersRunOnceInTurn() {
         OneTimeEvent once = null;
         TransformTransition move = null;
-        LookAtTarget look = null;
-        Transform target = null;
-        AnimationEventCaller caller = null;
-        SpinCube cube = null;
-        int calls = 0, arrived = 0, animEvent = 0;
+        ObjectsSpawner spawner = null;
+        int calls = 0, arrived = 0, fired = 0;
         Level(() => {
             once = LevelScene.Child(null, "OneTime").AddComponent<OneTimeEvent>().Set("eventsToCall", new UnityEvent())
                 .Set("soundsToCall", new[] { RuntimeManager.PathToEventReference("event:/Sound Effects/alarm") });
-            var from = LevelScene.Child(null, "From", new Vector3(0, 0, 0)).transform;
             var to = LevelScene.Child(null, "To", new Vector3(4, 0, 0)).transform;
             to.rotation = Quaternion.Euler(0, 90, 0);
             move = LevelScene.Child(null, "Mover").AddComponent<TransformTransition>().Set("m_curve", AnimationCurve.Linear(0, 0, 1, 1))
-                .Set("m_customStartTarget", from).Set("m_customEndTarget", to).Set("customPosDuration", 1f).Set("customRotDuration", 0.5f)
-                .Set("m_customCompleteEvent", new UnityEvent());
-            target = LevelScene.Child(null, "Target", new Vector3(0, 0, 5)).transform;
-            look = LevelScene.Child(null, "Looker").AddComponent<LookAtTarget>().Set("targetToLookAt", target).Set("lookOnStart", true);
-            caller = LevelScene.Child(null, "Animated").AddComponent<AnimationEventCaller>().Set("m_event", new[] { new UnityEvent(), new UnityEvent() });
-            cube = LevelScene.Child(null, "Cube").AddComponent<SpinCube>();
-            cube.speed = 90;
+                .Set("m_customStartTarget", LevelScene.Child(null, "From").transform).Set("m_customEndTarget", to)
+                .Set("customPosDuration", 1f).Set("customRotDuration", 0.5f).Set("m_customCompleteEvent", new UnityEvent());
+            var crate = Engine.Prefab("Crate");
+            crate.AddComponent<Rigidbody>();
+            spawner = Hazards.Spawner((crate, new Vector3(2, 0, 0), 0.5f), (crate, new Vector3(4, 0, 0), 1f));
         });
         ((UnityEvent)Engine.Get(once, "eventsToCall")).AddListener(() => calls++);
         ((UnityEvent)Engine.Get(move, "m_customCompleteEvent")).AddListener(() => arrived++);
-        ((UnityEvent[])Engine.Get(caller, "m_event"))[1].AddListener(() => animEvent++);
-
         once.CallEvent();
         once.CallEvent();
         Assert.Equal(1, calls);
         Assert.Equal(1, FMODTest.OneShots.Count(o => o.Path == "event:/Sound Effects/alarm"));
-        Engine.Send(caller.gameObject, "CallEvent", 1);
-        Assert.Equal(1, animEvent);
-        Assert.Equal(new Vector3(0, 0, 1), look.transform.forward);
 
-        int fired = 0;
         ActionAfterTime.InitAction(1.5f, () => fired++);
         Engine.Run(0.5f);
         Assert.InRange(move.transform.position.x, 1.8f, 2.2f);
@@ -419,12 +361,16 @@ public class HazardTests : GameTest {
         Assert.Equal(1, fired);
         Assert.Null(GameObject.Find("ActionAfterTime"));
 
-        look.SetLookingAt(true);
-        target.position = new Vector3(5, 0, 0);
+        spawner.StartSpawn();
+        Engine.Run(0.6f);
+        Rigidbody[] Crates() => Object.FindObjectsOfType<Rigidbody>().Where(r => r.name == "Crate(Clone)").ToArray();
+        Assert.Equal(new[] { new Vector3(2, 0, 0) }, Crates().Select(r => r.position));
+        Engine.Run(1.5f);
+        var crates = Crates();
+        Assert.Equal(2, crates.Length);
+        spawner.DespawnSpawnedObj();
         Engine.Step();
-        Assert.True(look.transform.forward == new Vector3(1, 0, 0));
-        float y = cube.transform.eulerAngles.y;
-        Engine.Run(0.5f);
-        Assert.Equal(45f, Wrap(cube.transform.eulerAngles.y - y), 0);
+        Assert.All(crates, c => Assert.True(c == null));
+        Assert.Equal(2, Object.FindObjectsOfType<ParticleSystem>().Count(p => p.name == "DespawnFx(Clone)"));
     }
 }

@@ -4,9 +4,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using static LevelScene;
 
-// The hazards and gadgets as the level scenes hold them, built inside a level scene (LevelScene.Options.Extra):
-// laser wall, laser grid (turret), force field, electrified pad, timer bombs, wind area, decompression room, doors,
-// transition room. Each returns its script with its parts set.
+// The hazards and gadgets as the level scenes hold them, built inside a level scene (LevelScene.Options.Extra).
 public static class Hazards {
     // A sliding door: two leaves moving 0 -> 2 on x in 1 s; with allButtons it opens only when all of them are pressed.
     public static Door Door(string name, Vector3 pos = default, bool loop = false, params Transform[] allButtons) {
@@ -31,14 +29,17 @@ public static class Hazards {
             .Set("particlesLaserEnd", Child(w, "LaserEnd").AddComponent<ParticleSystem>()).Set("particlesTurret", Child(w, "TurretFx")).Set("OnPlayerKill", new UnityEvent());
     }
 
-    // A laser grid: its flickering beams, the turret's trigger over them and its line.
+    // A laser grid: its flickering beams, the turret's trigger over them, its line and particles (off).
     public static LaserTurret LaserGrid(Vector3 pos) {
         var g = Child(null, "LaserGrid", pos);
         for (int i = 0; i < 3; i++) Child(g, "Beam" + i, new Vector3(0, 0.5f * i, 0));
         g.AddComponent<LaserGrid>();
         g.AddComponent<BoxCollider>();
-        return g.AddComponent<LaserTurret>().Set("laserTurretParticles", Child(null, "GridFx")).Set("lineRenderer", g.AddComponent<LineRenderer>())
-            .Set("OnPlayerKill", new UnityEvent());
+        var fx = Child(g, "GridFx");
+        fx.SetActive(false);
+        var line = g.AddComponent<LineRenderer>();
+        line.enabled = false;
+        return g.AddComponent<LaserTurret>().Set("laserTurretParticles", fx).Set("lineRenderer", line).Set("OnPlayerKill", new UnityEvent());
     }
 
     public static ForceField ForceField(Vector3 pos, Vector3 force, bool constant) {
@@ -131,6 +132,7 @@ public static class Hazards {
             .Set("leftScreen", Child(go, "LeftScreen").AddComponent<SpriteRenderer>()).Set("rightScreen", Child(go, "RightScreen").AddComponent<SpriteRenderer>())
             .Set("redColor", (Color32)Color.red).Set("greenColor", (Color32)new Color(0, 1, 0)).Set("particles", go.AddComponent<ParticleSystem>()).Set("lamps", new ConveyorLamp[0]);
     }
+
     // A floor button (Boxes.Button, held down by the weights on it) and a door it opens while pressed, as the scenes wire them.
     public static ConveyerButton Button(Vector3 pos) {
         var b = Boxes.Button().Set("needsWeight", true);
@@ -168,6 +170,7 @@ public static class Hazards {
         }
         return (z, p);
     }
+
     // An objects spawner: each group (prefab, point, seconds after StartSpawn) and the effect left where a spawned object goes.
     public static ObjectsSpawner Spawner(params (GameObject prefab, Vector3 at, float delay)[] groups) {
         var go = Child(null, "ObjectsSpawner");
