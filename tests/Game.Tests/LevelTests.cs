@@ -8,7 +8,7 @@ using EV = EventTracker.GameEvent.EVENT_TYPE;
 
 public class LevelTests : GameTest {
     static LevelScene.Level Load(bool p2 = false, List<Mission.Objective> objectives = null, int[] timers = null, System.Action<GameObject, int> stage = null, int[] boxes = null) {
-        GameSaveData.Init();
+        if (GameSaveData.instance == null) GameSaveData.Init();
         GameSettingData.Init();
         GameSettings.Init();
         var slot = GameSaveData.ReturnCurrentSaveSlot();
@@ -23,6 +23,16 @@ public class LevelTests : GameTest {
             GameManager.ReturnCurrentLevelStage().boxesShipped++;
             LevelProgressBar.instance.Refresh(l.Conveyors[GameManager.ReturnCurrentStageIndex()].transform);
         }
+    }
+
+    // The players walk to the stage's leaving points once it is finished; returns when the next stage has started.
+    static void NextStage(LevelScene.Level l) {
+        var stage = GameManager.ReturnCurrentLevelStage();
+        var next = GameManager.ReturnAllStages()[GameManager.ReturnCurrentStageIndex() + 1];
+        Engine.Run(2);
+        var leave = (List<LevelStage.LeavingTarget>)Engine.Get(stage, "leavingTargets");
+        for (int i = 0; i < leave.Count; i++) l.Players[i].transform.position = leave[i].m_stageLeavePoint.position;
+        Assert.True(Engine.RunUntil(next.GetIsStageStarted, 6));
     }
 
     [Theory]
@@ -222,5 +232,71 @@ public class LevelTests : GameTest {
         Ship(l, 1);
         Assert.Equal(3, l.Stages[0].starsEarned);
         Assert.False(l.Stages[0].GetIsStageStarted());
+    }
+
+    [Fact]
+    public void LastStageCompleteShowsTheResultsSavesThemAndClickReturnsToLevelSelection() {
+        var l = Load(timers: new[] { 20, 10, 10 });
+        Engine.Run(1);
+        Ship(l, 3);
+        NextStage(l);
+        Ship(l, 3);
+        NextStage(l);
+        Ship(l, 3);
+        Assert.True(Engine.RunUntil(() => l.Win.isWinActive, 2));
+        Assert.Equal(GameManager.LEVEL_STATE.COMPLETED, l.Manager.levelState);
+        Assert.False(GameManager.enablePlayerInput);
+
+        var rows = (WinScreenUI.StageStats[])Engine.Get(l.Win, "m_stagesStats");
+        for (int i = 0; i < 3; i++) {
+            Assert.Equal("STAGE " + (i + 1), rows[i].m_stageText.text);
+            Assert.Equal(TimerUI.FormatTimeToString(l.Stages[i].timeSpent), rows[i].m_stageTime.text);
+            Assert.Equal("3/3", rows[i].m_boxesCount.text);
+            Assert.All(rows[i].m_stars, s => Assert.Same(Engine.Get(l.Win, "m_starActiveSprite"), s.sprite));
+        }
+        int total = l.Stages.Sum(s => Mathf.RoundToInt(s.timeSpent));
+        Assert.Equal("LEVEL 1", ((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_levelIndicatorText")).text);
+        Assert.Contains(((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_stampText")).text, new[] { "SUPERB!", "LIGHTNING FAST!" });
+        Assert.Equal((Color)l.Timer.Green, ((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_stampText")).color);
+
+        var saved = Newtonsoft.Json.Linq.JObject.Parse(ReadData("SaveData.json"))["savedSlots"][GameSaveData.instance.currentSaveSlotSelected]["levelsData"]["m_allLevels"][0];
+        Assert.Equal(4, (int)saved["buildIndex"]);
+        Assert.Equal(new[] { 3, 3, 3 }, new[] { (int)saved["stage1Stars"], (int)saved["stage2Stars"], (int)saved["stage3Stars"] });
+        Assert.Equal(total, (int)saved["stage1Timer"] + (int)saved["stage2Timer"] + (int)saved["stage3Timer"]);
+        var e = Unity.Services.Core.ServicesTest.Events.Single(x => x.Name == "LEVEL_COMPLETED");
+        Assert.Equal(9, e.Parameters["STARS_COUNT"]);
+        Assert.Equal("GREEN", e.Parameters["TIMER_GOAL"]);
+
+        // The continue prompt comes with the stamp; CLICK then goes back to level selection.
+        InputTest.Tap(Keyboard.current, "space");
+        Engine.Run(1);
+        Assert.Equal(4, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        Assert.True(Engine.RunUntil(() => ((GameObject)Engine.Get(l.Win, "m_continuePress")).activeSelf, 8));
+        InputTest.Tap(Keyboard.current, "space");
+        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 2, 5));
+    }
+
+    [Fact]
+    public void ASlowerRunKeepsTheBestTimeAndGetsTheRedStamp() {
+        GameSaveData.Init();
+        GameSaveData.ReturnCurrentSlotLevelData().m_allLevels.Add(new LevelsDataManager.LevelData {
+            buildIndex = 4, index = 1, stage1Timer = 2, stage2Timer = 2, stage3Timer = 2, stage1Stars = 1, stage2Stars = 1, stage3Stars = 1, stageBoxesShipped = new[] { 1, 1, 1 } });
+        // Resumed at the last stage from a checkpoint: the first two stages took 20 s each.
+        LevelStageSaveData.SetNewStageSaveData(3);
+        LevelStageSaveData.SetStageValuesToSavedData(0, 3, 3, 3, 20);
+        LevelStageSaveData.SetStageValuesToSavedData(1, 3, 3, 3, 20);
+        LevelStageSaveData.lastTimer = 40;
+        GameManager.restartFromCheckpoint = true;
+        var l = Load(timers: new[] { 10, 10, 30 });
+        Engine.Run(1);
+        Ship(l, 3);
+        Assert.True(Engine.RunUntil(() => l.Win.isWinActive, 2));
+
+        var data = GameSaveData.ReturnCurrentSlotLevelData().ReturnByBuildIndex(4);
+        Assert.Equal(6, data.BestTime);
+        Assert.Equal(3, data.stage3Stars);
+        Assert.Equal("00:06", ((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_bestTimeText")).text);
+        Assert.Contains(((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_stampText")).text, new[] { "DELIVERED!", "BETTER LATE THAN NEVER!" });
+        Assert.Equal((Color)l.Timer.Red, ((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_stampText")).color);
     }
 }
