@@ -7,14 +7,15 @@ using Xunit;
 using EV = EventTracker.GameEvent.EVENT_TYPE;
 
 public class LevelTests : GameTest {
-    static LevelScene.Level Load(bool p2 = false, List<Mission.Objective> objectives = null, int[] timers = null, System.Action<GameObject, int> stage = null, int[] boxes = null) {
+    static LevelScene.Level Load(bool p2 = false, bool skins = false, List<Mission.Objective> objectives = null, int[] timers = null, System.Action<GameObject, int> stage = null, int[] boxes = null) {
         if (GameSaveData.instance == null) GameSaveData.Init();
         GameSettingData.Init();
         GameSettings.Init();
         var slot = GameSaveData.ReturnCurrentSaveSlot();
         slot.p1SelectedSkinID = 3;
         slot.p2SelectedSkinID = 5;
-        return LevelScene.Load(new LevelScene.Options { P2Joined = p2, Objectives = objectives, Timers = timers, Stage = stage, Boxes = boxes ?? new[] { 3, 3, 3 } });
+        return LevelScene.Load(new LevelScene.Options { P2Joined = p2, Objectives = objectives, Timers = timers, Stage = stage, Boxes = boxes ?? new[] { 3, 3, 3 },
+            PlayerPrefab = skins ? id => { var p = PlayerPrefab.Create(); p.name = "Player_Skin" + id; return p; } : null });
     }
 
     // What a box delivered to the stage's truck does (ManufacturingPart): count it and refresh the progress bar.
@@ -39,7 +40,7 @@ public class LevelTests : GameTest {
     [InlineData(false)]
     [InlineData(true)]
     public void LevelStartsWithSavedSkinsAndStagesFollowObjectivesDialogAndDoor(bool p2) {
-        var l = Load(p2, new List<Mission.Objective> {
+        var l = Load(p2, true, new List<Mission.Objective> {
             LevelScene.Objective(true, EV.FINISH_SPEAKING),
             LevelScene.Objective(false, EV.STAGE_CLEARED),
             LevelScene.Objective(false, EV.GO_TO_NEXT_STAGE),

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 // LevelObject, the camera, the UI canvas (timer, progress bar, pause screen), the results screen, the world-space
 // canvas, the Mission and the stages (bounds, spawn points, door, leaving points, a conveyor holding the stage's
 // boxes); plus the Resources prefabs the level loads (dialog, transition, stand indicator, rotation UI, popups, FX)
-// and the player prefab set on every skin. Load() builds it as scene BuildIndex and runs its first frame.
+// and the player prefab (PlayerPrefab) set on every skin. Load() builds it as scene BuildIndex and runs its first frame.
 public static class LevelScene {
     public class Options {
         public bool P2Joined;
@@ -24,7 +24,7 @@ public static class LevelScene {
         public List<Mission.Objective> Objectives;                    // default: one STAGE_CLEARED objective, no text
         public Action<GameObject, int> Stage;                         // extra objects per stage (stage object, index)
         public Action Extra;                                          // extra scene objects
-        public Func<int, GameObject> PlayerPrefab;                    // player prefab per skin ID (default: Minimal player)
+        public Func<int, GameObject> PlayerPrefab;                    // player prefab per skin ID (default: one PlayerPrefab.Create() for all)
     }
 
     public class Level {
@@ -49,7 +49,8 @@ public static class LevelScene {
         o ??= new Options();
         GameSettings.isP2Joined = o.P2Joined;
         RegisterPrefabs();
-        foreach (var skin in Skin.GetAllSkins()) skin.playerPrefab = (o.PlayerPrefab ?? (id => MinimalPlayer("Player_Skin" + id)))(skin.ID);
+        var shared = o.PlayerPrefab == null ? PlayerPrefab.Create() : null;
+        foreach (var skin in Skin.GetAllSkins()) skin.playerPrefab = shared ?? o.PlayerPrefab(skin.ID);
         var level = new Level();
         SceneManager.Register(o.BuildIndex, "Level", () => Compose(o, level));
         SceneManager.Register(2, "LevelSelection", null);
@@ -322,36 +323,6 @@ public static class LevelScene {
             p.AddComponent<ParticleSystem>();
             Engine.RegisterPrefab("LoadableObjects/Fx/" + fx, p);
         }
-    }
-
-    // A minimal player prefab (the parts Player.Init and its behaviours read).
-    public static GameObject MinimalPlayer(string name) {
-        var p = Engine.Prefab(name);
-        p.layer = LayerMask.NameToLayer("Player");
-        p.AddComponent<Animator>();
-        p.AddComponent<CapsuleCollider>();
-        p.AddComponent<PlayerInput>().actions = PlayerActions.Create();
-        var sprint = Child(p, "Sprint");
-        var sprintUi = Ui(sprint, "UI");
-        var run = Child(sprint, "Run").AddComponent<ParticleSystem>();
-        var sb = sprint.AddComponent<SprintBehaviour>().Set("sprintIndicator", sprintUi.AddComponent<Animator>()).Set("sprintBubbleFill", Img(sprintUi, "Fill"))
-            .Set("runParticle", run).Set("colorGradient", new Gradient()).Set("sweatParticles", new ParticleSystem[0])
-            .Set("sweatEmissionCurve", AnimationCurve.Linear(0, 0, 1, 1)).Set("boostCDFill", Img(sprintUi, "Boost"));
-        var death = Engine.Prefab("DeathTimer");
-        death.AddComponent<DeathTimer>().Set("m_fillImage", death.AddComponent<Image>()).Set("m_animator", death.AddComponent<Animator>());
-        p.AddComponent<Player>().Set("p1Outline", new Material(Shader.Find("Outline"))).Set("p2Outline", new Material(Shader.Find("Outline")))
-            .Set("rendererToAddOutline", new Renderer[0]).Set("m_deathTimer", death.GetComponent<DeathTimer>()).Set("sprintBehaviour", sb);
-        p.AddComponent<InputManager>().inputScheme = p.GetComponent<PlayerInput>();
-        var emoteCanvas = Child(p, "EmoteCanvas");
-        var wheel = Child(emoteCanvas, "Wheel");
-        p.AddComponent<Emotes>().Set("m_emojiWheelAnimator", emoteCanvas.AddComponent<Animator>()).Set("m_selectionWheel", wheel.transform)
-            .Set("m_selectionWheelAnimator", wheel.AddComponent<Animator>()).Set("m_canvas", emoteCanvas.transform);
-        var throwFx = Engine.Prefab("ThrowParticle");
-        throwFx.AddComponent<ParticleSystem>();
-        p.AddComponent<GrabBoxesBehaviour>().Set("boxPlaceholder", Child(p, "BoxPlaceholder", new Vector3(0, 1.5f, 0)).transform)
-            .Set("grabColl", p.GetComponent<CapsuleCollider>()).Set("throwParticle", throwFx);
-        p.AddComponent<ColliderCheck>();
-        return p;
     }
 
     // ---- building blocks ----
