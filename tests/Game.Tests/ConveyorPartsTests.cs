@@ -50,10 +50,51 @@ public class ConveyorPartsTests : GameTest {
         Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
     }
 
+    [Fact]
+    public void CancelledPartGoesBackToIdleFreeingItsPlacementAndARespawnPutsItBack() {
+        PullableObject part = null; Placement place = null;
+        var l = Level(c => { place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)); part = ConveyorParts.Pullable("Belt", new Vector3(-1, 0, -1)); });
+        var p = l.Players[0];
+        var grab = part.m_grabPlaceholder;
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
+        Assert.Null(part.transform.parent.parent);                  // hangs from its grab point
+        Tap("enter");                                                // no placement near: cancel
+        Assert.Equal(State.IDLE, part.interactableObject.objState);
+        Assert.Null(part.transform.parent);
+        Assert.Equal(2, grab.childCount);
+        Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
+
+        Engine.Step(3);
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
+        p.transform.position = new Vector3(0, 0, 1);
+        Engine.Run(1.1f);
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => part.interactableObject.objState == State.AWAITING_PLACEMENT, 3));
+        Assert.Empty(Placement.ReturnAvailablePlacements());
+        part.SetReadyForConstruction();
+        Tap("backspace");
+        Assert.Equal(State.IDLE, part.interactableObject.objState);
+        Assert.Same(place, Assert.Single(Placement.ReturnAvailablePlacements()));
+        Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
+
+        var start = new Vector3(-1, 0, -1);
+        part.transform.position = new Vector3(3, -4, 2);              // fell into the water
+        var zone = new GameObject("Water").AddComponent<RespawnZone>();
+        Engine.Send(zone.gameObject, "OnTriggerEnter", part.GetComponentInChildren<MeshCollider>());
+        Assert.Equal(start, part.transform.position);
+        Assert.Equal(State.IDLE, part.interactableObject.objState);
+    }
+
     // A station of type T pushed from beside the player onto the conveyor's placement and settled there.
-    static (LevelScene.Level, PushableObject, Placement) PushedOntoPlacement<T>(PushableObject.PUSHABLE_TYPE type, params EventTracker.GameEvent.EVENT_TYPE[] events) where T : DriveableConveyor {
+    static (LevelScene.Level, PushableObject, Placement) PushedOntoPlacement<T>(PushableObject.PUSHABLE_TYPE type, bool elsewhereIsCorrect = false, params EventTracker.GameEvent.EVENT_TYPE[] events) where T : DriveableConveyor {
         PushableObject push = null; Placement place = null;
-        var l = Level(c => { place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)); push = ConveyorParts.Station<T>(new Vector3(-1, 0, -0.8f), type); }, events);
+        var l = Level(c => {
+            place = ConveyorParts.Placement(c, new Vector3(0, 0, -2));
+            push = ConveyorParts.Station<T>(new Vector3(-1, 0, -0.8f), type);
+            if (elsewhereIsCorrect) push.GetComponent<T>().Set("m_correctPlace", LevelScene.Child(c.gameObject, "TheRightSpot").transform);   // tutorial only
+        }, events);
         var p = l.Players[0];
         Tap("enter");
         Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pushing, 3));
@@ -69,6 +110,7 @@ public class ConveyorPartsTests : GameTest {
         Engine.Step();
         Assert.Equal(State.PLACED, push.ReturnInteractable().objState);
         Assert.Equal(place.transform.position, push.transform.position);
+        Assert.Equal(!elsewhereIsCorrect, place.CheckIfPlacedCorrectly());
         Engine.Run(0.5f);
         return (l, push, place);
     }
@@ -82,7 +124,7 @@ public class ConveyorPartsTests : GameTest {
 
     [Fact]
     public void PushedStationIsPlacedThenSatAtFoldsABoxAndIsLeft() {
-        var (l, push, place) = PushedOntoPlacement<PackingConveyor>(PushableObject.PUSHABLE_TYPE.PACKING, GRAB, PLACE);
+        var (l, push, place) = PushedOntoPlacement<PackingConveyor>(PushableObject.PUSHABLE_TYPE.PACKING, false, GRAB, PLACE);
         var p = l.Players[0];
         var station = push.GetComponent<PackingConveyor>();
         Animator entry = (Animator)Engine.Get(station, "m_barrierEntryAnimator"), exit = (Animator)Engine.Get(station, "m_barrierExitAnimator");
@@ -145,5 +187,12 @@ public class ConveyorPartsTests : GameTest {
         Tap("backspace");
         Engine.Run(0.6f);
         Assert.True(((Animator)Engine.Get(station, "m_screensAnimator")).GetBool("Inactive"));
+    }
+
+    [Fact]
+    public void TutorialStationOnAnotherSpotThanItsOwnShowsTheNotCorrectDialog() {
+        var (_, push, place) = PushedOntoPlacement<DriveableConveyor>(PushableObject.PUSHABLE_TYPE.SIMPLE, true);
+        Assert.True(Dialog.isDialogEnabled);
+        Assert.Equal(GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.NOT_CORRECT), Engine.Get(Object.FindObjectOfType<Dialog>(), "customDialog"));
     }
 }

@@ -80,7 +80,6 @@ public static class ConveyorParts {
         Track(root);
         var push = root.AddComponent<PushableObject>().Set("type", type).Set("m_arrowIndicatorPlaceholder", arrows.transform);
         push.m_grabPlaceholder = grab.transform;
-        if (typeof(T) == typeof(DriveableConveyor) && type == PushableObject.PUSHABLE_TYPE.SIMPLE) return push;
 
         // Where a box on the belt is drawn in to be worked on (its collider is what the box's trigger meets).
         var target = LevelScene.Child(root, "BoxTarget", new Vector3(0, 0.5f, 0));
