@@ -188,6 +188,7 @@ public class Rotator : MonoBehaviour
                 m_playerRotating[i].ChangeState(Player.PLAYER_STATE.Running);
                 m_playerRotating[i].enablePlayerMovement = true;
                 m_playerRotating[i].transform.SetParent(null);
+                continue;
             }
 
             // A dead player ends the loop with return, not continue, so any players later in the

@@ -195,4 +195,63 @@ public class ConveyorPartsTests : GameTest {
         Assert.True(Dialog.isDialogEnabled);
         Assert.Equal(GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.NOT_CORRECT), Engine.Get(Object.FindObjectOfType<Dialog>(), "customDialog"));
     }
+
+    [Fact]
+    public void RotatorSpinsPlayersAndPartsOnItAndLetsThemGoWhenItSettles() {
+        Rotator rot = null; PushableObject push = null; RotatorDetection detection = null;
+        var l = Level(c => {
+            rot = ConveyorParts.Rotator(new Vector3(-1, 0, -2));
+            push = ConveyorParts.Station<DriveableConveyor>(new Vector3(-1, 0, -1.2f), PushableObject.PUSHABLE_TYPE.SIMPLE);
+            detection = ConveyorParts.Detection(push);
+        });
+        var p = l.Players[0];
+        Engine.Send(rot.gameObject, "OnTriggerEnter", p.GetComponent<Collider>());
+        Engine.Send(detection.gameObject, "OnTriggerEnter", rot.GetComponent<Collider>());
+        rot.RotateRight(true);
+        Assert.Equal(Player.PLAYER_STATE.Spinning, p.GetPlayerState());
+        Assert.Same(rot.transform, p.transform.parent);
+        Assert.False(p.enablePlayerMovement);
+        Assert.True(push.ReturnInteractable().isSpinning);
+        Assert.Same(rot.transform, push.transform.parent);
+        Assert.False(detection.gameObject.activeSelf);
+
+        rot.RotateLeft(false);                                   // the other side's release changes nothing
+        Engine.Run(0.5f);
+        Assert.Equal(Player.PLAYER_STATE.Spinning, p.GetPlayerState());
+        Assert.InRange(rot.transform.eulerAngles.y, 60f, 170f);
+        Assert.True(push.transform.localPosition.z < 0.8f);          // drawn to the middle
+
+        rot.RotateRight(false);
+        Engine.Run(1.2f);
+        Assert.Equal(90f, rot.transform.eulerAngles.y, 2);                  // the next quarter turn
+        Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
+        Assert.Null(p.transform.parent);
+        Assert.True(p.enablePlayerMovement);
+        Assert.False(push.ReturnInteractable().isSpinning);
+        Assert.True(detection.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void RotatorLetsGoASpinningPlayerOutsideItOnTheNextTurnAndKillsOneSpunTooLong() {
+        Rotator rot = null;
+        var l = Level(c => rot = ConveyorParts.Rotator(new Vector3(-1, 0, -2)));
+        var p = l.Players[0];
+        Engine.Send(rot.gameObject, "OnTriggerEnter", p.GetComponent<Collider>());
+        rot.RotateRight(true);
+        rot.RotateRight(false);
+        p.transform.position = new Vector3(4, 0, -2);               // thrown off the table
+        rot.RotateLeft(true);
+        Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
+        Assert.Null(p.transform.parent);
+        rot.RotateLeft(false);
+        Engine.Run(1.2f);
+
+        p.transform.position = new Vector3(-1, 0, -2);
+        rot.RotateLeft(true);
+        Engine.Run(3.9f);
+        Assert.Equal(Player.PLAYER_STATE.Spinning, p.GetPlayerState());
+        Engine.Run(0.2f);
+        Assert.Equal(Player.PLAYER_STATE.Dead, p.GetPlayerState());
+        Assert.Null(p.transform.parent);
+    }
 }

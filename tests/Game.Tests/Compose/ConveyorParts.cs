@@ -112,14 +112,17 @@ public static class ConveyorParts {
             .Set("m_exclamationSprite", new Sprite { name = "exclamation" });
     }
 
-    // A turntable: the trigger volume (tag Rotator), the turning table and its two arrows.
+    // A turntable turning itself: the trigger volume (tag Rotator) and its two arrows.
     public static Rotator Rotator(Vector3 position) {
         var root = new GameObject("Rotator") { tag = "Rotator" };
         root.transform.position = position;
         root.AddComponent<BoxCollider>().size = new Vector3(3, 2, 3);
-        var table = LevelScene.Child(root, "Table");
-        return root.AddComponent<Rotator>().Set("m_rotator", table.transform)
+        return root.AddComponent<Rotator>().Set("m_rotator", root.transform)
             .Set("inactiveColor", new Color32(100, 100, 100, 255)).Set("activeColor", new Color32(255, 210, 9, 255))
             .Set("m_leftArrow", LevelScene.Child(root, "Left").AddComponent<SpriteRenderer>()).Set("m_rightArrow", LevelScene.Child(root, "Right").AddComponent<SpriteRenderer>());
     }
+
+    // The part of a pushable that tells a rotator it stands on it.
+    public static RotatorDetection Detection(PushableObject push) =>
+        LevelScene.Child(push.gameObject, "RotatorDetection").AddComponent<RotatorDetection>().Set("pushableObject", push);
 }
