@@ -68,6 +68,13 @@ public class ConveyorPartsTests : GameTest {
         Engine.Step(3);
         Tap("enter");
         Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
+        Engine.Send(part.transform.parent.gameObject, "OnJointBreak");   // pulled too hard, the grab point's joint breaks
+        Assert.Equal(State.IDLE, part.interactableObject.objState);
+        Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
+
+        Engine.Step(3);
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
         p.transform.position = new Vector3(0, 0, 1);
         Engine.Run(1.1f);
         Tap("enter");
@@ -85,6 +92,57 @@ public class ConveyorPartsTests : GameTest {
         Engine.Send(zone.gameObject, "OnTriggerEnter", part.GetComponentInChildren<MeshCollider>());
         Assert.Equal(start, part.transform.position);
         Assert.Equal(State.IDLE, part.interactableObject.objState);
+    }
+
+    [Fact]
+    public void SpringIsTunedWithUpAndDownInstalledAndShootsAFreeBox() {
+        PullableObject part = null; ConveyorSpring spring = null;
+        var l = Level(c => {
+            ConveyorParts.Placement(c, new Vector3(0, 0, -2));
+            part = ConveyorParts.Pullable("Spring", new Vector3(-1, 0, -1));
+            spring = ConveyorParts.Spring(part);
+        });
+        var p = l.Players[0];
+        int shots = 0;
+        ((UnityEngine.Events.UnityEvent)Engine.Get(spring, "OnShoot")).AddListener(() => shots++);
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
+        p.transform.position = new Vector3(0, 0, 1);
+        Engine.Run(1.1f);
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => part.interactableObject.objState == State.AWAITING_PLACEMENT, 3));
+        var line = (LineRenderer)Engine.Get(spring, "m_lineTrajectory");
+        Assert.True(line.enabled);
+
+        InputTest.Press(Keyboard.current, "pageUp");
+        Engine.Run(1f);
+        InputTest.Release(Keyboard.current, "pageUp");
+        InputTest.Press(Keyboard.current, "pageDown");
+        Engine.Run(0.5f);
+        InputTest.Release(Keyboard.current, "pageDown");
+        Engine.Step();
+        float power = (float)Engine.Get(spring, "shootingPower");
+        Assert.Equal(1125f, power, 0);                                // from 1000 up by a quarter of 500
+        Assert.Equal(0.25f, ((RotationUI.KeyboardRotationUI)Engine.Get(RotationUI.ReturnRotationUIByPlayer(p), "keyboardRotationUI")).m_PowerfillImage.fillAmount, 3);
+        Assert.Equal(20, line.positionCount);
+
+        part.SetReadyForConstruction();
+        Tap("enter");
+        Assert.Equal(State.PLACED, part.interactableObject.objState);
+        Assert.False(line.enabled);
+        Assert.True(((Animator)Engine.Get(spring, "m_animator")).GetBool("Installed"));
+
+        var held = Object.Instantiate(Boxes.BoxPrefab("Box", 1), new Vector3(0, 1, 2), Quaternion.identity);
+        var box = Object.Instantiate(Boxes.BoxPrefab("Box", 1), new Vector3(0, 1, 2), Quaternion.identity);
+        Engine.Step();
+        held.m_rigidbody.isKinematic = true;                          // in a player's hands
+        Engine.Send(spring.gameObject, "OnTriggerEnter", held.transform.Find("Collider").GetComponent<Collider>());
+        Assert.Equal(0, shots);
+        Engine.Send(spring.gameObject, "OnTriggerEnter", box.transform.Find("Collider").GetComponent<Collider>());
+        Assert.Equal(1, shots);
+        var force = (Vector3.up * 0.3f + Vector3.up + part.transform.forward / 2) * power * 0.86f;
+        Assert.Equal(force * Time.fixedDeltaTime / box.m_rigidbody.mass, box.m_rigidbody.velocity);
+        Assert.True(((Animator)Engine.Get(spring, "m_animator")).GetBool("Shoot"));
     }
 
     // A station of type T pushed from beside the player onto the conveyor's placement and settled there.
@@ -137,12 +195,14 @@ public class ConveyorPartsTests : GameTest {
         Assert.Equal(Player.PLAYER_STATE.Driving, p.GetPlayerState());
         Assert.Equal(State.DRIVEN, push.ReturnInteractable().objState);
         Assert.True(entry.GetBool("IsOpened"));
+        Assert.Equal("ENT", ((TMPro.TextMeshProUGUI)Engine.Get(station.m_indication, "m_keybindText")).text);
 
         var box = BoxArrives(push, false);
         Assert.Same(box, station.m_boxTarget);
         Assert.False(entry.GetBool("IsOpened"));
         Engine.Run(0.5f);
         Assert.True(box.boxIsReadyForAction);
+        Assert.InRange(((UnityEngine.UI.Image)Engine.Get(station.m_indication, "m_fill")).fillAmount, 0.1f, 0.3f);
         Tap("enter");
         Assert.True(box.boxFolded);
         Assert.Null(station.m_boxTarget);
@@ -191,7 +251,7 @@ public class ConveyorPartsTests : GameTest {
 
     [Fact]
     public void TutorialStationOnAnotherSpotThanItsOwnShowsTheNotCorrectDialog() {
-        var (_, push, place) = PushedOntoPlacement<DriveableConveyor>(PushableObject.PUSHABLE_TYPE.SIMPLE, true);
+        PushedOntoPlacement<DriveableConveyor>(PushableObject.PUSHABLE_TYPE.SIMPLE, true);
         Assert.True(Dialog.isDialogEnabled);
         Assert.Equal(GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.NOT_CORRECT), Engine.Get(Object.FindObjectOfType<Dialog>(), "customDialog"));
     }
