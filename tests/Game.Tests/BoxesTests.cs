@@ -1,13 +1,16 @@
+using System.Collections.Generic;
 using System.Linq;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
 public class BoxesTests : GameTest {
-    // A one-stage level whose stage holds the conveyors `compose` builds (and the players of PlayerPrefab).
+    // A one-stage level whose stage holds the conveyors `compose` builds, with the achievements running.
     static LevelScene.Level Level(System.Func<Conveyer[]> compose) {
+        AchievementScene.Compose();
         var l = LevelScene.Load(new LevelScene.Options {
-            Boxes = new[] { 0 }, PlayerPrefab = id => PlayerPrefab.Create(),
+            Boxes = new[] { 0 },
             Stage = (stage, i) => stage.GetComponent<LevelStage>().Set("m_allConveyers", compose()),
         });
         Engine.Step(1);
@@ -26,7 +29,7 @@ public class BoxesTests : GameTest {
         Level(() => {
             van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
             belt = Boxes.Conveyor((a, 3, new[] { van.truck }), (b, 2, null));
-            belt.conveyer.Set("spawningOrder", new System.Collections.Generic.List<int> { 2, 1 });
+            belt.conveyer.Set("spawningOrder", new List<int> { 2, 1 });
             button = Boxes.Button(belt.conveyer);
             return new[] { belt.conveyer };
         });
@@ -39,7 +42,7 @@ public class BoxesTests : GameTest {
         Assert.Equal("BeltActive", belt.track.GetComponent<Renderer>().material.GetTexture("_MainTex").name);
         Assert.True(van.monitor.GetComponentInChildren<Animator>().GetBool("TurnOn"));
         Assert.Equal("0/3", van.count.text);
-        var order = new System.Collections.Generic.List<int>();
+        var order = new List<int>();
         for (int i = 0; i < 5; i++) {
             Engine.Step(2);
             var box = Assert.Single(Spawned(), p => p.transform.position == belt.spawnPoint.position);
@@ -163,10 +166,12 @@ public class BoxesTests : GameTest {
         player.burgerBoxPrefab = burger;
         Engine.Send(belt.conveyer.gameObject, "OnTriggerEnter", player.GetComponent<Collider>());
         Assert.Equal(Player.PLAYER_STATE.Dead, player.GetPlayerState());
+        Assert.True(SteamTest.Achievements["GOURMET_GOODS"]);
+        Assert.Equal("6", belt.capacityText.text);
         Engine.Step(1);
         Assert.True(loose == null && crate == null);
 
-        var ids = new System.Collections.Generic.List<int>();
+        var ids = new List<int>();
         for (int i = 0; i < 6; i++) {
             var next = NextBox(belt);
             ids.Add(next.boxID);
@@ -186,6 +191,8 @@ public class BoxesTests : GameTest {
         part.transform.position = player.ReturnPosition() + new Vector3(0, 0, 0.8f);
         Engine.Run(0.1f);
         Assert.Same(part, grab.currentBoxInRange);
+        var outline = part.transform.Find("Outline").GetComponent<Renderer>().sharedMaterials.Last();
+        Assert.Equal(6f, outline.GetFloat("_OutlineWidth"));           // the box in reach is outlined
 
         InputTest.Tap(Keyboard.current, "enter");
         Engine.Run(0.2f);
@@ -193,6 +200,7 @@ public class BoxesTests : GameTest {
         Assert.Equal(ManufacturingPart.BOX_STATE.GRABBED, part.GetState());
         var placeholder = (Transform)Engine.Get(grab, "boxPlaceholder");
         Assert.Same(placeholder, part.transform.parent);
+        Assert.Equal(0f, outline.GetFloat("_OutlineWidth"));
         player.transform.position += Vector3.right * 3;           // carried along
         Engine.Step(1);
         Assert.Equal(placeholder.position, part.transform.position);
@@ -207,6 +215,14 @@ public class BoxesTests : GameTest {
         var v = part.m_rigidbody.velocity;
         Assert.InRange(v.magnitude, 0.45f * 25 * 0.86f, 0.55f * 25 * 0.86f);   // about half the full throw
         Assert.Equal(1.4f, v.y / v.z, 3);
+        Assert.Equal(1, SteamTest.IntStats["STAT_ITS_OUR_PROTOCOL"]);
+
+        Engine.Run(0.8f);                                          // caught again while still in the air
+        Assert.Same(part, grab.currentBoxInRange);
+        InputTest.Tap(Keyboard.current, "enter");
+        Engine.Step(2);
+        Assert.Equal(ManufacturingPart.BOX_STATE.GRABBED, part.GetState());
+        Assert.True(SteamTest.Achievements["BUTTERFINGERS"]);
     }
 
     [Fact]
@@ -246,6 +262,7 @@ public class BoxesTests : GameTest {
         Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "BurgerStack(Clone)");
         Engine.Run(2.1f);
         Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "BurgerStack(Clone)");
+        Assert.True(SteamTest.Achievements["I_CARE_ABOUT_OUT_PLANET"] && SteamTest.Achievements["SAFETY_VIOLATION"]);
     }
 
     [Fact]
@@ -281,6 +298,7 @@ public class BoxesTests : GameTest {
         Assert.True(spawned == null && loose == null);
         Assert.NotNull(NextBox(belt));
         Assert.Single(Spawned(), p => p.transform.position == new Vector3(3, 1.5f, 0));
+        Assert.Equal(2, SteamTest.IntStats["STAT_BOX_BUSTER"]);
     }
 
     [Fact]
@@ -430,5 +448,57 @@ public class BoxesTests : GameTest {
         Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
         Assert.False(pulled.track.IsTrackStarted);
         Assert.True(auto.track.IsTrackStarted);
+    }
+
+    [Fact]
+    public void CustomConveyorSpawnsTheBoxOfTheLastPressedButtonOneAfterAnother() {
+        var red = Boxes.BoxPrefab("Red", 2, ManufacturingPart.BOX_TYPE.RED);
+        var blue = Boxes.BoxPrefab("Blue", 3, ManufacturingPart.BOX_TYPE.BLUE);
+        Boxes.Belt belt = null;
+        ConveyerButton[] buttons = null;
+        Level(() => {
+            belt = Boxes.Conveyor((red, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.RED).truck }));
+            var custom = belt.conveyer.gameObject.AddComponent<CustomConveyer>();
+            buttons = new[] { Boxes.Button(belt.conveyer), Boxes.Button(belt.conveyer) };
+            var choices = new[] { red, blue }.Select((box, i) => {
+                var c = new CustomConveyer.CustomBoxSpawn().Set("activationButton", buttons[i]).Set("boxToSpawn", box);
+                int index = i;
+                ((UnityEngine.Events.UnityEvent)Engine.Get(buttons[i], "m_customActionToInvokeActive")).AddListener(() => custom.ButtonClick(index));
+                return c;
+            }).ToArray();
+            custom.Set("conveyer", belt.conveyer).Set("customBoxes", choices);
+            return new[] { belt.conveyer };
+        });
+        Engine.Send(buttons[1].gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
+        Engine.Run(0.5f);                                             // the button stays pressed
+        for (int i = 0; i < 3; i++) {
+            var box = NextBox(belt);
+            Assert.Equal(3, box.boxID);
+            box.transform.position += Vector3.forward * 4f;
+        }
+        Engine.Send(buttons[0].gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
+        Assert.False(buttons[1].GetComponentInChildren<Animator>().GetBool("enabled"));
+        Assert.Equal(2, NextBox(belt).boxID);
+    }
+
+    [Fact]
+    public void WeightButtonRunsItsConveyorsOnlyWhileAWeightStaysOnIt() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Boxes.Belt belt = null;
+        ConveyerButton button = null;
+        Level(() => {
+            belt = Boxes.Conveyor((box, 2, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            button = Boxes.Button(belt.conveyer).Set("needsWeight", true);
+            return new[] { belt.conveyer };
+        });
+        var weight = Object.Instantiate(box, button.transform.position, Quaternion.identity);
+        Engine.Step(1);
+        Engine.Send(button.gameObject, "OnTriggerEnter", weight.GetCollider());
+        Engine.Run(1f);
+        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, belt.conveyer.ReturnConveyerState());
+        weight.transform.position += Vector3.right * 3;               // knocked off the button
+        Engine.Run(0.3f);
+        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, belt.conveyer.ReturnConveyerState());
+        Assert.False(belt.track.IsTrackStarted);
     }
 }
