@@ -210,7 +210,7 @@ public class GameSettings
 		// Re-running GameLanguage.Init would otherwise lose how far the current objective dialog
 		// had got; the line index is saved here and put back after the reload.
 		int objectiveLine = 0;
-		if (GameManager.m_instance != null)
+		if (GameManager.m_instance != null && GameLanguage.GetCurrentObjectiveDialog() != null)
 		{
 			objectiveLine = GameLanguage.GetCurrentObjectiveDialog().currentTextLine;
 		}
@@ -220,13 +220,13 @@ public class GameSettings
 		GameLanguage.OnLangChange.Invoke();
 		LoadFontAsset();
 
-		if (GameManager.m_instance != null)
+		if (GameManager.m_instance != null && GameLanguage.GetCurrentObjectiveDialog() != null)
 		{
 			GameLanguage.GetCurrentObjectiveDialog().currentTextLine = objectiveLine;
 		}
 
 		//checkforstatictexts
-		TextFromLanguage[] textsWithLanguages = Object.FindObjectsOfType<TextFromLanguage>();
+		TextFromLanguage[] textsWithLanguages = Object.FindObjectsOfType<TextFromLanguage>(true);
 		for (int i = 0; i < textsWithLanguages.Length; i++)
 		{
 			textsWithLanguages[i].UpdateText();

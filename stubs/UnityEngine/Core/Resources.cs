@@ -32,6 +32,8 @@ namespace UnityEngine {
                 if (file != null && file.EndsWith(".json")) asset = ReadScriptable(file, type);
             } else if (type != typeof(Object)) {
                 asset = (Object)Activator.CreateInstance(type, true); // art: a blank placeholder named after its path
+            } else if (file == null && path.StartsWith("Fonts/")) {
+                asset = ScriptableObject.CreateInstance<TMPro.TMP_FontAsset>(); // untyped load of art: Fonts/ holds font assets
             }
             if (asset == null) return null;
             asset.name = Path.GetFileName(path);

@@ -1,0 +1,103 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using L = GameLanguage.LANGAUGE_ARRAY;
+
+public class LocalisationTests : GameTest {
+    // Settings as a previous run saved them, read back by a fresh GameSettingData.Init.
+    static void SavedLanguage(GameSettings.LANGUAGE_SHORTENED lang) {
+        GameSettingData.Init();
+        GameSettingData.instance.langaugageSelected = (int)lang;
+        GameSettingData.Save();
+        GameSettingData.instance = null;
+        GameSettingData.Init();
+    }
+
+    static TextFromLanguage Label(Transform parent, L array, int index) {
+        var text = MenuUI.Text("Label", parent);
+        return text.gameObject.AddComponent<TextFromLanguage>().Set("textToShow", text).Set("languageArray", array).Set("languageArrayIndex", index);
+    }
+
+    static string Text(Component c) => c.GetComponent<TextMeshProUGUI>().text;
+
+    [Fact]
+    public void SavedLanguageLoadsAndChangeLanguageRelabelsEveryText() {
+        SavedLanguage(GameSettings.LANGUAGE_SHORTENED.DE);
+        GameSettings.Init();
+        Assert.Equal("DEFAULT", GameSettings.GetCurrentFontAsset().name);
+
+        TextFromLanguage shown = null, hidden = null;
+        TextMeshProUGUI bubble = null;
+        GameObject panel = null;
+        Engine.Build(() => {
+            var canvas = MenuUI.Node("Canvas");
+            shown = Label(canvas.transform, L.MAIN_MENU, 3);
+            panel = MenuUI.Node("Panel", canvas.transform);
+            hidden = Label(panel.transform, L.YES_NO, 1);
+            bubble = MenuUI.Text("CancelBubble", canvas.transform);
+            canvas.AddComponent<ControllerMapping>().Set("cancelBubble", bubble);
+        });
+        Engine.Step();
+        Assert.Equal("NEIN", Text(hidden));
+        string deCancel = bubble.text;
+        panel.SetActive(false);
+
+        int fired = 0;
+        GameLanguage.OnLangChange += () => fired++;
+        GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.JA;
+        GameSettings.ChangeLanguage();
+
+        Assert.Equal(1, fired);
+        Assert.Equal("はい", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
+        Assert.NotEqual(deCancel, bubble.text);
+        Assert.Equal(GameLanguage.ReturnTextArray(L.CONTROL_MAPPING)[0], bubble.text);
+        Assert.Equal(GameLanguage.ReturnTextArray(L.MAIN_MENU)[3], Text(shown));
+        Assert.Equal("いいえ", Text(hidden));
+        Assert.All(Object.FindObjectsOfType<TextMeshProUGUI>(true), t => Assert.Equal("JA", t.font.name));
+    }
+
+    // In a level the objective dialog is looked up again in the new language, at the line it had reached; a level
+    // without objective texts has none to keep.
+    [Fact]
+    public void ChangeLanguageInALevelKeepsTheObjectiveLine() {
+        SavedLanguage(GameSettings.LANGUAGE_SHORTENED.EN);
+        GameSettings.Init();
+        GameObject level = null;
+        Engine.Build(() => { level = new GameObject("Level"); level.SetActive(false); GameManager.m_instance = level.AddComponent<GameManager>(); });
+        GameLanguage.OnLangChange += () => { };
+
+        GameManager.level = 5;
+        Assert.False(GameLanguage.HasObjectiveText(GameManager.level));
+        GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.FR;
+        GameSettings.ChangeLanguage();
+        Assert.Equal("OUI", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
+
+        GameManager.level = 4;
+        Assert.True(GameLanguage.HasObjectiveText(GameManager.level));
+        var dialog = GameLanguage.ReturnCurrentLevelObjectiveDialog();
+        dialog.ReturnCurrentObjectiveString();
+        string second = dialog.ReturnCurrentObjectiveString();
+        GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.KOR;
+        GameSettings.ChangeLanguage();
+
+        var now = GameLanguage.ReturnCurrentLevelObjectiveDialog();
+        Assert.NotSame(dialog, now);
+        Assert.Equal(2, now.currentTextLine);
+        Assert.NotEqual(second, now.objectiveText[1]);
+        Assert.Equal("KOR", GameSettings.GetCurrentFontAsset().name);
+    }
+
+    // A label asking for an entry past the end of its array keeps the text it has; no language saved yet (-1) is English.
+    [Fact]
+    public void NoSavedLanguageIsEnglishAndAMissingEntryKeepsItsText() {
+        GameSettingData.Init();
+        Assert.Equal(-1, GameSettingData.instance.langaugageSelected);
+        GameSettings.Init();
+        TextFromLanguage label = null;
+        Engine.Build(() => { label = Label(MenuUI.Node("Canvas").transform, L.YES_NO, 5); label.GetComponent<TextMeshProUGUI>().text = "kept"; });
+        Engine.Step();
+        Assert.Equal("YES", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
+        Assert.Equal("kept", Text(label));
+    }
+}
