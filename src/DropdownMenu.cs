@@ -238,9 +238,7 @@ public class DropdownMenu : MonoBehaviour
             break;
             case DROPDOWN_TYPE.INVERTED_CRANE:
                 selectingDirection = 1;
-                // Unlike vibrations and hints, the stored value is used directly as the row, so 0
-                // selects the On entry.
-                currentSection = GameSettingData.instance.invertedCrane;
+                currentSection = 1 - GameSettingData.instance.invertedCrane;
                 CreateSelection(_on, () => SettingsScreen.InvertCraneMode(true, _on));
                 CreateSelection(_off, () => SettingsScreen.InvertCraneMode(false, _off));
             break;
