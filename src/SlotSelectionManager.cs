@@ -51,9 +51,10 @@ public class SlotSelectionManager : MonoBehaviour
     {
         GameLanguage.OnLangChange += SetLanguage;
 
-        // On first load it opens straight in new-game mode.
+        // On first load it opens straight in new-game mode, once.
         if (GameSettings.isFirstTimeLoad)
         {
+            GameSettings.isFirstTimeLoad = false;
             // Direction 0 changes no highlight; it only resets canChangeSlot.
             SelectNextElement(0);
             SetSlotSelectionType(SLOT_SELECTION_TYPE.NEW_GAME);
@@ -140,8 +141,8 @@ public class SlotSelectionManager : MonoBehaviour
 
         if (inputMgr.ListenForClick(InputManager.PLAYER_ACTION.INTERACTION))
         {
-            // An empty slot passes true to SelectSlot, an occupied one false.
-            saveSlotTabs[currentSlotSelected].SelectSlot(!GameSaveData.instance.savedSlots[currentSlotSelected].isOcuppied);
+            // Confirm presses the highlighted tab's button, the same as a mouse click.
+            saveSlotTabs[currentSlotSelected].BtnSelection.GetBtn().onClick.Invoke();
         }
         else if (inputMgr.ListenForClick(InputManager.PLAYER_ACTION.CANCEL) || inputMgr.ListenForClick(InputManager.PLAYER_ACTION.PAUSE))
         {

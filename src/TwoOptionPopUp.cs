@@ -94,6 +94,7 @@ public class TwoOptionPopUp : MonoBehaviour
         if (_state)
         {
             isActive = _state;
+            isClickPositive = false;
 
             // Short cooldown on opening so the press that opened the pop-up is not read as a
             // choice.

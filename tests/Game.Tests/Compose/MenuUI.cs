@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 // The UI pieces that menu scenes and prefabs are made of, as their files would hold them: labels, ButtonSelection
 // buttons (settings rows with a title and placeholder), a player's InputManager, the event system, the yes/no
-// pop-up and the settings page with its dropdown. Call inside Engine.Build (or under an Engine.Prefab root).
+// pop-up, the settings page with its dropdown and the save-slot screen. Call inside Engine.Build (or under an Engine.Prefab root).
 public static class MenuUI {
     public static readonly Color32 Selected = new Color32(255, 200, 0, 255), NotSelected = new Color32(90, 90, 90, 255);
 
@@ -97,5 +97,32 @@ public static class MenuUI {
             .Set("scrollRect", table.AddComponent<ScrollRect>()).Set("inputManager", inputs);
         go.SetActive(false);
         return menu;
+    }
+
+    // The save-slot screen: three slot tabs (empty, existing, selected and active panels; hovering highlights the tab),
+    // the two titles and the screen's own yes/no pop-up, hidden.
+    public static SlotSelectionManager SaveSlots(Transform screen, InputManager input) {
+        var m = screen.gameObject.AddComponent<SlotSelectionManager>();
+        var popup = Popup(screen, input);
+        popup.gameObject.SetActive(false);
+        m.Set("saveSlotTabs", new[] { SlotTab(m, screen, 0), SlotTab(m, screen, 1), SlotTab(m, screen, 2) })
+            .Set("topTextMain", Text("Main", screen)).Set("topTextTitle", Text("Title", screen)).Set("twoOptionPopUp", popup).Set("inputMgr", input);
+        return m;
+    }
+
+    static SaveSlotTab SlotTab(SlotSelectionManager m, Transform screen, int i) {
+        var btn = Button("Slot" + i, screen);
+        var go = btn.gameObject;
+        var tab = go.AddComponent<SaveSlotTab>();
+        Transform active = Node("Active", go.transform).transform, empty = Node("Empty", go.transform).transform,
+            existing = Node("Existing", go.transform).transform, selected = Node("Selected", go.transform).transform;
+        tab.Set("slotSelectionUI", m).Set("btnSelection", btn).Set("activeCont", active.gameObject).Set("activeText", Text("ActiveText", active))
+            .Set("emptyCont", empty.gameObject).Set("slotIndexTextEmpty", Text("Index", empty)).Set("nonExistingSlotEmptyText", Text("NoSave", empty))
+            .Set("existingCont", existing.gameObject).Set("slotIndexTextExisting", Text("Index", existing))
+            .Set("existingFill", existing.gameObject.AddComponent<Image>()).Set("existingFillColorNonActive", NotSelected)
+            .Set("selectedCont", selected.gameObject).Set("selectedNew", Text("New", selected)).Set("selectedGame", Text("Game", selected));
+        foreach (var f in new[] { "completionText", "soloText", "coopText", "soloProgress", "coopProgress" }) tab.Set(f, Text(f, existing));
+        OnHover(btn, () => tab.HighlightSlot(true), () => tab.HighlightSlot(false));
+        return tab;
     }
 }
