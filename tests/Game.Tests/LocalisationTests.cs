@@ -23,13 +23,16 @@ public class LocalisationTests : GameTest {
 
     [Fact]
     public void SavedLanguageLoadsAndChangeLanguageRelabelsEveryText() {
-        SavedLanguage(GameSettings.LANGUAGE_SHORTENED.DE);
+        SavedLanguage(GameSettings.LANGUAGE_SHORTENED.JA);
         GameSettings.Init();
-        Assert.Equal("DEFAULT", GameSettings.GetCurrentFontAsset().name);
+        Assert.Equal("はい", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
+        Assert.Equal("JA", GameSettings.GetCurrentFontAsset().name);
 
         TextFromLanguage shown = null, hidden = null;
         TextMeshProUGUI bubble = null;
         GameObject panel = null;
+        UnityEngine.UI.Image logo = null;
+        Sprite jaLogo = new Sprite();
         Engine.Build(() => {
             var canvas = MenuUI.Node("Canvas");
             shown = Label(canvas.transform, L.MAIN_MENU, 3);
@@ -37,24 +40,27 @@ public class LocalisationTests : GameTest {
             hidden = Label(panel.transform, L.YES_NO, 1);
             bubble = MenuUI.Text("CancelBubble", canvas.transform);
             canvas.AddComponent<ControllerMapping>().Set("cancelBubble", bubble);
+            logo = MenuUI.Node("Logo", canvas.transform).AddComponent<UnityEngine.UI.Image>();
+            logo.gameObject.AddComponent<LogoLocalization>().Set("logoRendender", logo).Set("jaLogo", jaLogo).Set("standardLogo", new Sprite());
         });
         Engine.Step();
-        Assert.Equal("NEIN", Text(hidden));
-        string deCancel = bubble.text;
+        Assert.Equal("いいえ", Text(hidden));
+        Assert.Same(jaLogo, logo.sprite);
+        string jaCancel = bubble.text;
         panel.SetActive(false);
 
         int fired = 0;
         GameLanguage.OnLangChange += () => fired++;
-        GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.JA;
+        GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.DE;
         GameSettings.ChangeLanguage();
 
         Assert.Equal(1, fired);
-        Assert.Equal("はい", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
-        Assert.NotEqual(deCancel, bubble.text);
+        Assert.Equal("JA", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
+        Assert.NotEqual(jaCancel, bubble.text);
         Assert.Equal(GameLanguage.ReturnTextArray(L.CONTROL_MAPPING)[0], bubble.text);
         Assert.Equal(GameLanguage.ReturnTextArray(L.MAIN_MENU)[3], Text(shown));
-        Assert.Equal("いいえ", Text(hidden));
-        Assert.All(Object.FindObjectsOfType<TextMeshProUGUI>(true), t => Assert.Equal("JA", t.font.name));
+        Assert.Equal("NEIN", Text(hidden));
+        Assert.All(Object.FindObjectsOfType<TextMeshProUGUI>(true), t => Assert.Equal("DEFAULT", t.font.name));
     }
 
     // In a level the objective dialog is looked up again in the new language, at the line it had reached; a level
