@@ -63,7 +63,11 @@ public class SettingsTests : GameTest {
             Hold("l", 0.2f);
             sections[7].OnPointerExit(null);
             sections[8].OnPointerEnter(null);
-            Hold("k", 0.3f);
+            var down = sections[8].GetComponentInChildren<SoundBtn>();
+            down.OnPointerDown(null);
+            Engine.Run(0.3f);
+            down.OnPointerUp(null);
+            Engine.Step();
 
             Assert.Equal("JA", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
             Assert.Equal("DEUTSCH", sections[0].GetActionText().text);

@@ -63,8 +63,8 @@ public static class MenuUI {
     }
 
     // The PC settings page: ten rows (language, screen mode, resolution, graphics, vibrations, hints, inverted crane,
-    // music, sound, controls), the two volume bars, and the dropdown with its row prefab. Rows open their dropdown on click;
-    // hovering the music/sound row selects its bar.
+    // music, sound, controls), the two volume bars with their held Down/Up buttons, and the dropdown with its row prefab.
+    // Rows open their dropdown on click; hovering the music/sound row selects its bar.
     public static SettingsScreen Settings(Transform parent, params InputManager[] inputs) {
         var go = Node("Settings", parent);
         var page = go.AddComponent<SettingsScreen>();
@@ -79,6 +79,8 @@ public static class MenuUI {
         OnClick(rows[6], page.SetInvertedCraneDropDown);
         OnHover(rows[7], () => page.SelectMusicTab(true), () => page.SelectMusicTab(false));
         OnHover(rows[8], () => page.SelectSoundTab(true), () => page.SelectSoundTab(false));
+        foreach (var (row, dir) in new[] { (7, -1f), (7, 1f), (8, -1f), (8, 1f) })
+            UnityEventTools.AddPersistentListener((UnityEvent)Engine.Get(Node(dir < 0 ? "Down" : "Up", rows[row].transform).AddComponent<SoundBtn>(), "OnClick"), () => page.AddCurrentFillValue(dir));
         page.Set("allSections", rows).Set("musicValueFill", Node("MusicFill", rows[7].transform).AddComponent<Image>())
             .Set("soundValueFill", Node("SoundFill", rows[8].transform).AddComponent<Image>())
             .Set("dropDown", Dropdown(go.transform, inputs)).Set("settingsTab", Text("Tab", go.transform)).Set("inputMgr", inputs);
