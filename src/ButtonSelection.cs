@@ -62,8 +62,8 @@ public class ButtonSelection : MonoBehaviour, IPointerEnterHandler, IPointerExit
         // Moves the cursor to the top-middle of the screen, for example (960, 10) on a 1920-wide
         // screen, so it no longer rests over a button.
         Mouse.current.WarpCursorPosition(new Vector2(Screen.width / 2, 10));
-        // Looks for a ButtonSelection on the EventSystem's own object, not on the selected button.
-        ButtonSelection temp = EventSystem.current.gameObject.GetComponent<ButtonSelection>();
+        GameObject selected = EventSystem.current.currentSelectedGameObject;
+        ButtonSelection temp = selected != null ? selected.GetComponentInParent<ButtonSelection>() : null;
         if (temp != null)
         {
             temp.OnPointerExit(null);

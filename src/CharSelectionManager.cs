@@ -120,8 +120,8 @@ public class CharSelectionManager : MonoBehaviour
         //Set raw texture for P1 and P2
         m_p1Camera.targetTexture = new RenderTexture(RAW_TEXTURE_WIDTH, RAW_TEXTURE_HEIGHT, 8);
         m_p2Camera.targetTexture = new RenderTexture(RAW_TEXTURE_WIDTH, RAW_TEXTURE_HEIGHT, 8);
-        m_p1Raw.texture = m_p1Camera.activeTexture;
-        m_p2Raw.texture = m_p2Camera.activeTexture;
+        m_p1Raw.texture = m_p1Camera.targetTexture;
+        m_p2Raw.texture = m_p2Camera.targetTexture;
 
         //Set button action
         startBtn.SetupButton(() => { MoveToLevelSelection(); });

@@ -44,6 +44,11 @@ public class ControlsUI : MonoBehaviour
     private int devModeCheatCodeIndex = 0;
     private InputManager inputCurrent;
 
+    private void OnEnable()
+    {
+        SetControlType();
+    }
+
     public void SetControlType()
     {
         // The static instance points to whichever ControlsUI last called this method.
@@ -310,7 +315,7 @@ public class ControlsUI : MonoBehaviour
 
     private void Update()
     {
-        // The codes are read from inputCurrent, which stays null until SetControlType has run.
+        // The codes are read from inputCurrent, which SetControlType sets whenever the screen opens.
         CheatCodes();
 
         // The back-to-settings handling runs only in the main menu, where MainMenuUIController

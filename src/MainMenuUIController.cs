@@ -256,6 +256,7 @@ public class MainMenuUIController : MonoBehaviour {
     }
 
     private void Credits() {
+        ClearOnDeviceChange();
         fadeOutController.FadeOut();
         TransitionEffect.Init(TransitionEffect.TRANSITION_TYPE.TRANS_OUT, m_mainCanvas, .5f, () => {
             SceneManager.LoadScene("Credits");

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (core): Resources from the output's Resources folder and the prefab registry, ScriptableObject, TextAsset, JsonUtility.
+// Stand-in for UnityEngine (core): Resources from the output's Resources folder, the prefab registry and registered art, ScriptableObject, TextAsset, JsonUtility.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,8 +11,9 @@ namespace UnityEngine {
     public static class Resources {
         internal static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
         static readonly Dictionary<(string, Type), Object> s_assets = new Dictionary<(string, Type), Object>();
+        internal static readonly Dictionary<string, Object> s_art = new Dictionary<string, Object>();
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
-        internal static void ResetRegistry() { s_prefabs.Clear(); s_assets.Clear(); }
+        internal static void ResetRegistry() { s_prefabs.Clear(); s_assets.Clear(); s_art.Clear(); }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path) => Load(path, typeof(Object));
@@ -22,6 +23,7 @@ namespace UnityEngine {
                 if (type.IsInstanceOfType(prefab)) return prefab;
                 return typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : null;
             }
+            if (s_art.TryGetValue(path, out var art) && type.IsInstanceOfType(art)) return art;
             if (typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type)) return null;
             if (s_assets.TryGetValue((path, type), out var cached)) return cached;
             Object asset = null;
@@ -53,6 +55,8 @@ namespace UnityEngine {
                     Object o = type.IsInstanceOfType(kv.Value) ? kv.Value : (typeof(Component).IsAssignableFrom(type) ? kv.Value.GetComponent(type) : null);
                     if (o != null) found.Add(o);
                 }
+            foreach (var kv in s_art.OrderBy(k => k.Key, StringComparer.Ordinal))
+                if ((kv.Key.StartsWith(path + "/") || kv.Key == path) && type.IsInstanceOfType(kv.Value)) found.Add(kv.Value);
             string dir = Path.Combine(Root, path);
             if (typeof(ScriptableObject).IsAssignableFrom(type) && Directory.Exists(dir))
                 foreach (var f in Directory.GetFiles(dir, "*.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal)) {

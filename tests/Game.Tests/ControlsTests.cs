@@ -1,0 +1,138 @@
+using TMPro;
+using UniSense;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+using static MainMenuUIController;
+
+public class ControlsTests : GameTest {
+    static MenuScene.Parts M => MenuScene.Current;
+    static readonly string[] Layouts = { "BothKeyboard", "P2Keyboard", "Combined", "P2KeyboardCombined", "P2Joystick", "ControlsBack",
+        "P1Xbox", "P1PS5", "P1PS4", "P2Xbox", "P2PS5", "P2PS4", "Xbox", "PS5", "PS4", "Deck" };
+
+    static void AssertShown(params string[] shown) {
+        foreach (var l in Layouts) Assert.True(M[l].activeInHierarchy == System.Array.IndexOf(shown, l) >= 0, l);
+    }
+
+    [Fact]
+    public void ControlsScreenShowsTheLayoutOfEachDeviceMixAndCancelReturnsToSettings() {
+        MenuScene.Load();
+        Engine.Step();
+        M.Menu.SetSettingsScreen();
+        M.PopOff(MENU_TYPE.MAIN_MENU);
+        M.Menu.SetControlsScreen();
+        M.PopOff(MENU_TYPE.SETTINGS);
+        Engine.Step(2);
+        AssertShown("BothKeyboard", "P2Keyboard", "ControlsBack");
+        Assert.Equal("CONTROLS", M.Controls.GetComponentInChildren<TextMeshProUGUI>().text);
+        Assert.False(M.Objects["SwitchLayout"]);
+
+        var xbox = InputTest.Add<Gamepad>("XInputControllerWindows");
+        AssertShown("Combined", "P2KeyboardCombined", "P2Keyboard", "P1Xbox");
+        InputTest.Add<DualSenseGamepadHID>("DualSenseGamepadHID");
+        AssertShown("Combined", "P2Joystick", "P1Xbox", "P2PS5");
+        InputSystem.RemoveDevice(xbox);
+        AssertShown("Combined", "P2KeyboardCombined", "P2Keyboard", "P1PS5");
+
+        Engine.Step(2);
+        InputTest.Tap(M.P1.GetDevice(), "buttonEast");   // cancel
+        Engine.Step();
+        M.PopOff(MENU_TYPE.CONTROLS);
+        Assert.True(M.Screen(MENU_TYPE.SETTINGS).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void DeveloperModePopUpYesTurnsDeveloperModeOn() {
+        MenuScene.Load();
+        Engine.Step();
+        M.Menu.SetControlsScreen();
+        M.PopOff(MENU_TYPE.MAIN_MENU);
+        M.Popup.SetActive(true, TwoOptionPopUp.POP_UP_TYPE.DEV_MODE);   // as ControlsUI opens it when the code is complete
+        Assert.True(TwoOptionPopUp.isActive);
+        Assert.Equal("ENABLE DEVELOPER MODE?", ((TextMeshProUGUI)Engine.Get(M.Popup, "m_Text")).text);
+        ((ButtonSelection[])Engine.Get(M.Popup, "m_OptionActionBtns"))[0].GetBtn().onClick.Invoke();   // Yes
+        Assert.True(GameSettings.developmentMode);
+    }
+
+    [Fact]
+    public void FirstLevelMappingShowsPlayerOnesDevice() {
+        var go = new GameObject("Mapping");
+        string[] names = { "keyboardMappingP1", "controllerMappingP1PS", "controllerMappingP1XBOX", "controllerMappingP1PS4", "deck" };
+        var mapping = go.AddComponent<FirstLevelControlMapping>();
+        foreach (var n in names) { var m = new GameObject(n); m.transform.SetParent(go.transform); mapping.Set(n, m); }
+        mapping.Set("customInput", MenuUI.Input("Input", go.transform));
+        Engine.Step();
+        Assert.True(go.transform.Find("keyboardMappingP1").gameObject.activeSelf);
+        InputTest.Add<Gamepad>("DualShock4GamepadHID");
+        mapping.SetInputTypeActive();
+        Assert.True(go.transform.Find("controllerMappingP1PS4").gameObject.activeSelf);
+        Assert.False(go.transform.Find("keyboardMappingP1").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void GamepadChangesPopTheirInfoUnlessHintsAreOff() {
+        GameSettingData.Init();
+        var go = new GameObject("ControllerState");
+        var popup = go.AddComponent<ControllerStateChange>().Set("m_popUpAnimator", go.AddComponent<Animator>())
+            .Set("deviceNameText", MenuUI.Text("Name", go.transform)).Set("deviceState", MenuUI.Text("State", go.transform));
+        Engine.Step();
+        Assert.False(go.activeSelf);
+
+        InputTest.Add<Gamepad>("XInputControllerWindows", "Xbox Controller");
+        Assert.True(go.activeSelf);
+        Assert.Equal("Xbox Controller", ((TextMeshProUGUI)Engine.Get(popup, "deviceNameText")).text);
+        Assert.Equal("Added", ((TextMeshProUGUI)Engine.Get(popup, "deviceState")).text);
+        Engine.Run(2.1f);
+        Assert.True(go.GetComponent<Animator>().GetBool("PopOff"));
+        Engine.Run(0.6f);
+        Assert.False(go.activeSelf);
+
+        InputTest.Add<Keyboard>("Keyboard2");           // not a gamepad
+        Assert.False(go.activeSelf);
+        GameSettingData.instance.hints = 0;
+        InputTest.Add<Gamepad>("XInputControllerWindows1");
+        Assert.False(go.activeSelf);
+    }
+
+    [Fact]
+    public void KeyPromptsAndBubblesShowTheKeyOrButtonOfTheirAction() {
+        GameSettingData.Init();
+        GameSettings.Init();
+        Loadables.Transition();
+        Loadables.Prompts();
+        Loadables.Sprites(new[] { "interaction" }, new[] { "edit", "reach" });
+        var dialog = Engine.Prefab("dialogUI");
+        dialog.AddComponent<Dialog>();
+        Engine.RegisterPrefab("LoadableObjects/dialogUI", dialog);
+        var canvas = MenuUI.Node("Canvas");
+        var outOfTime = MenuUI.Text("OutOfTime", MenuUI.Node("OutOfTimePanel", canvas.transform).transform);
+        canvas.AddComponent<UISystem>().Set("m_outOfTimeText", outOfTime).Initialize();
+        var input = MenuUI.Input("Input");
+        input.Init(Player.PLAYER_INDEX.PLAYER_1);
+
+        var keys = new KeyBindPopup(input.inputType);         // as Player.RefreshKeybinds makes them
+        keys.cameraCurrent = new GameObject("Camera").AddComponent<Camera>();
+        keys.ChangeButton(input.GetAction(InputManager.PLAYER_ACTION.INTERACTION), input.controllerType);
+        keys.ChangeTargetAndIcon(new GameObject("Lever").transform, KeyBindPopup.ACTION.EDIT);
+        var popup = canvas.transform.Find("ButtonPopupKeyboard(Clone)");
+        Assert.Equal("ENT", popup.GetComponentInChildren<TextMeshProUGUI>(true).text);
+        Assert.Equal("edit", popup.GetChild(popup.childCount - 1).GetComponent<Image>().sprite.name);
+
+        InputTest.Add<Gamepad>("XInputControllerWindows");
+        input.RefreshInputs();
+        var pad = new KeyBindPopup(input.inputType);
+        pad.ChangeButton(input.GetAction(InputManager.PLAYER_ACTION.INTERACTION), input.controllerType);
+        Assert.Same(Loadables.Button("XBOX", "interaction"), canvas.transform.Find("ButtonPopUpController(Clone)").GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+
+        var target = new GameObject("Placement").transform;
+        target.position = new Vector3(1, 0, 2);
+        var bubble = new InteractionBubble(target, 2f, KeyBindPopup.ACTION.REACH);
+        Assert.Equal("reach", bubble.m_InteractionTransform.GetComponentInChildren<SpriteRenderer>().sprite.name);
+        bubble.SetActiveAndUpdate();
+        Assert.Equal(new Vector3(1, 3, 2), bubble.m_InteractionTransform.position);
+
+        GameSettingData.instance.hints = 0;
+        Assert.False(new InteractionBubble(target, 2f, KeyBindPopup.ACTION.REACH).m_InteractionTransform.gameObject.activeSelf);
+    }
+}
