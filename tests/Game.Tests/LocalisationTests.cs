@@ -1,4 +1,4 @@
-using System.Linq;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -67,30 +67,22 @@ public class LocalisationTests : GameTest {
     // without objective texts has none to keep.
     [Fact]
     public void ChangeLanguageInALevelKeepsTheObjectiveLine() {
-        SavedLanguage(GameSettings.LANGUAGE_SHORTENED.EN);
-        GameSettings.Init();
-        GameObject level = null;
-        Engine.Build(() => { level = new GameObject("Level"); level.SetActive(false); GameManager.m_instance = level.AddComponent<GameManager>(); });
-        GameLanguage.OnLangChange += () => { };
-
-        GameManager.level = 5;
-        Assert.False(GameLanguage.HasObjectiveText(GameManager.level));
+        LevelScene.Load(new LevelScene.Options { BuildIndex = 5, LevelObject = "LevelObjects/Singleplayer/SP_Level_02" });
+        Assert.Null(GameLanguage.ReturnCurrentLevelObjectiveDialog());
         GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.FR;
         GameSettings.ChangeLanguage();
         Assert.Equal("OUI", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
 
-        GameManager.level = 4;
-        Assert.True(GameLanguage.HasObjectiveText(GameManager.level));
+        LevelScene.Load(new LevelScene.Options { Objectives = new List<Mission.Objective> {
+            LevelScene.Objective(true, EventTracker.GameEvent.EVENT_TYPE.STAGE_CLEARED) } });
         var dialog = GameLanguage.ReturnCurrentLevelObjectiveDialog();
-        dialog.ReturnCurrentObjectiveString();
-        string second = dialog.ReturnCurrentObjectiveString();
+        Assert.True(Engine.RunUntil(() => dialog.currentTextLine == 1, 5f));
         GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.KOR;
         GameSettings.ChangeLanguage();
 
         var now = GameLanguage.ReturnCurrentLevelObjectiveDialog();
-        Assert.NotSame(dialog, now);
-        Assert.Equal(2, now.currentTextLine);
-        Assert.NotEqual(second, now.objectiveText[1]);
+        Assert.NotEqual(dialog.objectiveText[0], now.objectiveText[0]);
+        Assert.Equal(1, now.currentTextLine);
         Assert.Equal("KOR", GameSettings.GetCurrentFontAsset().name);
     }
 
