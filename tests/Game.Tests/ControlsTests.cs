@@ -97,42 +97,32 @@ public class ControlsTests : GameTest {
 
     [Fact]
     public void KeyPromptsAndBubblesShowTheKeyOrButtonOfTheirAction() {
-        GameSettingData.Init();
-        GameSettings.Init();
-        Loadables.Transition();
-        Loadables.Prompts();
         Loadables.Sprites(new[] { "interaction" }, new[] { "edit", "reach" });
-        var dialog = Engine.Prefab("dialogUI");
-        dialog.AddComponent<Dialog>();
-        Engine.RegisterPrefab("LoadableObjects/dialogUI", dialog);
-        var canvas = MenuUI.Node("Canvas");
-        var outOfTime = MenuUI.Text("OutOfTime", MenuUI.Node("OutOfTimePanel", canvas.transform).transform);
-        canvas.AddComponent<UISystem>().Set("m_outOfTimeText", outOfTime).Initialize();
-        var input = MenuUI.Input("Input");
-        input.Init(Player.PLAYER_INDEX.PLAYER_1);
-
-        var keys = new KeyBindPopup(input.inputType);         // as Player.RefreshKeybinds makes them
-        keys.cameraCurrent = new GameObject("Camera").AddComponent<Camera>();
-        keys.ChangeButton(input.GetAction(InputManager.PLAYER_ACTION.INTERACTION), input.controllerType);
-        keys.ChangeTargetAndIcon(new GameObject("Lever").transform, KeyBindPopup.ACTION.EDIT);
-        var popup = canvas.transform.Find("ButtonPopupKeyboard(Clone)");
-        Assert.Equal("ENT", popup.GetComponentInChildren<TextMeshProUGUI>(true).text);
-        Assert.Equal("edit", popup.GetChild(popup.childCount - 1).GetComponent<Image>().sprite.name);
-
         InputTest.Add<Gamepad>("XInputControllerWindows");
-        input.RefreshInputs();
-        var pad = new KeyBindPopup(input.inputType);
-        pad.ChangeButton(input.GetAction(InputManager.PLAYER_ACTION.INTERACTION), input.controllerType);
-        Assert.Same(Loadables.Button("XBOX", "interaction"), canvas.transform.Find("ButtonPopUpController(Clone)").GetChild(0).GetChild(0).GetComponent<Image>().sprite);
+        var l = LevelScene.Load(new LevelScene.Options { P2Joined = true });
+        Engine.Step();
+        var lever = new GameObject("Lever").transform;
+        foreach (var p in l.Players) {                             // as VendingMachine and Lever show the prompt
+            p.m_keybindPopUp.ChangeButton(p.inputManager.GetAction(InputManager.PLAYER_ACTION.INTERACTION), p.inputManager.controllerType);
+            p.m_keybindPopUp.ChangeTargetAndIcon(lever, KeyBindPopup.ACTION.EDIT);
+        }
+        Assert.Same(Loadables.Button("XBOX", "interaction"), Popup(l, "ButtonPopUpController").GetComponentInChildren<Image>(true).sprite);
+        var keyPopup = Popup(l, "ButtonPopupKeyboard");
+        Assert.Equal("ENT", keyPopup.GetComponentInChildren<TextMeshProUGUI>(true).text);
+        Assert.Equal("edit", keyPopup.GetChild(keyPopup.childCount - 1).GetComponent<Image>().sprite.name);
 
-        var target = new GameObject("Placement").transform;
-        target.position = new Vector3(1, 0, 2);
-        var bubble = new InteractionBubble(target, 2f, KeyBindPopup.ACTION.REACH);
+        lever.position = new Vector3(1, 0, 2);
+        var bubble = new InteractionBubble(lever, 2f, KeyBindPopup.ACTION.REACH);
         Assert.Equal("reach", bubble.m_InteractionTransform.GetComponentInChildren<SpriteRenderer>().sprite.name);
         bubble.SetActiveAndUpdate();
         Assert.Equal(new Vector3(1, 3, 2), bubble.m_InteractionTransform.position);
+        bubble.SetActiveAndUpdate(false);
+        Engine.Run(0.2f);
+        Assert.False(bubble.m_InteractionTransform.gameObject.activeSelf);
 
         GameSettingData.instance.hints = 0;
-        Assert.False(new InteractionBubble(target, 2f, KeyBindPopup.ACTION.REACH).m_InteractionTransform.gameObject.activeSelf);
+        Assert.False(new InteractionBubble(lever, 2f, KeyBindPopup.ACTION.REACH).m_InteractionTransform.gameObject.activeSelf);
     }
+
+    static Transform Popup(LevelScene.Level l, string prefab) => l.Canvas.transform.Find(prefab + "(Clone)");
 }

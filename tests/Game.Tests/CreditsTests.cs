@@ -11,7 +11,7 @@ public class CreditsTests : GameTest {
 
     // The "Credits" scene: the scrolling names, the thank-you screen, the music emitter and player 1's input.
     void Load() {
-        Loadables.Transition();
+        LevelScene.RegisterPrefabs();
         SceneManager.Register(73, "Credits", () => {
             var canvas = MenuUI.Node("Canvas").transform;
             cont = MenuUI.Node("Names", canvas).GetComponent<RectTransform>();

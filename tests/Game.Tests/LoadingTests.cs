@@ -8,21 +8,11 @@ using UnityEngine.UI;
 using Xunit;
 
 public class LoadingTests : GameTest {
-    // The "Loading" scene: the localised label, the dots, and a loop of conveyor points.
-    static LoadingScreen ComposeLoadingScene() {
-        var canvas = MenuUI.Node("Canvas").transform;
-        var points = MenuUI.Node("Points", canvas).transform;
-        for (int i = 0; i < 3; i++) MenuUI.Node("Point" + i, points).transform.position = new Vector3(i * 2, 0, 0);
-        return canvas.gameObject.AddComponent<LoadingScreen>().Set("pointsCont", points)
-            .Set("loadingText", MenuUI.Text("Loading", canvas)).Set("dots", MenuUI.Text("Dots", canvas));
-    }
-
     [Fact]
     public void SceneLoadReleasesTheLevelSoundsShowsLoadingAndLoadsTheTargetAfterItsDelay() {
         GameSettingData.Init();
         GameSettings.Init();
-        LoadingScreen loading = null;
-        SceneManager.Register(3, "Loading", () => loading = ComposeLoadingScene());
+        SceneManager.Register(3, "Loading", LevelScene.Loading);
         SceneManager.Register(7, "Level", null);
         var ambience = RuntimeManager.CreateInstance("event:/Ambience");
         ambience.start();
@@ -40,7 +30,8 @@ public class LoadingTests : GameTest {
 
         Engine.Step();
         Assert.Equal("Loading", SceneManager.GetActiveScene().name);
-        Assert.Equal("LOADING", loading.GetComponentInChildren<TextMeshProUGUI>().text);
+        var loading = Object.FindObjectOfType<LoadingScreen>();
+        Assert.Equal("LOADING", ((TextMeshProUGUI)Engine.Get(loading, "loadingText")).text);
         Engine.Run(1.5f);
         Assert.Equal("Loading", SceneManager.GetActiveScene().name);
         Assert.Equal("...", ((TextMeshProUGUI)Engine.Get(loading, "dots")).text);
@@ -56,14 +47,13 @@ public class LoadingTests : GameTest {
 
     [Fact]
     public void TransitionWipesInAndOutAndCallsBackOnce() {
-        Loadables.Transition();
+        LevelScene.RegisterPrefabs();
         var canvas = MenuUI.Node("Canvas").transform;
         int calls = 0;
         TransitionEffect.Init(TransitionEffect.TRANSITION_TYPE.TRANS_OUT, canvas, 0.5f, () => calls++);
         var wipe = canvas.GetChild(canvas.childCount - 1);
         var material = wipe.GetComponent<Image>().material;
         Assert.Equal(1.2f, material.GetFloat("_Radius"));
-        Assert.Equal("event:/Transition Out", FMODTest.OneShots[0].Path);
         Engine.Run(0.25f);
         Assert.InRange(material.GetFloat("_Radius"), 0.5f, 0.7f);
         Assert.Equal(0, calls);

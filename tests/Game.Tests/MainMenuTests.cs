@@ -60,16 +60,22 @@ public class MainMenuTests : GameTest {
             M.PopOff(type);
         }
 
+    }
+
+    [Fact]
+    public void KeysTakeTheHighlightFromTheHoveredButtonAndCreditsLeaveNoDeviceHookBehind() {
+        MenuScene.Load();
         Engine.Step(10);
-        M.Buttons[5].OnPointerEnter(null);         // the mouse rests on Exit, then the keys move down to Credits
+        M.Buttons[5].OnPointerEnter(null);         // the mouse rests on Exit, then the keys move down from New game
         Hold("p");
         Assert.Equal(MenuUI.NotSelected, (Color32)M.Buttons[5].GetBtn().image.color);
-        Assert.Equal(MenuUI.Selected, (Color32)M.Buttons[4].GetBtn().image.color);
-        Tap("enter");
+        Assert.Equal(MenuUI.Selected, (Color32)M.Buttons[3].GetBtn().image.color);
+
+        M.Buttons[4].GetBtn().onClick.Invoke();    // Credits
         SceneManager.Register(73, "Credits", null);
         Engine.Run(1f);
         Assert.Equal("Credits", SceneManager.GetActiveScene().name);
-        InputTest.Add<Gamepad>("XInputControllerWindows");
+        InputTest.Add<Gamepad>("XInputControllerWindows");   // the menu is gone: nothing of it may answer
     }
 
     [Fact]

@@ -252,7 +252,7 @@ public static class LevelScene {
         return m;
     }
 
-    static void Loading() {
+    public static void Loading() {
         var l = new GameObject("Loading");
         var points = Child(l, "Points");
         Child(points, "A"); Child(points, "B");
@@ -261,7 +261,7 @@ public static class LevelScene {
 
     // ---- Resources prefabs ----
 
-    static void RegisterPrefabs() {
+    public static void RegisterPrefabs() {
         var dialog = Engine.Prefab("dialogUI");
         dialog.AddComponent<RectTransform>();
         var click = Ui(dialog, "ClickText");

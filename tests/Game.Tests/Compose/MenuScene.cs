@@ -10,7 +10,7 @@ using static MainMenuUIController;
 // The main menu scene (build index 1) as its file holds it: both players' inputs, the menu controller with its screens
 // (each a MenuUIObject panel with a camera point), the menu buttons Continue, Load, New game, Settings, Credits, Exit,
 // the back button, the controller hint line, the controls screen with its yes/no pop-up, and character selection with
-// its eight skin cells (four to a row) and preview cameras. Load() registers it with the transition prefab and loads it.
+// its eight skin cells (four to a row) and preview cameras. Load() registers it with the Resources prefabs and loads it.
 public static class MenuScene {
     public class Parts {
         public MainMenuUIController Menu;
@@ -38,7 +38,7 @@ public static class MenuScene {
     public static Parts Current;
 
     public static void Load() {
-        Loadables.Transition();
+        LevelScene.RegisterPrefabs();
         foreach (var skin in Skin.GetAllSkins()) skin.selectionPrefab ??= Engine.Prefab("Preview" + skin.ID);
         SceneManager.Register(1, "MainMenu", () => Current = Compose());
         SceneManager.LoadScene(1);
