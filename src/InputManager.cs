@@ -291,18 +291,18 @@ public class InputManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns an empty array when SwitchInputManager is absent. Otherwise it checks only the first
+    /// Returns an empty array before Init or without a device. Otherwise it checks only the first
     /// 20 enum values and returns NONE when nothing is pressed.
     /// </summary>
     public PLAYER_ACTION[] KeysPressed()
     {
         keysPressed.Clear();
 
-        if (SwitchInputManager.instance != null)
+        if (inited && device != null)
         {
             for (int i = 0; i < 20; i++)
             {
-                if (SwitchInputManager.CheckForActionClick(playerIndex, (PLAYER_ACTION)i))
+                if (ListenForClick((PLAYER_ACTION)i))
                     keysPressed.Add((PLAYER_ACTION)i);
             }
             if (keysPressed.Count == 0)

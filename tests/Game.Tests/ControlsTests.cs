@@ -43,12 +43,16 @@ public class ControlsTests : GameTest {
     }
 
     [Fact]
-    public void DeveloperModePopUpYesTurnsDeveloperModeOn() {
+    public void CheatCodeOpensTheDeveloperModePopUpAndYesTurnsItOn() {
         MenuScene.Load();
         Engine.Step();
         M.Menu.SetControlsScreen();
         M.PopOff(MENU_TYPE.MAIN_MENU);
-        M.Popup.SetActive(true, TwoOptionPopUp.POP_UP_TYPE.DEV_MODE);   // as ControlsUI opens it when the code is complete
+        Engine.Step(2);
+        void Enter(params string[] keys) { foreach (var key in keys) { InputTest.Tap(Keyboard.current, key); Engine.Step(2); } }
+        Enter("upArrow", "downArrow");   // a wrong key restarts the code (up, up, down)
+        Assert.False(TwoOptionPopUp.isActive);
+        Enter("upArrow", "upArrow", "downArrow");
         Assert.True(TwoOptionPopUp.isActive);
         Assert.Equal("ENABLE DEVELOPER MODE?", ((TextMeshProUGUI)Engine.Get(M.Popup, "m_Text")).text);
         ((ButtonSelection[])Engine.Get(M.Popup, "m_OptionActionBtns"))[0].GetBtn().onClick.Invoke();   // Yes

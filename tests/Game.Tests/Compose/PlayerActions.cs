@@ -13,6 +13,7 @@ public static class PlayerActions {
         ("pause", "escape", "tab", "start"), ("sprint", "rightCtrl", "leftShift", "leftStickPress"), ("emote", "m", "c", "buttonNorth"),
         ("handbrake", "n", "v", "buttonEast"), ("home", "home", "h", "select"),
         ("acceleration", "upArrow", "w", "rightTrigger"), ("deceleration", "downArrow", "s", "leftTrigger"),
+        ("accelerate", "upArrow", "w", "rightTrigger"), ("decelerate", "downArrow", "s", "leftTrigger"),
     };
     static readonly (string action, string[] km, string[] left, string pad)[] Axes = {
         ("move", new[] { "upArrow", "downArrow", "leftArrow", "rightArrow" }, new[] { "w", "s", "a", "d" }, "leftStick"),
