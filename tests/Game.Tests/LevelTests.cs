@@ -300,4 +300,99 @@ public class LevelTests : GameTest {
         Assert.Contains(((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_stampText")).text, new[] { "DELIVERED!", "BETTER LATE THAN NEVER!" });
         Assert.Equal((Color)l.Timer.Red, ((TMPro.TextMeshProUGUI)Engine.Get(l.Win, "m_stampText")).color);
     }
+
+    // A key held for one frame (axes read the held value; Tap presses and releases within one frame).
+    static void Key(string control) {
+        InputTest.Press(Keyboard.current, control);
+        Engine.Step(1);
+        InputTest.Release(Keyboard.current, control);
+        Engine.Run(0.5f);
+    }
+
+    static bool Paused(LevelScene.Level l) {
+        var music = FMODTest.Of(((FMODUnity.StudioEventEmitter)Engine.Get(l.Manager, "gameplayMusic")).EventInstance);
+        bool paused = l.Manager.levelState == GameManager.LEVEL_STATE.PAUSED;
+        Assert.Equal(paused, l.Pause.isPaused);
+        Assert.Equal(paused, music.Paused);
+        Assert.Equal(paused, ((GameObject)Engine.Get(l.Pause, "m_pauseTable")).activeSelf);
+        Assert.Equal(!paused, GameManager.enablePlayerInput);
+        Assert.Equal(paused ? 0f : 1f, l.Players[0].GetAnimator().speed);
+        Assert.Equal(paused ? Conveyer.CONVEYER_STATE.IDLE : Conveyer.CONVEYER_STATE.RUNNING, l.Conveyors[0].ReturnConveyerState());
+        return paused;
+    }
+
+    [Fact]
+    public void PauseStopsTheLevelOpensSettingsAndControlsAndResumes() {
+        var l = Load();
+        Engine.Run(1);
+        l.Conveyors[0].SetConveyorRunning(true);
+        Key("escape");
+        Assert.True(Paused(l));
+        var pauseMusic = (FMODUnity.StudioEventEmitter)Engine.Get(l.Pause, "musicEmitter");
+        Assert.True(pauseMusic.IsPlaying());
+        float time = l.Timer.GetCurrentTimer();
+        Engine.Run(1);
+        Assert.Equal(time, l.Timer.GetCurrentTimer());
+
+        var settings = (MenuUIObject)Engine.Get(l.Pause, "m_settingsScreen");
+        var controls = (MenuUIObject)Engine.Get(l.Pause, "m_controlsScreen");
+        Key("downArrow");
+        Key("enter");
+        Assert.True(settings.gameObject.activeSelf);
+        Assert.False(((GameObject)Engine.Get(l.Pause, "m_pauseTable")).activeSelf);
+        l.Pause.SetControlsTableActive();
+        Assert.True(controls.gameObject.activeSelf);
+        Key("backspace");
+        Assert.Equal("SETTINGS", Engine.Get(l.Pause, "pauseState").ToString());
+        Key("backspace");
+        Assert.True(((GameObject)Engine.Get(l.Pause, "m_pauseTable")).activeSelf);
+
+        Key("escape");
+        Assert.False(Paused(l));
+        Engine.Run(1);
+        Assert.True(l.Timer.GetCurrentTimer() > time + 0.9f);
+    }
+
+    [Theory]
+    [InlineData(2, "Restart the whole level?", false, 4)]
+    [InlineData(3, "Restart from the last checkpoint?", true, 4)]
+    [InlineData(4, "Return to level selection?", false, 2)]
+    public void RestartCheckpointAndExitAskFirstAndThenDoIt(int section, string question, bool checkpoint, int scene) {
+        var l = Load();
+        Engine.Run(1);
+        Key("escape");
+        for (int i = 0; i < section; i++) Key("downArrow");
+        Key("enter");
+        Assert.True(TwoOptionPopUp.isActive);
+        Assert.Equal(question, ((TMPro.TextMeshProUGUI)Engine.Get(l.PopUp, "m_Text")).text);
+        Key("enter");                                        // No is selected first
+        Engine.Send(l.PopUp.gameObject, "OnUIPopOff");       // the pop-off animation's event
+        Assert.False(TwoOptionPopUp.isActive);
+        Assert.Equal(GameManager.LEVEL_STATE.PAUSED, l.Manager.levelState);
+
+        Key("enter");
+        Key("rightArrow");
+        Key("enter");
+        Assert.Equal(checkpoint, GameManager.restartFromCheckpoint);
+        var old = l.Manager;
+        Assert.True(Engine.RunUntil(() => old == null && UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == scene, 6));
+    }
+
+    [Fact]
+    public void ALostControllerPausesOnce() {
+        var pad = InputTest.Add<Gamepad>("XInputController");
+        var other = InputTest.Add<Gamepad>("XInputController2");
+        var l = Load();
+        Engine.Run(1);
+        Assert.Equal(GameSettings.InputType.Controller, l.Players[0].inputManager.inputType);
+        l.Conveyors[0].SetConveyorRunning(true);
+        InputSystem.RemoveDevice(pad);
+        Engine.Step(1);
+        Assert.True(Paused(l));
+        InputSystem.RemoveDevice(other);
+        Engine.Run(0.5f);
+        Assert.Equal(GameSettings.InputType.Keyboard, l.Players[0].inputManager.inputType);
+        Key("escape");
+        Assert.False(Paused(l));
+    }
 }

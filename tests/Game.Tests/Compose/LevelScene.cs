@@ -5,12 +5,13 @@ using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 // A level scene as the project's level scenes hold it: GameManager (with its music emitter) pointing at the level's
-// LevelObject, the camera, the UI canvas (timer, progress bar, pause screen), the results screen, the world-space
+// LevelObject, the camera, the EventSystem, the UI canvas (timer, progress bar, pause screen), the results screen, the world-space
 // canvas, the Mission and the stages (bounds, spawn points, door, leaving points, a conveyor holding the stage's
 // boxes); plus the Resources prefabs the level loads (dialog, transition, stand indicator, rotation UI, popups, FX)
 // and the player prefab (PlayerPrefab) set on every skin. Load() builds it as scene BuildIndex and runs its first frame.
@@ -72,6 +73,8 @@ public static class LevelScene {
         cam.transform.position = new Vector3(0, 12, -10);
         cam.transform.rotation = Quaternion.Euler(50, 0, 0);
         l.Camera = cam.AddComponent<CameraController>().Set("m_camera", cam.AddComponent<Camera>());
+
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
 
         // UI canvas: the HUD and the pause screen are its direct children (Dialog keeps them when it hides the rest).
         var canvas = Ui(null, "Canvas");
@@ -184,6 +187,8 @@ public static class LevelScene {
             .Set("p2Controllers", Enumerable.Range(0, 4).Select(i => Ui(controlsUI.gameObject, "P2Pad" + i)).ToArray())
             .Set("developmentModeCheatCode", new List<InputManager.PLAYER_ACTION> { InputManager.PLAYER_ACTION.GO_UP })
             .Set("skipStageCheatCode", new List<InputManager.PLAYER_ACTION> { InputManager.PLAYER_ACTION.GO_DOWN });
+        // The controls screen lays out the players' devices as it opens.
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(controls.OnMenuActive, controlsUI.SetControlType);
         var line = Ui(p, "InputLine");
         line.SetActive(false);
         var inputLine = line.AddComponent<ControllerInputLineMainMenu>().Set("m_selectText", Text(line, "Select")).Set("m_cancelText", Text(line, "Cancel"))
