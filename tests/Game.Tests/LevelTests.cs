@@ -75,29 +75,25 @@ public class LevelTests : GameTest {
         Assert.Equal(3, l.Stages[0].starsEarned);
 
         // The players walk to the leaving points; the door opens and they go through to stage 2.
-        Engine.Run(2);
-        var leave = ((List<LevelStage.LeavingTarget>)Engine.Get(l.Stages[0], "leavingTargets"));
-        Assert.Equal(players.Length, leave.Count);
-        for (int i = 0; i < players.Length; i++) players[i].transform.position = leave[i].m_stageLeavePoint.position;
-        Assert.True(Engine.RunUntil(() => GameManager.ReturnCurrentStageIndex() == 1, 5));
+        NextStage(l);
+        Assert.Equal(1, GameManager.ReturnCurrentStageIndex());
         Assert.Same(l.Stages[1].ReturnBounds(), Engine.Get(l.Camera, "m_bounds"));
-        Assert.True(Engine.RunUntil(() => l.Stages[1].GetIsStageStarted(), 5));
         Assert.Equal(3, l.Mission.GetCurrentObjectiveIndex());
         Assert.True(GameManager.enablePlayerInput);
+        var leave = (List<LevelStage.LeavingTarget>)Engine.Get(l.Stages[0], "leavingTargets");
+        Assert.Equal(players.Length, leave.Count);
         for (int i = 0; i < players.Length; i++) Assert.True(Vector3.Distance(leave[i].m_nextStageEnterPoint.position, players[i].transform.position) <= 0.1f);
     }
 
     // The level scene loaded again after a restart (transition, loading screen, then the level).
     static bool Reloaded(LevelScene.Level l) {
         var old = l.Manager;
-        var ok = Engine.RunUntil(() => l.Manager != old && UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 4, 10);
-        Assert.True(ok, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + string.Join("\n", Engine.Log));
-        return ok;
+        return Engine.RunUntil(() => l.Manager != old && UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 4, 10);
     }
 
     [Fact]
     public void ObjectiveTiedToAnObjectWaitsForThatObject() {
-        var l = Load(objectives: null, stage: null);
+        var l = Load();
         l.Mission.m_objectives = new List<Mission.Objective> {
             LevelScene.Objective(false, new[] { new EventTracker.GameEvent(EV.START_CONVEYOR, l.Conveyors[0].gameObject) }),
             LevelScene.Objective(false, EV.STAGE_CLEARED) };
@@ -116,7 +112,6 @@ public class LevelTests : GameTest {
         Engine.Run(2);
         Ship(l, 2);
         l.Stages[0].boxesDestroyed = 1;
-        Ship(l, 0);
         LevelProgressBar.instance.Refresh(null);
         int saved = (int)l.Timer.GetCurrentTimer();
         Engine.Run(1);
@@ -394,5 +389,18 @@ public class LevelTests : GameTest {
         Assert.Equal(GameSettings.InputType.Keyboard, l.Players[0].inputManager.inputType);
         Key("escape");
         Assert.False(Paused(l));
+    }
+
+    [Fact]
+    public void AStageFailedWhilePausedShowsItsDialogOnResume() {
+        var l = Load();
+        Engine.Run(1);
+        Key("escape");
+        l.Stages[0].boxesDestroyed = 3;
+        LevelProgressBar.instance.Refresh(null);
+        Engine.Run(1);
+        Assert.False(Dialog.isDialogEnabled);
+        Key("escape");
+        Assert.True(Dialog.isDialogEnabled);
     }
 }
