@@ -5,7 +5,6 @@ using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
