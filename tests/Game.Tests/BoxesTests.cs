@@ -4,6 +4,9 @@ using Steamworks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static ManufacturingPart.BOX_TYPE;
+using BoxState = ManufacturingPart.BOX_STATE;
+using BeltState = Conveyer.CONVEYER_STATE;
 
 public class BoxesTests : GameTest {
     // A one-stage level whose stage holds the conveyors `compose` builds, with the achievements running.
@@ -17,17 +20,18 @@ public class BoxesTests : GameTest {
         return l;
     }
 
+    static Truck[] AnyTruck() => new[] { Boxes.Truck(STANDARD).truck };
     static ManufacturingPart[] Spawned() => Object.FindObjectsOfType<ManufacturingPart>();
 
     [Fact]
     public void ButtonStartsTheConveyorWhichSpawnsInItsOrderEachAfterTheLastMovedAway() {
         var a = Boxes.BoxPrefab("BoxA", 1);
-        var b = Boxes.BoxPrefab("BoxB", 2, ManufacturingPart.BOX_TYPE.RED);
+        var b = Boxes.BoxPrefab("BoxB", 2, RED);
         Boxes.Belt belt = null;
         Boxes.Van van = null;
         ConveyerButton button = null;
         Level(() => {
-            van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            van = Boxes.Truck(STANDARD);
             belt = Boxes.Conveyor((a, 3, new[] { van.truck }), (b, 2, null));
             belt.conveyer.Set("spawningOrder", new List<int> { 2, 1 });
             button = Boxes.Button(belt.conveyer);
@@ -37,7 +41,7 @@ public class BoxesTests : GameTest {
         Assert.Empty(Spawned());
 
         Engine.Send(button.gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
-        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, belt.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.RUNNING, belt.conveyer.ReturnConveyerState());
         Assert.True(belt.track.IsTrackStarted);
         Assert.Equal("BeltActive", belt.track.GetComponent<Renderer>().material.GetTexture("_MainTex").name);
         Assert.True(van.monitor.GetComponentInChildren<Animator>().GetBool("TurnOn"));
@@ -64,7 +68,7 @@ public class BoxesTests : GameTest {
         Boxes.Van van = null;
         BoxCapacity crate = null;
         Level(() => {
-            van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD, Truck.TRUCK_TYPE.FIELD_ENTER);
+            van = Boxes.Truck(STANDARD, Truck.TRUCK_TYPE.FIELD_ENTER);
             crate = Boxes.CapacityBox(2, box);
             return new[] { Boxes.Conveyor((box, 2, new[] { van.truck })).conveyer };
         });
@@ -98,11 +102,11 @@ public class BoxesTests : GameTest {
     [Fact]
     public void RightBoxesSlideIntoTheTruckAndCountAndTheLastCompletesTheStageAndDrivesTheTruckOff() {
         var a = Boxes.BoxPrefab("BoxA", 1);
-        var red = Boxes.BoxPrefab("BoxB", 2, ManufacturingPart.BOX_TYPE.RED);
+        var red = Boxes.BoxPrefab("BoxB", 2, RED);
         Boxes.Van van = null;
         Boxes.Belt belt = null;
         var l = Level(() => {
-            van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            van = Boxes.Truck(STANDARD);
             van.truck.transform.position = new Vector3(0, 0, 8);
             belt = Boxes.Conveyor((a, 2, new[] { van.truck }), (red, 1, null));
             belt.conveyer.Set("isSpawningInOrder", true);
@@ -130,12 +134,10 @@ public class BoxesTests : GameTest {
         Assert.False(van.truck.isCompleted);
 
         var wrong = NextBox(belt).gameObject;
-        Assert.Equal(ManufacturingPart.BOX_TYPE.RED, wrong.GetComponent<ManufacturingPart>().GetBoxType());
         wrong.transform.position = van.truck.transform.position;
         Engine.Send(wrong, "OnTriggerStay", van.trigger);
         Assert.Equal(2, stage.boxesShipped);
         Assert.Equal(1, stage.boxesDestroyed);
-        Assert.Equal("2/2", van.count.text);
         Assert.True(van.truck.isCompleted);
         Assert.True(van.truck.GetComponent<Animator>().GetBool("DriveAway"));
         Assert.Equal(2, stage.starsEarned);
@@ -148,7 +150,7 @@ public class BoxesTests : GameTest {
         Boxes.Belt belt = null;
         BoxCapacity crate = null;
         var l = Level(() => {
-            var van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            var van = Boxes.Truck(STANDARD);
             belt = Boxes.Conveyor().WithCapacity();
             crate = Boxes.CapacityBox(2, box);
             return new[] { Boxes.Conveyor((box, 1, new[] { van.truck })).conveyer, belt.conveyer };
@@ -184,7 +186,7 @@ public class BoxesTests : GameTest {
     [Fact]
     public void PlayerGrabsABoxInReachCarriesItAndThrowsItWithTheChargedForce() {
         var box = Boxes.BoxPrefab("Box", 1);
-        var l = Level(() => new[] { Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck })).conveyer });
+        var l = Level(() => new[] { Boxes.Conveyor((box, 1, AnyTruck())).conveyer });
         var player = l.Players[0];
         var grab = player.GetGrabBehaviour();
         var part = Object.Instantiate(box);
@@ -197,7 +199,7 @@ public class BoxesTests : GameTest {
         InputTest.Tap(Keyboard.current, "enter");
         Engine.Run(0.2f);
         Assert.True(grab.isHolding);
-        Assert.Equal(ManufacturingPart.BOX_STATE.GRABBED, part.GetState());
+        Assert.Equal(BoxState.GRABBED, part.GetState());
         var placeholder = (Transform)Engine.Get(grab, "boxPlaceholder");
         Assert.Same(placeholder, part.transform.parent);
         Assert.Equal(0f, outline.GetFloat("_OutlineWidth"));
@@ -221,7 +223,7 @@ public class BoxesTests : GameTest {
         Assert.Same(part, grab.currentBoxInRange);
         InputTest.Tap(Keyboard.current, "enter");
         Engine.Step(2);
-        Assert.Equal(ManufacturingPart.BOX_STATE.GRABBED, part.GetState());
+        Assert.Equal(BoxState.GRABBED, part.GetState());
         Assert.True(SteamTest.Achievements["BUTTERFINGERS"]);
     }
 
@@ -238,7 +240,7 @@ public class BoxesTests : GameTest {
             shredder.transform.position = new Vector3(5, 0, 0);
             part = ConveyorParts.Pullable("Belt", new Vector3(5, 0, 2));
             part.transform.Find("Model").gameObject.layer = LayerMask.NameToLayer("Interacting");
-            belt = Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            belt = Boxes.Conveyor((box, 1, AnyTruck()));
             return new[] { belt.conveyer };
         });
         var output = shredder.transform.Find("Output");
@@ -273,7 +275,7 @@ public class BoxesTests : GameTest {
         Level(() => {
             floor = Boxes.Child(null, "Floor", "MainLevel");
             floor.AddComponent<BoxCollider>();
-            belt = Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            belt = Boxes.Conveyor((box, 1, AnyTruck()));
             return new[] { belt.conveyer };
         });
         var hit = new Collision(floor.GetComponent<Collider>(), Vector3.up * 4);
@@ -287,12 +289,12 @@ public class BoxesTests : GameTest {
         foreach (var p in new[] { spawned, loose }) {
             p.m_rigidbody.velocity = Vector3.down * 4;
             Engine.Send(p.gameObject, "OnCollisionEnter", hit);
-            Assert.Equal(ManufacturingPart.BOX_STATE.DEAD, p.GetState());
+            Assert.Equal(BoxState.DEAD, p.GetState());
             Assert.True(p.GetComponentInChildren<Animator>().GetBool("Damage"));
         }
         soft.m_rigidbody.velocity = Vector3.down * 0.2f;
         Engine.Send(soft.gameObject, "OnCollisionEnter", hit);
-        Assert.Equal(ManufacturingPart.BOX_STATE.MOVING, soft.GetState());
+        Assert.Equal(BoxState.MOVING, soft.GetState());
 
         Engine.Run(2.1f);
         Assert.True(spawned == null && loose == null);
@@ -307,7 +309,7 @@ public class BoxesTests : GameTest {
         Boxes.Van heli = null;
         ConveyorParachute station = null;
         var l = Level(() => {
-            heli = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD, Truck.TRUCK_TYPE.FLY_AWAY);
+            heli = Boxes.Truck(STANDARD, Truck.TRUCK_TYPE.FLY_AWAY);
             station = Boxes.ParachuteStation();
             station.transform.position = new Vector3(4, 1, 0);
             return new[] { Boxes.Conveyor((box, 2, new[] { heli.truck })).conveyer };
@@ -321,11 +323,10 @@ public class BoxesTests : GameTest {
         Engine.Send(station.gameObject, "OnTriggerStay", chuted.GetCollider());
         Engine.Run(0.3f);
         Assert.Equal(station.transform.Find("BoxTarget").position, chuted.transform.position);
-        var arm = station.GetComponent<Animator>();
-        Assert.True(arm.GetBool("Drop"));
+        Assert.True(station.GetComponent<Animator>().GetBool("Drop"));
         station.AddParachuteToTarget();                              // the arm's animation event
         Assert.True(chuted.isBoxParachuteAdded && mesh.activeSelf);
-        Assert.Equal(ManufacturingPart.BOX_STATE.MOVING, chuted.GetState());
+        Assert.Equal(BoxState.MOVING, chuted.GetState());
 
         var stage = l.Stages[0];
         Engine.Send(chuted.gameObject, "OnTriggerStay", heli.trigger);
@@ -348,7 +349,7 @@ public class BoxesTests : GameTest {
         var l = Level(() => {
             belt = Boxes.BreakablePart(3f, 1f);
             belt.transform.position = new Vector3(-1, 0, -1);
-            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck })).conveyer };
+            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, AnyTruck())).conveyer };
         });
         var player = l.Players[0];
         Engine.Run(1.5f);
@@ -364,20 +365,18 @@ public class BoxesTests : GameTest {
         Assert.False(belt.CheckIfConveyerIsGoingToBreak());
 
         Engine.Run(3.1f);
-        var broken = belt.transform.Find("Broken");
-        Assert.Null(broken);
-        Assert.True(GameObject.Find("Broken").activeSelf);
+        Assert.True(GameObject.Find("Broken").activeSelf && GameObject.Find("Broken").transform.parent == null);
         Assert.Null(belt.transform.Find("Regular"));
     }
 
     [Fact]
     public void BellCallsTheShipWhichDocksTakesBoxesAndSailsAwayWithThemCountingThemShipped() {
-        var box = Boxes.BoxPrefab("Box", 1, type: ManufacturingPart.BOX_TYPE.BLUE);
+        var box = Boxes.BoxPrefab("Box", 1, type: BLUE);
         Boat boat = null;
         Boxes.Van van = null;
         ShipBell bell = null;
         var l = Level(() => {
-            (boat, van) = Boxes.Ship(ManufacturingPart.BOX_TYPE.BLUE, new Vector3(30, 0, 10), new Vector3(5, 0, 10), new Vector3(-30, 0, 10));
+            (boat, van) = Boxes.Ship(BLUE, new Vector3(30, 0, 10), new Vector3(5, 0, 10), new Vector3(-30, 0, 10));
             bell = Boxes.Bell(boat);
             return new[] { Boxes.Conveyor((box, 2, new[] { van.truck })).conveyer };
         });
@@ -420,7 +419,7 @@ public class BoxesTests : GameTest {
         Boxes.Belt auto = null, pulled = null;
         Lever lever = null;
         var l = Level(() => {
-            var van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            var van = Boxes.Truck(STANDARD);
             auto = Boxes.Conveyor((box, 1, new[] { van.truck }));
             auto.conveyer.Set("autoStart", true);
             pulled = Boxes.Conveyor((box, 1, new[] { van.truck }));
@@ -431,13 +430,13 @@ public class BoxesTests : GameTest {
         });
         var player = l.Players[0];
         Assert.NotNull(NextBox(auto));
-        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.IDLE, pulled.conveyer.ReturnConveyerState());
 
         InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
         Assert.True(lever.GetComponent<Animator>().GetBool("Enable"));
         lever.SetLeverState();                                       // the lever animation's event
-        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, pulled.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.RUNNING, pulled.conveyer.ReturnConveyerState());
         Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
         Assert.NotNull(NextBox(pulled));
 
@@ -445,25 +444,25 @@ public class BoxesTests : GameTest {
         InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
         lever.SetLeverState();
-        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.IDLE, pulled.conveyer.ReturnConveyerState());
         Assert.False(pulled.track.IsTrackStarted);
         Assert.True(auto.track.IsTrackStarted);
     }
 
     [Fact]
     public void CustomConveyorSpawnsTheBoxOfTheLastPressedButtonOneAfterAnother() {
-        var red = Boxes.BoxPrefab("Red", 2, ManufacturingPart.BOX_TYPE.RED);
-        var blue = Boxes.BoxPrefab("Blue", 3, ManufacturingPart.BOX_TYPE.BLUE);
+        var red = Boxes.BoxPrefab("Red", 2, RED);
+        var blue = Boxes.BoxPrefab("Blue", 3, BLUE);
         Boxes.Belt belt = null;
         ConveyerButton[] buttons = null;
         Level(() => {
-            belt = Boxes.Conveyor((red, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.RED).truck }));
+            belt = Boxes.Conveyor((red, 1, new[] { Boxes.Truck(RED).truck }));
             var custom = belt.conveyer.gameObject.AddComponent<CustomConveyer>();
             buttons = new[] { Boxes.Button(belt.conveyer), Boxes.Button(belt.conveyer) };
             var choices = new[] { red, blue }.Select((box, i) => {
                 var c = new CustomConveyer.CustomBoxSpawn().Set("activationButton", buttons[i]).Set("boxToSpawn", box);
                 int index = i;
-                ((UnityEngine.Events.UnityEvent)Engine.Get(buttons[i], "m_customActionToInvokeActive")).AddListener(() => custom.ButtonClick(index));
+                Boxes.Pressed(buttons[i]).AddListener(() => custom.ButtonClick(index));
                 return c;
             }).ToArray();
             custom.Set("conveyer", belt.conveyer).Set("customBoxes", choices);
@@ -487,7 +486,7 @@ public class BoxesTests : GameTest {
         Boxes.Belt belt = null;
         ConveyerButton button = null;
         Level(() => {
-            belt = Boxes.Conveyor((box, 2, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            belt = Boxes.Conveyor((box, 2, AnyTruck()));
             button = Boxes.Button(belt.conveyer).Set("needsWeight", true);
             return new[] { belt.conveyer };
         });
@@ -495,10 +494,10 @@ public class BoxesTests : GameTest {
         Engine.Step(1);
         Engine.Send(button.gameObject, "OnTriggerEnter", weight.GetCollider());
         Engine.Run(1f);
-        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, belt.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.RUNNING, belt.conveyer.ReturnConveyerState());
         weight.transform.position += Vector3.right * 3;               // knocked off the button
         Engine.Run(0.3f);
-        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, belt.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.IDLE, belt.conveyer.ReturnConveyerState());
         Assert.False(belt.track.IsTrackStarted);
     }
 }

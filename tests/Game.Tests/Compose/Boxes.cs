@@ -4,9 +4,9 @@ using UnityEngine;
 
 // The boxes and delivery objects as the level scenes and the box prefabs hold them: box prefabs (ManufacturingPart with
 // its liftable outline and a child collider on the Box layer, registered under Resources/Boxes for GameManager's
-// look-up by id), conveyors (spawn point, a ConveyerTrack piece under "ConveyerTrack", lamp, button), trucks
-// (placeholders, monitor), capacity boxes and the shredder. Build them inside Engine.Build, in a level whose
-// GameManager holds the belt materials (LevelScene's).
+// look-up by id), capacity boxes, conveyors (spawn point, a ConveyerTrack piece under "ConveyerTrack", lamp) with
+// their buttons and levers, trucks (placeholders, monitor), the shredder, the parachute station, the breakable belt,
+// ships and their bell. Build them in a LevelScene stage (the tracks use LevelScene's belt materials).
 public static class Boxes {
     public static GameObject Child(Transform parent, string name, string layer = null) {
         var go = new GameObject(name);
@@ -56,26 +56,29 @@ public static class Boxes {
         public Conveyer conveyer;
         public ConveyerTrack track;
         public Transform spawnPoint;
-        public ConveyorLamp lamp;
         public TextMeshProUGUI capacityText;
+    }
+
+    static ConveyerTrack Track(Transform parent, string name) {
+        var go = Child(parent, name, "Conveyour");
+        go.AddComponent<MeshRenderer>().sharedMaterial = LevelScene.Belt("BeltInactive");
+        go.AddComponent<Rigidbody>().isKinematic = true;
+        return go.AddComponent<ConveyerTrack>();
+    }
+
+    static ConveyorLamp Lamp(Transform parent) {
+        var lamp = Child(parent, "Lamp");
+        lamp.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(), new Material() };
+        Child(lamp.transform, "LampFX").AddComponent<Animator>();
+        return lamp.AddComponent<ConveyorLamp>();
     }
 
     /// <summary>A conveyor whose boxesToSpawn entries are (box, count, trucks bound).</summary>
     public static Belt Conveyor(params (ManufacturingPart box, int count, Truck[] trucks)[] spawns) {
-        var b = new Belt();
         var root = Child(null, "Conveyer");
         root.AddComponent<BoxCollider>();
-        var tracks = Child(root.transform, "ConveyerTrack");
-        var piece = Child(tracks.transform, "Track", "Conveyour");
-        piece.AddComponent<MeshRenderer>().sharedMaterial = LevelScene.Belt("BeltInactive");
-        piece.AddComponent<Rigidbody>().isKinematic = true;
-        b.track = piece.AddComponent<ConveyerTrack>();
-        b.spawnPoint = Child(root.transform, "SpawnPoint").transform;
-        var lamp = Child(root.transform, "Lamp");
-        lamp.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(), new Material() };
-        var fx = Child(lamp.transform, "LampFX");
-        fx.AddComponent<Animator>();
-        b.lamp = lamp.AddComponent<ConveyorLamp>();
+        var b = new Belt { track = Track(Child(root.transform, "ConveyerTrack").transform, "Track"), spawnPoint = Child(root.transform, "SpawnPoint").transform };
+        Lamp(root.transform);
         var list = new List<Conveyer.BoxSpawn>();
         foreach (var s in spawns) list.Add(new Conveyer.BoxSpawn { m_manufacturingPart = s.box, count = s.count, m_truckBinded = s.trucks ?? new Truck[0] });
         b.conveyer = root.AddComponent<Conveyer>().Set("m_boxSpawnPoint", b.spawnPoint).Set("boxesToSpawn", list);
@@ -89,6 +92,8 @@ public static class Boxes {
         return b;
     }
 
+    public static UnityEngine.Events.UnityEvent Pressed(ConveyerButton b) => (UnityEngine.Events.UnityEvent)Engine.Get(b, "m_customActionToInvokeActive");
+
     /// <summary>A floor button whose press event starts the conveyors, as the scenes wire it.</summary>
     public static ConveyerButton Button(params Conveyer[] conveyers) {
         var go = Child(null, "Button");
@@ -98,10 +103,9 @@ public static class Boxes {
         model.AddComponent<Animator>();
         var hold = Child(go.transform, "ClickHold");
         Child(hold.transform, "Lock").AddComponent<Animator>();
-        var press = new UnityEngine.Events.UnityEvent();
-        foreach (var c in conveyers) press.AddListener(() => c.SetConveyorRunning(true));
-        return go.AddComponent<ConveyerButton>().Set("m_conveyersBinded", conveyers).Set("m_conveyerLamp", new ConveyorLamp[0]).Set("m_clickHoldCont", hold)
-            .Set("m_customActionToInvokeActive", press).Set("m_customActionToInvokeInActive", new UnityEngine.Events.UnityEvent());
+        var button = go.AddComponent<ConveyerButton>().Set("m_conveyersBinded", conveyers).Set("m_clickHoldCont", hold);
+        foreach (var c in conveyers) Pressed(button).AddListener(() => c.SetConveyorRunning(true));
+        return button;
     }
 
     public class Van {
@@ -129,16 +133,9 @@ public static class Boxes {
         Child(monitor.transform, "Screen").AddComponent<Animator>();
         v.monitor = monitor.AddComponent<ConveyerProgressMonitor>().Set("m_boxesCount", v.count).Set("requirementBoxType", accepts);
         v.truck = root.AddComponent<Truck>().Set("m_boxPlaceholder", holder.transform).Set("m_truckAnimator", root.AddComponent<Animator>())
-            .Set("boxTypes", new[] { accepts }).Set("truckType", kind).Set("eventOnDriveOff", new UnityEngine.Events.UnityEvent());
+            .Set("boxTypes", new[] { accepts }).Set("truckType", kind);
         v.truck.m_monitor = v.monitor;
         return v;
-    }
-
-    static ConveyerTrack Track(Transform parent, string name) {
-        var go = Child(parent, name, "Conveyour");
-        go.AddComponent<MeshRenderer>().sharedMaterial = LevelScene.Belt("BeltInactive");
-        go.AddComponent<Rigidbody>().isKinematic = true;
-        return go.AddComponent<ConveyerTrack>();
     }
 
     /// <summary>A running shredder (its tracks, rotor, lamp, particles, output point) that leaves `recycled` for boxes and `burger` for players.</summary>
@@ -147,14 +144,11 @@ public static class Boxes {
         root.AddComponent<BoxCollider>();
         var particles = Child(root.transform, "Particles");
         Child(particles.transform, "Sparks").AddComponent<ParticleSystem>();
-        var lamp = Child(root.transform, "Lamp");
-        lamp.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material(), new Material() };
-        Child(lamp.transform, "LampFX").AddComponent<Animator>();
         return root.AddComponent<Shredder>().Set("m_rotorAnimator", Child(root.transform, "Rotor").AddComponent<Animator>())
             .Set("m_shredderTrack", Track(root.transform, "ShredderTrack")).Set("m_spawnerTrack", Track(root.transform, "SpawnerTrack"))
             .Set("m_trackRenderer", Child(root.transform, "Inside").AddComponent<MeshRenderer>()).Set("m_spawnPoint", Child(root.transform, "Output").transform)
             .Set("m_shredderParticleCont", particles.transform).Set("m_burgerStack", burger).Set("m_recycledBox", recycled)
-            .Set("m_lamp", lamp.AddComponent<ConveyorLamp>()).Set("foamParticle", Child(root.transform, "Foam").AddComponent<ParticleSystem>())
+            .Set("m_lamp", Lamp(root.transform)).Set("foamParticle", Child(root.transform, "Foam").AddComponent<ParticleSystem>())
             .Set("isAutoWorking", true);
     }
 
