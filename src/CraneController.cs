@@ -254,11 +254,11 @@ public class CraneController : MonoBehaviour
 
         for(int i = 0; i < m_playersWithinDistance.Length; i++)
         {
-            // A player holding a box in range stops the whole scan for this frame, including later
-            // players and the pushing and driving logic below.
+            // A player with a box in grab range is left to the grab prompt; the scan goes on with
+            // later players and the pushing and driving logic below.
             if(m_playersWithinDistance[i].GetGrabBehaviour().currentBoxInRange)
             {
-                return;
+                continue;
             }
 
             SetKeyBindsInDistance(m_playersWithinDistance[i]);

@@ -40,7 +40,9 @@ public static class PlayerPrefab {
         collider.radius = 0.3f;
         collider.height = 1.8f;
         collider.center = new Vector3(0, 0.9f, 0);
-        root.AddComponent<Animator>();
+        // The controller's clips that the vehicles wait out (SetTrigger with a callback) before the driver takes over.
+        root.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController {
+            animationClips = new[] { new AnimationClip { name = "SitDown", length = 0.5f }, new AnimationClip { name = "SitDownCrane", length = 0.5f } } };
         AddInput(root);
         root.AddComponent<Emotes>().Set("m_emojiWheelAnimator", wheel).Set("m_selectionWheel", selection.transform)
             .Set("m_selectionWheelAnimator", selection).Set("m_canvas", canvas.transform);
