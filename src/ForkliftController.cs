@@ -193,10 +193,12 @@ public class ForkliftController : MonoBehaviour
 		{
             m_playerDriving.transform.SetParent(null);
             m_playerDriving.SetTrigger("StandUp");
+            m_playerDriving.inputManager.SetHapticsActive(false);
             m_playerDriving.Die();
             m_playerDriving = null;
         }
 
+        acceleration.stop(STOP_MODE.ALLOWFADEOUT);
         reverse.stop(STOP_MODE.ALLOWFADEOUT);
         // High brake torque holds the reset forklift in place until someone drives it.
         m_steeringCollider.brakeTorque = m_frontWheelL.brakeTorque = m_frontWheelR.brakeTorque = 1000;

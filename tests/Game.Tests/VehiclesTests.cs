@@ -1,5 +1,7 @@
 using System.Linq;
 using FMODUnity;
+using Steamworks;
+using UniSense;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -25,9 +27,10 @@ public class VehiclesTests : GameTest {
     }
 
     // Walks the player in range to the seat: the prompt, INTERACTION, the walk-in, the sit-down clip.
-    static void Board(Player player, System.Func<bool> seated) {
+    static void Board(Player player, System.Func<bool> seated, InputDevice pad = null) {
         Assert.True(Shown(player.m_keybindPopUp));
-        InputTest.Tap(Keyboard.current, player.playerIndex == Player.PLAYER_INDEX.PLAYER_1 ? "enter" : "e");
+        if (pad != null) InputTest.Tap(pad, "buttonSouth");
+        else InputTest.Tap(Keyboard.current, player.playerIndex == Player.PLAYER_INDEX.PLAYER_1 ? "enter" : "e");
         Assert.True(Engine.RunUntil(seated, 5));
         Assert.Equal(Player.PLAYER_STATE.Driving, player.GetPlayerState());
     }
@@ -183,5 +186,189 @@ public class VehiclesTests : GameTest {
         InputTest.Tap(Keyboard.current, "backspace");
         Engine.Step(2);
         Assert.Null(c.controller.DrivingPlayer);
+    }
+
+    static bool Sitting(Vehicles.ForkliftParts f) => (bool)Engine.Get(f.controller, "isSitting");
+
+    [Fact]
+    public void ForkliftDriverBoardsDrivesLiftsABoxWithABuddyOnTheForkAndDismounts() {
+        AchievementScene.Compose();
+        Vehicles.ForkliftParts f = null;
+        var players = Level(() => f = Vehicles.Forklift(new Vector3(0, 0, -2)), coop: true).Players;
+        Assert.False(Shown(players[1].m_keybindPopUp));
+        Board(players[0], () => Sitting(f));
+        Assert.Same(f.seats[0], players[0].transform.parent);
+        Assert.Equal(0f, players[0].GetAnimator().GetFloat("SittingSide"));
+        Assert.True(f.controller.IsDriving);
+
+        // Forward and left: the wheels pull (the model drives along its -z) and steer; the engine runs up.
+        InputTest.Press(Keyboard.current, "upArrow");
+        InputTest.Press(Keyboard.current, "leftArrow");
+        Engine.Run(0.5f);
+        Assert.Equal(-750f, f.wheelL.motorTorque);
+        Assert.Equal(-750f, f.steering.motorTorque);
+        Assert.True(f.steering.steerAngle > 10, f.steering.steerAngle.ToString());
+        Assert.Equal(-f.steering.steerAngle, f.wheelR.steerAngle);
+        Assert.Equal(0.3f, Sound("bigCraneTransition").Volume, 3);
+        InputTest.Press(Keyboard.current, "n");
+        Engine.Step(2);
+        Assert.Equal(2000f, f.wheelL.brakeTorque);
+        Assert.Equal(0f, f.wheelL.motorTorque);
+        InputTest.Release(Keyboard.current, "n");
+        InputTest.Release(Keyboard.current, "upArrow");
+        InputTest.Release(Keyboard.current, "leftArrow");
+
+        // The fork goes up with a box on it (its wall collider off) and the second player riding it.
+        var box = Box(f.grabCheck.position + Vector3.up * 0.3f);
+        Engine.Send(f.buddy.gameObject, "OnTriggerEnter", players[1].GetComponent<Collider>());
+        InputTest.Press(Keyboard.current, "pageUp");
+        Engine.Run(0.3f);
+        Assert.False(Sound("forkliftDown").Paused);
+        Engine.Send(f.controller.gameObject, "OnTriggerStay", box.GetComponentInChildren<Collider>());
+        Assert.False(f.forkWall.enabled);
+        Assert.False(SteamTest.Achievements.ContainsKey("TRUST_ME_I_GOT_THIS"));
+        Engine.Run(1f);
+        Assert.True(f.fork.localPosition.y > 1.5f);
+        Assert.True(SteamTest.Achievements["TRUST_ME_I_GOT_THIS"]);
+        Engine.Run(1f);
+        Assert.Equal(new Vector3(0, 3, -2.2f), f.fork.localPosition);
+        InputTest.Release(Keyboard.current, "pageUp");
+
+        // Lowered to the bottom, the fork lets the box go.
+        InputTest.Press(Keyboard.current, "pageDown");
+        Engine.Run(1.2f);
+        Assert.False(f.forkWall.enabled);
+        Engine.Run(0.6f);
+        Assert.Equal(-0.15f, f.fork.localPosition.y, 3);
+        Assert.True(f.forkWall.enabled);
+        InputTest.Release(Keyboard.current, "pageDown");
+
+        InputTest.Tap(Keyboard.current, "backspace");
+        Engine.Step(2);
+        Assert.False(f.controller.IsDriving);
+        Assert.Null(players[0].transform.parent);
+        Assert.True(players[0].GetAnimator().GetBool("StandUp"));
+        Assert.Equal(10000f, f.wheelL.brakeTorque);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
+    }
+
+    // ForkliftController.Idle: a wall between the body and the seat keeps the driver in (the seat's prompt plays).
+    [Fact]
+    public void ForkliftDriverCannotClimbOffIntoAWall() {
+        Vehicles.ForkliftParts f = null;
+        var player = Assert.Single(Level(() => f = Vehicles.Forklift(new Vector3(0, 0, -2))).Players);
+        Board(player, () => Sitting(f));
+        Engine.Build(() => {
+            var wall = LevelScene.Child(null, "Wall", new Vector3(-0.5f, 0.2f, -2)).AddComponent<BoxCollider>();
+            wall.gameObject.layer = LayerMask.NameToLayer("MainLevel");
+            wall.size = new Vector3(0.2f, 1, 1);
+        });
+        InputTest.Tap(Keyboard.current, "backspace");
+        Engine.Step(2);
+        Assert.True(f.obstruction[0].GetBool("Obstruction"));
+        Assert.False(f.obstruction[1].GetBool("Obstruction"));
+        Assert.True(f.controller.IsDriving);
+        Assert.Same(f.seats[0], player.transform.parent);
+    }
+
+    [Fact]
+    public void PadDriverDrivesOnTheTriggersAndAFallResetsTheForkliftWithEngineAndHapticsOff() {
+        var pad = InputTest.Add<DualSenseGamepadHID>("DualSenseGamepadHID");
+        Vehicles.ForkliftParts f = null;
+        RespawnZone water = null;
+        var player = Assert.Single(Level(() => {
+            f = Vehicles.Forklift(new Vector3(0, 0, -2));
+            water = LevelScene.Child(null, "Water", new Vector3(0, -5, 0)).AddComponent<RespawnZone>();
+        }).Players);
+        Board(player, () => Sitting(f), pad);
+        Assert.Equal(DualSenseTriggerEffectType.Section, pad.gamepadState.RightTrigger.Value.EffectType);
+
+        InputTest.Set(pad, "rightTrigger", 1f);
+        InputTest.Set(pad, "leftTrigger", 0.4f);
+        Engine.Run(0.3f);
+        Assert.Equal(-450f, f.wheelL.motorTorque, 1);
+        Assert.True(Sound("bigCraneTransition").Volume > 0.2f);
+
+        f.controller.transform.position = new Vector3(3, -5, 0);
+        f.controller.transform.eulerAngles = new Vector3(0, 0, 90);
+        f.body.velocity = new Vector3(0, -3, 0);
+        Engine.Send(water.gameObject, "OnTriggerEnter", f.controller.GetComponent<Collider>());
+        Assert.Equal(new Vector3(0, 0, -2), f.controller.transform.position);
+        Assert.Equal(Vector3.zero, f.controller.transform.eulerAngles);
+        Assert.Equal(Vector3.zero, f.body.velocity);
+        Assert.Equal(1000f, f.wheelL.brakeTorque);
+        Assert.Equal(0f, f.wheelL.motorTorque);
+        Assert.False(f.controller.IsDriving);
+        Assert.Equal(Player.PLAYER_STATE.Dead, player.GetPlayerState());
+        Assert.Null(player.transform.parent);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
+        Engine.Step();
+        Assert.Equal(DualSenseTriggerEffectType.Normal, pad.gamepadState.RightTrigger.Value.EffectType);
+    }
+
+    static ShipCrane.CraneTarget Target(Vector3 at, float yaw, float delay, float duration) =>
+        new ShipCrane.CraneTarget { targetPosition = at, targetRotation = Quaternion.Euler(0, yaw, 0), delay = delay, duration = duration };
+
+    // The ship crane (GoToNextTarget, as the level's events call it): a call while it moves is ignored; after the last
+    // target it goes back to the first.
+    [Fact]
+    public void ShipCraneWaitsItsDelayMovesToTheNextTargetAndWrapsAround() {
+        ShipCrane crane = null;
+        ConveyorLamp lamp = null;
+        Level(() => crane = Vehicles.ShipCrane(out lamp, Target(new Vector3(0, 0, 10), 0, 0, 1), Target(new Vector3(4, 0, 10), 90, 1, 2)));
+        var body = crane.transform.Find("Body");
+        var fx = lamp.transform.GetChild(0).gameObject;
+        Assert.Equal(new Vector3(0, 0, 10), body.position);
+        Assert.False(fx.activeSelf);
+
+        crane.GoToNextTarget();
+        Engine.Run(0.5f);
+        Assert.Equal(new Vector3(0, 0, 10), body.position);
+        Assert.True(fx.activeSelf);
+        Engine.Run(1.5f);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, Sound("bigCraneTransition").State);
+        Assert.Equal(2f, body.position.x, 1);
+        crane.GoToNextTarget();
+        Engine.Run(1.1f);
+        Assert.Equal(new Vector3(4, 0, 10), body.position);
+        Assert.Equal(90f, body.eulerAngles.y, 2);
+        Assert.False(fx.activeSelf);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
+        Assert.Single(FMODTest.OneShots, o => o.Path.EndsWith("bigCraneStop"));
+
+        crane.GoToNextTarget();
+        Engine.Run(1.1f);
+        Assert.Equal(new Vector3(0, 0, 10), body.position);
+    }
+
+    [Fact]
+    public void ElevatorRunsBetweenItsPointsWaitingAtEachEndAndStopsWhenTheNextStageStarts() {
+        Elevator elevator = null;
+        var level = Level(() => elevator = Vehicles.Elevator(new Vector3(0, 0, 10), new Vector3(0, 4, 10)));
+        var cart = elevator.transform.Find("Cart");
+        Engine.Run(1.8f);
+        Assert.Equal(new Vector3(0, 0, 10), cart.position);
+        Engine.Run(2.7f);
+        Assert.InRange(cart.position.y, 1.8f, 2.2f);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, Sound("bigCraneTransition").State);
+        Engine.Run(3f);
+        Assert.Equal(new Vector3(0, 4, 10), cart.position);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
+        Engine.Run(2.5f);
+        Assert.InRange(cart.position.y, 3f, 3.9f);
+
+        // The stage is cleared and the player goes through its door: the next stage starts and the elevator stops.
+        for (int i = 0; i < 3; i++) {
+            GameManager.ReturnCurrentLevelStage().boxesShipped++;
+            LevelProgressBar.instance.Refresh(level.Conveyors[0].transform);
+        }
+        Engine.Run(2);
+        var leave = (System.Collections.Generic.List<LevelStage.LeavingTarget>)Engine.Get(level.Stages[0], "leavingTargets");
+        level.Players[0].transform.position = leave[0].m_stageLeavePoint.position;
+        Assert.True(Engine.RunUntil(() => level.Stages[1].GetIsStageStarted(), 10));
+        var stopped = cart.position;
+        Engine.Run(3f);
+        Assert.Equal(stopped, cart.position);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (physics): rigidbodies, colliders and joints keep their state; forces change velocity by their mode; bounds are real; rays hit collider bounds, other queries find nothing; nothing is simulated.
+// Stand-in for UnityEngine (physics): rigidbodies, colliders and joints keep their state; forces change velocity by their mode; bounds are real; rays and lines hit collider bounds, other queries find nothing; nothing is simulated.
 using System;
 
 namespace UnityEngine {
@@ -179,7 +179,7 @@ namespace UnityEngine {
         public Collider collider { get; set; }
     }
 
-    // No physics world: a ray hits the nearest world box (bounds) of the enabled colliders on the mask's layers, not one
+    // No physics world: a ray (or a line, from its start to its end) hits the nearest world box (bounds) of the enabled colliders on the mask's layers, not one
     // it starts inside (as in Unity); every other query finds nothing.
     public static class Physics {
         public const int DefaultRaycastLayers = -5;
@@ -213,7 +213,7 @@ namespace UnityEngine {
             }
             return hitInfo.collider != null;
         }
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => false;
+        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) => Raycast(start, end - start, out _, (end - start).magnitude, layerMask);
         public static bool SphereCast(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => false;
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) => new Collider[0];
     }
