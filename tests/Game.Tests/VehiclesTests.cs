@@ -30,7 +30,7 @@ public class VehiclesTests : GameTest {
     static void Board(Player player, System.Func<bool> seated, InputDevice pad = null) {
         Assert.True(Shown(player.m_keybindPopUp));
         if (pad != null) InputTest.Tap(pad, "buttonSouth");
-        else InputTest.Tap(Keyboard.current, player.playerIndex == Player.PLAYER_INDEX.PLAYER_1 ? "enter" : "e");
+        else InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(seated, 5));
         Assert.Equal(Player.PLAYER_STATE.Driving, player.GetPlayerState());
     }
