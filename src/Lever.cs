@@ -68,9 +68,8 @@ public class Lever : MonoBehaviour
 
         if (activeFromStart)
         {
-            isActive = true;
-            // SetLeverState flips isActive, so isActive is set true first and the flip leaves it
-            // false; the Enable trigger below then only moves the visual.
+            // SetLeverState flips isActive to true and fires the on event; the Enable trigger
+            // below moves the visual to match.
             SetLeverState();
             m_animator.SetTrigger("Enable");
         }

@@ -414,7 +414,7 @@ public class BoxesTests : GameTest {
     }
 
     [Fact]
-    public void AutoStartConveyorRunsFromTheStartAndAPulledLeverStartsAndStopsAnother() {
+    public void AutoStartConveyorRunsFromTheStartAsDoesALeverOnFromTheStartThatIsPulledOffAndOn() {
         var box = Boxes.BoxPrefab("Box", 1);
         Boxes.Belt auto = null, pulled = null;
         Lever lever = null;
@@ -424,28 +424,30 @@ public class BoxesTests : GameTest {
             auto.conveyer.Set("autoStart", true);
             pulled = Boxes.Conveyor((box, 1, new[] { van.truck }));
             pulled.conveyer.transform.position = new Vector3(0, 0, 6);
-            lever = Boxes.Lever(pulled.conveyer);
+            lever = Boxes.Lever(pulled.conveyer).Set("activeFromStart", true);
             lever.transform.position = new Vector3(-1, 0, -1);
             return new[] { auto.conveyer, pulled.conveyer };
         });
         var player = l.Players[0];
+        var anim = lever.GetComponent<Animator>();
         Assert.NotNull(NextBox(auto));
-        Assert.Equal(BeltState.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.True(anim.GetBool("Enable"));
+        Assert.Equal(BeltState.RUNNING, pulled.conveyer.ReturnConveyerState());
 
         InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
-        Assert.True(lever.GetComponent<Animator>().GetBool("Enable"));
+        Assert.True(anim.GetBool("Disable"));
         lever.SetLeverState();                                       // the lever animation's event
-        Assert.Equal(BeltState.RUNNING, pulled.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.False(pulled.track.IsTrackStarted);
         Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
-        Assert.NotNull(NextBox(pulled));
 
         Engine.Run(0.5f);
         InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
         lever.SetLeverState();
-        Assert.Equal(BeltState.IDLE, pulled.conveyer.ReturnConveyerState());
-        Assert.False(pulled.track.IsTrackStarted);
+        Assert.Equal(BeltState.RUNNING, pulled.conveyer.ReturnConveyerState());
+        Assert.NotNull(NextBox(pulled));
         Assert.True(auto.track.IsTrackStarted);
     }
 
