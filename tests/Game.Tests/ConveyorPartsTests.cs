@@ -1,3 +1,4 @@
+using Steamworks;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -221,6 +222,7 @@ public class ConveyorPartsTests : GameTest {
 
     [Fact]
     public void FillerStationSendsAnUnfilledBoxOnAfterItsTimeAndFillsTheNextOnAClick() {
+        AchievementScene.Compose();
         var (l, push, _) = PushedOntoPlacement<FillerConveyor>(PushableObject.PUSHABLE_TYPE.FILLER);
         var station = push.GetComponent<FillerConveyor>();
         var exit = (Animator)Engine.Get(station, "m_barrierExitAnimator");
@@ -239,6 +241,7 @@ public class ConveyorPartsTests : GameTest {
         Engine.Run(0.5f);
         Tap("enter");
         Assert.True(box.boxFilled);
+        Assert.Equal(1, SteamTest.IntStats["STAT_MASTER_BOXER"]);   // only the filled box counts
         var foam = (Transform)Engine.Get(station, "m_foamFill");
         Engine.Run(1.1f);
         Assert.Equal(-0.03f, foam.localPosition.y, 3);
