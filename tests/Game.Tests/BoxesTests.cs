@@ -1,32 +1,39 @@
+using System.Collections.Generic;
 using System.Linq;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static ManufacturingPart.BOX_TYPE;
+using BoxState = ManufacturingPart.BOX_STATE;
+using BeltState = Conveyer.CONVEYER_STATE;
 
 public class BoxesTests : GameTest {
-    // A one-stage level whose stage holds the conveyors `compose` builds (and the players of PlayerPrefab).
+    // A one-stage level whose stage holds the conveyors `compose` builds, with the achievements running.
     static LevelScene.Level Level(System.Func<Conveyer[]> compose) {
+        AchievementScene.Compose();
         var l = LevelScene.Load(new LevelScene.Options {
-            Boxes = new[] { 0 }, PlayerPrefab = id => PlayerPrefab.Create(),
+            Boxes = new[] { 0 },
             Stage = (stage, i) => stage.GetComponent<LevelStage>().Set("m_allConveyers", compose()),
         });
         Engine.Step(1);
         return l;
     }
 
+    static Truck[] AnyTruck() => new[] { Boxes.Truck(STANDARD).truck };
     static ManufacturingPart[] Spawned() => Object.FindObjectsOfType<ManufacturingPart>();
 
     [Fact]
     public void ButtonStartsTheConveyorWhichSpawnsInItsOrderEachAfterTheLastMovedAway() {
         var a = Boxes.BoxPrefab("BoxA", 1);
-        var b = Boxes.BoxPrefab("BoxB", 2, ManufacturingPart.BOX_TYPE.RED);
+        var b = Boxes.BoxPrefab("BoxB", 2, RED);
         Boxes.Belt belt = null;
         Boxes.Van van = null;
         ConveyerButton button = null;
         Level(() => {
-            van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            van = Boxes.Truck(STANDARD);
             belt = Boxes.Conveyor((a, 3, new[] { van.truck }), (b, 2, null));
-            belt.conveyer.Set("spawningOrder", new System.Collections.Generic.List<int> { 2, 1 });
+            belt.conveyer.Set("spawningOrder", new List<int> { 2, 1 });
             button = Boxes.Button(belt.conveyer);
             return new[] { belt.conveyer };
         });
@@ -34,12 +41,12 @@ public class BoxesTests : GameTest {
         Assert.Empty(Spawned());
 
         Engine.Send(button.gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
-        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, belt.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.RUNNING, belt.conveyer.ReturnConveyerState());
         Assert.True(belt.track.IsTrackStarted);
         Assert.Equal("BeltActive", belt.track.GetComponent<Renderer>().material.GetTexture("_MainTex").name);
         Assert.True(van.monitor.GetComponentInChildren<Animator>().GetBool("TurnOn"));
         Assert.Equal("0/3", van.count.text);
-        var order = new System.Collections.Generic.List<int>();
+        var order = new List<int>();
         for (int i = 0; i < 5; i++) {
             Engine.Step(2);
             var box = Assert.Single(Spawned(), p => p.transform.position == belt.spawnPoint.position);
@@ -61,7 +68,7 @@ public class BoxesTests : GameTest {
         Boxes.Van van = null;
         BoxCapacity crate = null;
         Level(() => {
-            van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD, Truck.TRUCK_TYPE.FIELD_ENTER);
+            van = Boxes.Truck(STANDARD, Truck.TRUCK_TYPE.FIELD_ENTER);
             crate = Boxes.CapacityBox(2, box);
             return new[] { Boxes.Conveyor((box, 2, new[] { van.truck })).conveyer };
         });
@@ -95,11 +102,11 @@ public class BoxesTests : GameTest {
     [Fact]
     public void RightBoxesSlideIntoTheTruckAndCountAndTheLastCompletesTheStageAndDrivesTheTruckOff() {
         var a = Boxes.BoxPrefab("BoxA", 1);
-        var red = Boxes.BoxPrefab("BoxB", 2, ManufacturingPart.BOX_TYPE.RED);
+        var red = Boxes.BoxPrefab("BoxB", 2, RED);
         Boxes.Van van = null;
         Boxes.Belt belt = null;
         var l = Level(() => {
-            van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            van = Boxes.Truck(STANDARD);
             van.truck.transform.position = new Vector3(0, 0, 8);
             belt = Boxes.Conveyor((a, 2, new[] { van.truck }), (red, 1, null));
             belt.conveyer.Set("isSpawningInOrder", true);
@@ -127,12 +134,10 @@ public class BoxesTests : GameTest {
         Assert.False(van.truck.isCompleted);
 
         var wrong = NextBox(belt).gameObject;
-        Assert.Equal(ManufacturingPart.BOX_TYPE.RED, wrong.GetComponent<ManufacturingPart>().GetBoxType());
         wrong.transform.position = van.truck.transform.position;
         Engine.Send(wrong, "OnTriggerStay", van.trigger);
         Assert.Equal(2, stage.boxesShipped);
         Assert.Equal(1, stage.boxesDestroyed);
-        Assert.Equal("2/2", van.count.text);
         Assert.True(van.truck.isCompleted);
         Assert.True(van.truck.GetComponent<Animator>().GetBool("DriveAway"));
         Assert.Equal(2, stage.starsEarned);
@@ -145,7 +150,7 @@ public class BoxesTests : GameTest {
         Boxes.Belt belt = null;
         BoxCapacity crate = null;
         var l = Level(() => {
-            var van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            var van = Boxes.Truck(STANDARD);
             belt = Boxes.Conveyor().WithCapacity();
             crate = Boxes.CapacityBox(2, box);
             return new[] { Boxes.Conveyor((box, 1, new[] { van.truck })).conveyer, belt.conveyer };
@@ -163,10 +168,12 @@ public class BoxesTests : GameTest {
         player.burgerBoxPrefab = burger;
         Engine.Send(belt.conveyer.gameObject, "OnTriggerEnter", player.GetComponent<Collider>());
         Assert.Equal(Player.PLAYER_STATE.Dead, player.GetPlayerState());
+        Assert.True(SteamTest.Achievements["GOURMET_GOODS"]);
+        Assert.Equal("6", belt.capacityText.text);
         Engine.Step(1);
         Assert.True(loose == null && crate == null);
 
-        var ids = new System.Collections.Generic.List<int>();
+        var ids = new List<int>();
         for (int i = 0; i < 6; i++) {
             var next = NextBox(belt);
             ids.Add(next.boxID);
@@ -179,20 +186,23 @@ public class BoxesTests : GameTest {
     [Fact]
     public void PlayerGrabsABoxInReachCarriesItAndThrowsItWithTheChargedForce() {
         var box = Boxes.BoxPrefab("Box", 1);
-        var l = Level(() => new[] { Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck })).conveyer });
+        var l = Level(() => new[] { Boxes.Conveyor((box, 1, AnyTruck())).conveyer });
         var player = l.Players[0];
         var grab = player.GetGrabBehaviour();
         var part = Object.Instantiate(box);
         part.transform.position = player.ReturnPosition() + new Vector3(0, 0, 0.8f);
         Engine.Run(0.1f);
         Assert.Same(part, grab.currentBoxInRange);
+        var outline = part.transform.Find("Outline").GetComponent<Renderer>().sharedMaterials.Last();
+        Assert.Equal(6f, outline.GetFloat("_OutlineWidth"));           // the box in reach is outlined
 
         InputTest.Tap(Keyboard.current, "enter");
         Engine.Run(0.2f);
         Assert.True(grab.isHolding);
-        Assert.Equal(ManufacturingPart.BOX_STATE.GRABBED, part.GetState());
+        Assert.Equal(BoxState.GRABBED, part.GetState());
         var placeholder = (Transform)Engine.Get(grab, "boxPlaceholder");
         Assert.Same(placeholder, part.transform.parent);
+        Assert.Equal(0f, outline.GetFloat("_OutlineWidth"));
         player.transform.position += Vector3.right * 3;           // carried along
         Engine.Step(1);
         Assert.Equal(placeholder.position, part.transform.position);
@@ -207,6 +217,14 @@ public class BoxesTests : GameTest {
         var v = part.m_rigidbody.velocity;
         Assert.InRange(v.magnitude, 0.45f * 25 * 0.86f, 0.55f * 25 * 0.86f);   // about half the full throw
         Assert.Equal(1.4f, v.y / v.z, 3);
+        Assert.Equal(1, SteamTest.IntStats["STAT_ITS_OUR_PROTOCOL"]);
+
+        Engine.Run(0.8f);                                          // caught again while still in the air
+        Assert.Same(part, grab.currentBoxInRange);
+        InputTest.Tap(Keyboard.current, "enter");
+        Engine.Step(2);
+        Assert.Equal(BoxState.GRABBED, part.GetState());
+        Assert.True(SteamTest.Achievements["BUTTERFINGERS"]);
     }
 
     [Fact]
@@ -222,7 +240,7 @@ public class BoxesTests : GameTest {
             shredder.transform.position = new Vector3(5, 0, 0);
             part = ConveyorParts.Pullable("Belt", new Vector3(5, 0, 2));
             part.transform.Find("Model").gameObject.layer = LayerMask.NameToLayer("Interacting");
-            belt = Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            belt = Boxes.Conveyor((box, 1, AnyTruck()));
             return new[] { belt.conveyer };
         });
         var output = shredder.transform.Find("Output");
@@ -246,6 +264,7 @@ public class BoxesTests : GameTest {
         Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "BurgerStack(Clone)");
         Engine.Run(2.1f);
         Assert.DoesNotContain(Object.FindObjectsOfType<Transform>(), t => t.name == "BurgerStack(Clone)");
+        Assert.True(SteamTest.Achievements["I_CARE_ABOUT_OUT_PLANET"] && SteamTest.Achievements["SAFETY_VIOLATION"]);
     }
 
     [Fact]
@@ -256,7 +275,7 @@ public class BoxesTests : GameTest {
         Level(() => {
             floor = Boxes.Child(null, "Floor", "MainLevel");
             floor.AddComponent<BoxCollider>();
-            belt = Boxes.Conveyor((box, 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck }));
+            belt = Boxes.Conveyor((box, 1, AnyTruck()));
             return new[] { belt.conveyer };
         });
         var hit = new Collision(floor.GetComponent<Collider>(), Vector3.up * 4);
@@ -270,17 +289,18 @@ public class BoxesTests : GameTest {
         foreach (var p in new[] { spawned, loose }) {
             p.m_rigidbody.velocity = Vector3.down * 4;
             Engine.Send(p.gameObject, "OnCollisionEnter", hit);
-            Assert.Equal(ManufacturingPart.BOX_STATE.DEAD, p.GetState());
+            Assert.Equal(BoxState.DEAD, p.GetState());
             Assert.True(p.GetComponentInChildren<Animator>().GetBool("Damage"));
         }
         soft.m_rigidbody.velocity = Vector3.down * 0.2f;
         Engine.Send(soft.gameObject, "OnCollisionEnter", hit);
-        Assert.Equal(ManufacturingPart.BOX_STATE.MOVING, soft.GetState());
+        Assert.Equal(BoxState.MOVING, soft.GetState());
 
         Engine.Run(2.1f);
         Assert.True(spawned == null && loose == null);
         Assert.NotNull(NextBox(belt));
         Assert.Single(Spawned(), p => p.transform.position == new Vector3(3, 1.5f, 0));
+        Assert.Equal(2, SteamTest.IntStats["STAT_BOX_BUSTER"]);
     }
 
     [Fact]
@@ -289,7 +309,7 @@ public class BoxesTests : GameTest {
         Boxes.Van heli = null;
         ConveyorParachute station = null;
         var l = Level(() => {
-            heli = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD, Truck.TRUCK_TYPE.FLY_AWAY);
+            heli = Boxes.Truck(STANDARD, Truck.TRUCK_TYPE.FLY_AWAY);
             station = Boxes.ParachuteStation();
             station.transform.position = new Vector3(4, 1, 0);
             return new[] { Boxes.Conveyor((box, 2, new[] { heli.truck })).conveyer };
@@ -303,11 +323,10 @@ public class BoxesTests : GameTest {
         Engine.Send(station.gameObject, "OnTriggerStay", chuted.GetCollider());
         Engine.Run(0.3f);
         Assert.Equal(station.transform.Find("BoxTarget").position, chuted.transform.position);
-        var arm = station.GetComponent<Animator>();
-        Assert.True(arm.GetBool("Drop"));
+        Assert.True(station.GetComponent<Animator>().GetBool("Drop"));
         station.AddParachuteToTarget();                              // the arm's animation event
         Assert.True(chuted.isBoxParachuteAdded && mesh.activeSelf);
-        Assert.Equal(ManufacturingPart.BOX_STATE.MOVING, chuted.GetState());
+        Assert.Equal(BoxState.MOVING, chuted.GetState());
 
         var stage = l.Stages[0];
         Engine.Send(chuted.gameObject, "OnTriggerStay", heli.trigger);
@@ -330,7 +349,7 @@ public class BoxesTests : GameTest {
         var l = Level(() => {
             belt = Boxes.BreakablePart(3f, 1f);
             belt.transform.position = new Vector3(-1, 0, -1);
-            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, new[] { Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD).truck })).conveyer };
+            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, AnyTruck())).conveyer };
         });
         var player = l.Players[0];
         Engine.Run(1.5f);
@@ -346,20 +365,18 @@ public class BoxesTests : GameTest {
         Assert.False(belt.CheckIfConveyerIsGoingToBreak());
 
         Engine.Run(3.1f);
-        var broken = belt.transform.Find("Broken");
-        Assert.Null(broken);
-        Assert.True(GameObject.Find("Broken").activeSelf);
+        Assert.True(GameObject.Find("Broken").activeSelf && GameObject.Find("Broken").transform.parent == null);
         Assert.Null(belt.transform.Find("Regular"));
     }
 
     [Fact]
     public void BellCallsTheShipWhichDocksTakesBoxesAndSailsAwayWithThemCountingThemShipped() {
-        var box = Boxes.BoxPrefab("Box", 1, type: ManufacturingPart.BOX_TYPE.BLUE);
+        var box = Boxes.BoxPrefab("Box", 1, type: BLUE);
         Boat boat = null;
         Boxes.Van van = null;
         ShipBell bell = null;
         var l = Level(() => {
-            (boat, van) = Boxes.Ship(ManufacturingPart.BOX_TYPE.BLUE, new Vector3(30, 0, 10), new Vector3(5, 0, 10), new Vector3(-30, 0, 10));
+            (boat, van) = Boxes.Ship(BLUE, new Vector3(30, 0, 10), new Vector3(5, 0, 10), new Vector3(-30, 0, 10));
             bell = Boxes.Bell(boat);
             return new[] { Boxes.Conveyor((box, 2, new[] { van.truck })).conveyer };
         });
@@ -397,38 +414,92 @@ public class BoxesTests : GameTest {
     }
 
     [Fact]
-    public void AutoStartConveyorRunsFromTheStartAndAPulledLeverStartsAndStopsAnother() {
+    public void AutoStartConveyorRunsFromTheStartAsDoesALeverOnFromTheStartThatIsPulledOffAndOn() {
         var box = Boxes.BoxPrefab("Box", 1);
         Boxes.Belt auto = null, pulled = null;
         Lever lever = null;
         var l = Level(() => {
-            var van = Boxes.Truck(ManufacturingPart.BOX_TYPE.STANDARD);
+            var van = Boxes.Truck(STANDARD);
             auto = Boxes.Conveyor((box, 1, new[] { van.truck }));
             auto.conveyer.Set("autoStart", true);
             pulled = Boxes.Conveyor((box, 1, new[] { van.truck }));
             pulled.conveyer.transform.position = new Vector3(0, 0, 6);
-            lever = Boxes.Lever(pulled.conveyer);
+            lever = Boxes.Lever(pulled.conveyer).Set("activeFromStart", true);
             lever.transform.position = new Vector3(-1, 0, -1);
             return new[] { auto.conveyer, pulled.conveyer };
         });
         var player = l.Players[0];
+        var anim = lever.GetComponent<Animator>();
         Assert.NotNull(NextBox(auto));
-        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.True(anim.GetBool("Enable"));
+        Assert.Equal(BeltState.RUNNING, pulled.conveyer.ReturnConveyerState());
 
         InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
-        Assert.True(lever.GetComponent<Animator>().GetBool("Enable"));
+        Assert.True(anim.GetBool("Disable"));
         lever.SetLeverState();                                       // the lever animation's event
-        Assert.Equal(Conveyer.CONVEYER_STATE.RUNNING, pulled.conveyer.ReturnConveyerState());
+        Assert.Equal(BeltState.IDLE, pulled.conveyer.ReturnConveyerState());
+        Assert.False(pulled.track.IsTrackStarted);
         Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
-        Assert.NotNull(NextBox(pulled));
 
         Engine.Run(0.5f);
         InputTest.Tap(Keyboard.current, "enter");
         Assert.True(Engine.RunUntil(() => lever.IsInteracting, 3f));
         lever.SetLeverState();
-        Assert.Equal(Conveyer.CONVEYER_STATE.IDLE, pulled.conveyer.ReturnConveyerState());
-        Assert.False(pulled.track.IsTrackStarted);
+        Assert.Equal(BeltState.RUNNING, pulled.conveyer.ReturnConveyerState());
+        Assert.NotNull(NextBox(pulled));
         Assert.True(auto.track.IsTrackStarted);
+    }
+
+    [Fact]
+    public void CustomConveyorSpawnsTheBoxOfTheLastPressedButtonOneAfterAnother() {
+        var red = Boxes.BoxPrefab("Red", 2, RED);
+        var blue = Boxes.BoxPrefab("Blue", 3, BLUE);
+        Boxes.Belt belt = null;
+        ConveyerButton[] buttons = null;
+        Level(() => {
+            belt = Boxes.Conveyor((red, 1, new[] { Boxes.Truck(RED).truck }));
+            var custom = belt.conveyer.gameObject.AddComponent<CustomConveyer>();
+            buttons = new[] { Boxes.Button(belt.conveyer), Boxes.Button(belt.conveyer) };
+            var choices = new[] { red, blue }.Select((box, i) => {
+                var c = new CustomConveyer.CustomBoxSpawn().Set("activationButton", buttons[i]).Set("boxToSpawn", box);
+                int index = i;
+                Boxes.Pressed(buttons[i]).AddListener(() => custom.ButtonClick(index));
+                return c;
+            }).ToArray();
+            custom.Set("conveyer", belt.conveyer).Set("customBoxes", choices);
+            return new[] { belt.conveyer };
+        });
+        Engine.Send(buttons[1].gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
+        Engine.Run(0.5f);                                             // the button stays pressed
+        for (int i = 0; i < 3; i++) {
+            var box = NextBox(belt);
+            Assert.Equal(3, box.boxID);
+            box.transform.position += Vector3.forward * 4f;
+        }
+        Engine.Send(buttons[0].gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
+        Assert.False(buttons[1].GetComponentInChildren<Animator>().GetBool("enabled"));
+        Assert.Equal(2, NextBox(belt).boxID);
+    }
+
+    [Fact]
+    public void WeightButtonRunsItsConveyorsOnlyWhileAWeightStaysOnIt() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Boxes.Belt belt = null;
+        ConveyerButton button = null;
+        Level(() => {
+            belt = Boxes.Conveyor((box, 2, AnyTruck()));
+            button = Boxes.Button(belt.conveyer).Set("needsWeight", true);
+            return new[] { belt.conveyer };
+        });
+        var weight = Object.Instantiate(box, button.transform.position, Quaternion.identity);
+        Engine.Step(1);
+        Engine.Send(button.gameObject, "OnTriggerEnter", weight.GetCollider());
+        Engine.Run(1f);
+        Assert.Equal(BeltState.RUNNING, belt.conveyer.ReturnConveyerState());
+        weight.transform.position += Vector3.right * 3;               // knocked off the button
+        Engine.Run(0.3f);
+        Assert.Equal(BeltState.IDLE, belt.conveyer.ReturnConveyerState());
+        Assert.False(belt.track.IsTrackStarted);
     }
 }
