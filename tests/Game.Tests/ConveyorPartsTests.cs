@@ -21,6 +21,16 @@ public class ConveyorPartsTests : GameTest {
 
     static void Tap(string key) { InputTest.Tap(Keyboard.current, key); Engine.Step(); }
 
+    // Grabs the part, pulls it along next to the placement and moves it onto it.
+    static void PullOntoPlacement(Player p, PullableObject part) {
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
+        p.transform.position = new Vector3(0, 0, 1);
+        Engine.Run(1.1f);
+        Tap("enter");
+        Assert.True(Engine.RunUntil(() => part.interactableObject.objState == State.AWAITING_PLACEMENT, 3));
+    }
+
     [Fact]
     public void PulledPartIsRotatedAndInstalledOnAFreePlacement() {
         PullableObject part = null; Placement place = null;
@@ -74,12 +84,7 @@ public class ConveyorPartsTests : GameTest {
         Assert.Equal(Player.PLAYER_STATE.Running, p.GetPlayerState());
 
         Engine.Step(3);
-        Tap("enter");
-        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
-        p.transform.position = new Vector3(0, 0, 1);
-        Engine.Run(1.1f);
-        Tap("enter");
-        Assert.True(Engine.RunUntil(() => part.interactableObject.objState == State.AWAITING_PLACEMENT, 3));
+        PullOntoPlacement(p, part);
         Assert.Empty(Placement.ReturnAvailablePlacements());
         part.SetReadyForConstruction();
         Tap("backspace");
@@ -106,12 +111,7 @@ public class ConveyorPartsTests : GameTest {
         var p = l.Players[0];
         int shots = 0;
         ((UnityEngine.Events.UnityEvent)Engine.Get(spring, "OnShoot")).AddListener(() => shots++);
-        Tap("enter");
-        Assert.True(Engine.RunUntil(() => p.GetPlayerState() == Player.PLAYER_STATE.Pulling, 3));
-        p.transform.position = new Vector3(0, 0, 1);
-        Engine.Run(1.1f);
-        Tap("enter");
-        Assert.True(Engine.RunUntil(() => part.interactableObject.objState == State.AWAITING_PLACEMENT, 3));
+        PullOntoPlacement(p, part);
         var line = (LineRenderer)Engine.Get(spring, "m_lineTrajectory");
         Assert.True(line.enabled);
 
