@@ -79,8 +79,9 @@ public class CameraController : MonoBehaviour
     }
 
     /// <summary>
-    /// Turns the split view on or off at once. LateUpdate turns it back on while the stage uses it,
-    /// two players play, no dialog is open and the level is still running.
+    /// Turns the split view on or off at once, and the players' prompts follow the camera that now
+    /// shows them. LateUpdate turns it back on while the stage uses it, two players play, no dialog
+    /// is open and the level is still running.
     /// </summary>
     public void SetSplitscreenActive(bool _state)
     {
@@ -92,6 +93,7 @@ public class CameraController : MonoBehaviour
         m_splitScreenCamera.gameObject.SetActive(_state);
         m_camera.rect = new Rect(0, 0, _state ? 0.5f : 1, 1);
         m_splitPosition = m_position;
+        PlayerManager.RefreshPlayersKeybindsPopups();
     }
 
     /// <summary>

@@ -255,7 +255,7 @@ public class Dialog : MonoBehaviour
     {
         // English shows the whole skip prompt in the suffix; other languages split it around the
         // key image using entries 0 and 1.
-        if (GameSettingData.instance.langaugageSelected == (int)GameLanguage.LANGUAGE_INDEX.ENGLISH)
+        if (GameSettingData.instance.langaugageSelected == (int)GameSettings.LANGUAGE.ENGLISH)
         {
             m_proceedText_preffix.enabled = false;
             m_proceedText_suffix.text = GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.DIALOG_SKIP_TEXT)[0] +

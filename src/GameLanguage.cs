@@ -76,11 +76,6 @@ public class GameLanguage {
         CHANGE_CHARACTER = 12
     }
 
-    // Index of a language in GameSettings.LANGUAGE.
-    public enum LANGUAGE_INDEX {
-        ENGLISH = 0
-    }
-
     public delegate void OnLanguageChange();
 
 

@@ -185,7 +185,7 @@ public class WinScreenUI : MonoBehaviour
             // Index 0 of the level timer array is passed as the gold threshold against the rounded
             // total.
             int goldTime = currentLevelTimes[0];
-            beatTheBuzzerAchv.HandleStats(goldTime, allStagesTimeSpent);
+            beatTheBuzzerAchv.HandleStats(allStagesTimeSpent, goldTime);
         }
 
         IAchievement environmentalFriendlyAchv = AchievementManager.Instance?.GetAchievement(AchievementManager.ACHIEVEMENT_TYPE.ENVIRONMENTAL_FRIENDLY);

@@ -171,11 +171,11 @@ public class AchievementTests : GameTest {
     }
 
     [Theory]
-    [InlineData(119, false)]
+    [InlineData(113, false)]
+    [InlineData(114, true)]
     [InlineData(120, true)]
-    [InlineData(126, true)]
-    [InlineData(127, false)]
-    public void ResultsUnlockBeatTheBuzzerWithinSevenSecondsOfTheGoldTime(int total, bool unlocked) {
+    [InlineData(121, false)]
+    public void ResultsUnlockBeatTheBuzzerWithinSixSecondsUnderTheGoldTime(int total, bool unlocked) {
         AchievementScene.Compose();
         var l = Level(timers: new[] { 120, 30, 30 });
         Engine.Step();

@@ -157,14 +157,20 @@ public class PlayerTests : GameTest {
     }
 
     [Fact]
-    public void SecondPlayerInTheSplitScreenSeesItsPromptsThroughTheSplitCamera() {
+    public void SecondPlayerSeesItsPromptsThroughTheSplitCameraWhileTheSplitIsOn() {
         Camera split = null;
-        var players = Level(coop: true, stage: (s, i) => {
-            s.GetComponent<LevelStage>().Set("splitscreenEnabled", true);
+        var level = Level(coop: true, stage: (s, i) => {
+            s.GetComponent<LevelStage>().Set("splitscreenEnabled", i == 1);
+            if (i > 0) return;
             var cam = LevelScene.Child(null, "SplitCamera", new Vector3(20, 12, -10));
             split = cam.AddComponent<Camera>();
             Object.FindObjectOfType<CameraController>().Set("m_splitScreenCamera", cam.AddComponent<SplitScreenCamera>().Set("m_camera", split));
-        }).Players;
+        });
+        var players = level.Players;
+        Assert.Same(level.Camera.ReturnCamera(), players[1].currentCamera);
+        // The second stage turns the split view on.
+        GameManager.SetNextStage();
+        Engine.Step();
         Assert.Same(split, players[1].currentCamera);
         Assert.NotSame(split, players[0].currentCamera);
         var rotation = RotationUI.ReturnRotationUIByPlayer(players[1]);
@@ -174,6 +180,10 @@ public class PlayerTests : GameTest {
         Assert.Equal(split.WorldToScreenPoint(new Vector3(1, 0, 1)), view.transform.position);
         // The sprint indicator faces its player's camera.
         Assert.NotEqual(0f, players[0].GetComponentInChildren<SprintBehaviour>().transform.eulerAngles.x);
+        // A dialog turns the split off.
+        Dialog.SetDialogUI(true, new[] { "line" });
+        Assert.Same(level.Camera.ReturnCamera(), players[1].currentCamera);
+        Assert.Same(level.Camera.ReturnCamera(), rotation.cameraCurrent);
     }
 
     [Fact]
