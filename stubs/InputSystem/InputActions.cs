@@ -1,11 +1,10 @@
 // Stand-in for Unity Input System: action assets, maps, actions and bindings, read from the devices paired with their user and filtered by the active control scheme.
-// Assets are built in code (AddActionMap / AddAction / AddBinding / AddCompositeBinding(..).With / AddControlScheme)
-// or read from the .inputactions JSON format by InputActionAsset.FromJson. Composites: "2DVector" (or "Dpad",
+// Assets are built in code (AddActionMap / AddAction / AddBinding / AddCompositeBinding(..).With / AddControlScheme).
+// Composites: "2DVector" (or "Dpad",
 // mode=0 analog, 1 digital normalized (default), 2 digital) and "1DAxis". Interactions and processors are not supported.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem {
@@ -25,14 +24,7 @@ namespace UnityEngine.InputSystem {
         public string bindingGroup { get; }
     }
 
-    public struct ControlSchemeSyntax {
-        readonly InputActionAsset m_Asset; readonly int m_Index;
-        internal ControlSchemeSyntax(InputActionAsset asset, int index) { m_Asset = asset; m_Index = index; }
-        public ControlSchemeSyntax WithBindingGroup(string bindingGroup) {
-            m_Asset.m_Schemes[m_Index] = new InputControlScheme(m_Asset.m_Schemes[m_Index].name, bindingGroup);
-            return this;
-        }
-    }
+    public struct ControlSchemeSyntax { }
 
     public class InputActionAsset : ScriptableObject {
         internal List<InputActionMap> m_Maps = new List<InputActionMap>();
@@ -60,42 +52,10 @@ namespace UnityEngine.InputSystem {
         }
         public ControlSchemeSyntax AddControlScheme(string name) {
             m_Schemes.Add(new InputControlScheme(name, name));
-            return new ControlSchemeSyntax(this, m_Schemes.Count - 1);
+            return new ControlSchemeSyntax();
         }
         public void Enable() { foreach (var map in m_Maps) map.Enable(); }
         public void Disable() { foreach (var map in m_Maps) map.Disable(); }
-
-        // Reads the .inputactions file format: maps (actions, bindings) and control schemes.
-        public static InputActionAsset FromJson(string json) {
-            var root = JObject.Parse(json);
-            var asset = CreateInstance<InputActionAsset>();
-            asset.name = (string)root["name"] ?? "";
-            foreach (var m in root["maps"] ?? new JArray()) {
-                var map = asset.AddActionMap((string)m["name"]);
-                foreach (var a in m["actions"] ?? new JArray()) {
-                    NotSupported(a);
-                    map.AddAction((string)a["name"], Enum.TryParse((string)a["type"], out InputActionType t) ? t : InputActionType.Value);
-                }
-                foreach (var b in m["bindings"] ?? new JArray()) {
-                    NotSupported(b);
-                    var action = map.FindAction((string)b["action"]);
-                    if (action == null) continue;
-                    var binding = new InputBinding {
-                        name = (string)b["name"] ?? "", path = (string)b["path"] ?? "", groups = (string)b["groups"] ?? "", action = action.name,
-                        isComposite = (bool?)b["isComposite"] ?? false, isPartOfComposite = (bool?)b["isPartOfComposite"] ?? false,
-                    };
-                    if (binding.isComposite) InputAction.CheckComposite(binding.path);
-                    action.m_Bindings.Add(binding);
-                }
-            }
-            foreach (var s in root["controlSchemes"] ?? new JArray())
-                asset.AddControlScheme((string)s["name"]).WithBindingGroup((string)s["bindingGroup"] ?? (string)s["name"]);
-            return asset;
-        }
-        static void NotSupported(JToken t) {
-            if (!string.IsNullOrEmpty((string)t["interactions"]) || !string.IsNullOrEmpty((string)t["processors"]))
-                throw new NotSupportedException($"The input stand-in has no interactions or processors ('{t["name"]}')");
-        }
 
         // PlayerInput gives each further player sharing an asset its own copy, as the real one does.
         internal InputActionAsset Clone() {

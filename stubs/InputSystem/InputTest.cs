@@ -4,11 +4,11 @@
 //   InputTest.Press(Keyboard.current, "space"), Release(device, control), Tap(device, control) (down and up within the next frame)
 //   InputTest.Press(gamepad, "buttonSouth"), Set(gamepad, "leftTrigger", 0.7f), Set(gamepad, "leftStick", new Vector2(0, 1)),
 //   Press(gamepad, "dpad/up"), Set(Mouse.current, "position", new Vector2(10, 20))
-//   InputTest.Press(KeyCode.Escape) / Release(KeyCode) / Tap(KeyCode) on Keyboard.current
-//   InputTest.Add<DualSenseGamepadHID>(name, displayName) (or InputSystem.AddDevice<T>(name)), InputSystem.RemoveDevice(d),
-//   InputTest.Reconnect(d) (a removed device back, raising Reconnected). Engine.Reset restores a keyboard and a mouse.
+//   InputTest.Tap(KeyCode.Escape) on Keyboard.current
+//   InputTest.Add<DualSenseGamepadHID>(name, displayName) (or InputSystem.AddDevice<T>(name)), InputSystem.RemoveDevice(d).
+//   Engine.Reset restores a keyboard and a mouse.
 // Read back: Gamepad.lowFrequencyMotorSpeed/highFrequencyMotorSpeed, DualSenseGamepadHID.gamepadState,
-// PlayerInput.currentControlScheme/devices, InputUser.pairedDevices/controlScheme.
+// PlayerInput.currentControlScheme, InputUser.controlScheme.
 using System;
 
 namespace UnityEngine.InputSystem {
@@ -25,8 +25,6 @@ namespace UnityEngine.InputSystem {
             if (!InputDevice.IsVector(c)) throw new ArgumentException($"'{control}' is not a Vector2 control");
             InputSystem.Queue(() => { device.Write(c + "/x", value.x); device.Write(c + "/y", value.y); });
         }
-        public static void Press(KeyCode key) => Press(Keyboard.current, KeyName(key));
-        public static void Release(KeyCode key) => Release(Keyboard.current, KeyName(key));
         public static void Tap(KeyCode key) => Tap(Keyboard.current, KeyName(key));
 
         public static T Add<T>(string name = null, string displayName = null) where T : InputDevice, new() {
@@ -34,7 +32,6 @@ namespace UnityEngine.InputSystem {
             InputSystem.Add(device, InputDeviceChange.Added);
             return device;
         }
-        public static void Reconnect(InputDevice device) => InputSystem.Add(device, InputDeviceChange.Reconnected);
 
         internal static string KeyName(KeyCode key) { string n = key.ToString(); return char.ToLowerInvariant(n[0]) + n.Substring(1); }
         static string Control(InputDevice device, string control) {

@@ -23,7 +23,6 @@ namespace UnityEngine.InputSystem {
         }
         public InputUser user => m_User;
         public string currentControlScheme => m_User?.controlScheme?.name;
-        public ReadOnlyArray<InputDevice> devices => m_User?.pairedDevices ?? default;
 
         void OnEnable() {
             s_Active.Add(this);
@@ -54,7 +53,6 @@ namespace UnityEngine.InputSystem.Users {
         InputActionAsset m_Actions;
 
         internal InputUser() { s_AllUsers.Add(this); }
-        public ReadOnlyArray<InputDevice> pairedDevices => new ReadOnlyArray<InputDevice>(m_Paired.ToArray());
         public InputControlScheme? controlScheme { get; private set; }
 
         public static InputUser PerformPairingWithDevice(InputDevice device, InputUser user = null) {
@@ -88,5 +86,6 @@ namespace UnityEngine.InputSystem.Users {
 }
 
 namespace UnityEngine.InputSystem.UI {
+    // The namespace a script's using names.
     public class InputSystemUIInputModule : MonoBehaviour { }
 }

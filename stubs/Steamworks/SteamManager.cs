@@ -16,7 +16,7 @@ public class SteamManager : MonoBehaviour {
         instance = this;
         DontDestroyOnLoad(gameObject);
         initialized = SteamAPI.Init();
-        if (!initialized) Debug.LogError("[Steamworks.NET] SteamAPI_Init() failed.");
+        if (!initialized) Debug.LogError("SteamManager: the Steam client stand-in refused to start; achievements and stats stay off.");
     }
 
     void OnDestroy() {

@@ -17,7 +17,6 @@ namespace UnityEngine.Events {
     [Serializable]
     public class UnityEvent : UnityEventBase {
         public void AddListener(UnityAction call) => m_Calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_Calls.RemoveAll(c => c == call);
 
         public void Invoke() {
             var calls = new List<UnityAction>(m_PersistentCalls);

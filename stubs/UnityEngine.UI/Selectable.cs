@@ -19,12 +19,12 @@ namespace UnityEngine.UI {
         public virtual bool IsInteractable() => m_Interactable;
 
         public virtual void Select() {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
+            if (EventSystem.current == null) return;
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler {
+    public class Button : Selectable {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
 
@@ -38,6 +38,5 @@ namespace UnityEngine.UI {
         }
 
         public virtual void OnPointerClick(PointerEventData eventData) => Press();
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 }

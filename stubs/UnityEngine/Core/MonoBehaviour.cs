@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (core): MonoBehaviour with coroutines, yield instructions and Invoke.
+// Stand-in for UnityEngine (core): MonoBehaviour, coroutines and yield instructions.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ namespace UnityEngine {
         public Coroutine StartCoroutine(IEnumerator routine) {
             if (routine == null) return null;
             if (!gameObject.activeInHierarchy) {
-                Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+                Debug.LogError($"StartCoroutine on '{name}' ignored: its object is inactive.");
                 return null;
             }
             var c = new Coroutine(this, routine);
@@ -19,34 +19,20 @@ namespace UnityEngine {
             c.Advance();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)Engine.Call(this, methodName));
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in m_coroutines.ToArray()) if (c.m_root == routine) c.Stop(); }
-        public void StopCoroutine(string methodName) { foreach (var c in m_coroutines.ToArray()) if (c.m_method == methodName) c.Stop(); }
         public void StopAllCoroutines() { foreach (var c in m_coroutines.ToArray()) c.Stop(); }
-
-        public void Invoke(string methodName, float time) => Engine.s_invokes.Add(new Engine.PendingInvoke { owner = this, method = methodName, due = Time.time + time, repeat = -1 });
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.s_invokes.Add(new Engine.PendingInvoke { owner = this, method = methodName, due = Time.time + time, repeat = repeatRate });
-        public void CancelInvoke() => Engine.s_invokes.RemoveAll(i => i.owner == (object)this);
-        public void CancelInvoke(string methodName) => Engine.s_invokes.RemoveAll(i => i.owner == (object)this && i.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.s_invokes.Exists(i => i.owner == (object)this && i.method == methodName);
-        public bool IsInvoking() => Engine.s_invokes.Exists(i => i.owner == (object)this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
 
     public sealed class Coroutine : YieldInstruction {
         internal readonly MonoBehaviour m_owner;
-        internal readonly IEnumerator m_root;
-        internal string m_method;
         readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal object m_wait;
         int m_waitFrame;
         float m_waitUntil;
         internal bool m_done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_root = routine; m_stack.Push(routine); }
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_stack.Push(routine); }
 
         internal void Stop() { m_done = true; m_owner.m_coroutines.Remove(this); }
 
@@ -87,7 +73,6 @@ namespace UnityEngine {
         public WaitForSeconds(float seconds) { m_seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator {
         public abstract bool keepWaiting { get; }
@@ -97,28 +82,13 @@ namespace UnityEngine {
     }
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction {
         readonly float m_until;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; m_until = Time.realtimeSinceStartup + time; }
+        public WaitForSecondsRealtime(float time) { m_until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < m_until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => !m_predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting => m_predicate();
     }
 
     public class AsyncOperation : YieldInstruction {
         internal bool m_done;
         public bool isDone => m_done;
-        public float progress => m_done ? 1f : (allowSceneActivation ? 0f : 0.9f);
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void Complete() { m_done = true; completed?.Invoke(this); }
+        internal void Complete() { m_done = true; }
     }
 }

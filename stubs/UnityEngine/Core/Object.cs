@@ -6,18 +6,14 @@ using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
-
     public partial class Object {
         static int s_nextId;
         [NonSerialized] internal int m_id = ++s_nextId;
         [NonSerialized] internal bool m_destroyed;
         [NonSerialized] internal float m_destroyAt = -1f;
         [NonSerialized] string m_name = "";
-        [NonSerialized] public HideFlags hideFlags;
 
         public virtual string name { get => m_name; set => m_name = value ?? ""; }
-        public int GetInstanceID() => m_id;
         public override string ToString() => $"{name} ({GetType().Name})";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => m_id;
@@ -36,11 +32,8 @@ namespace UnityEngine {
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
         public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
         public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) => Clone(original, parent, worldPositionStays, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, position, rotation);
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot) {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -73,7 +66,6 @@ namespace UnityEngine {
             obj.m_destroyAt = Time.time + t;
             Engine.s_pendingDestroy.Add(obj);
         }
-        public static void DestroyImmediate(Object obj) { if (obj != null) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go != null) go.transform.root.gameObject.m_sceneId = Engine.DontDestroySceneId;
@@ -81,11 +73,8 @@ namespace UnityEngine {
 
         // ---- Find ----
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>(false).FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type, false).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         public static Object[] FindObjectsOfType(Type type, bool includeInactive) {
             var list = new List<Object>();
             foreach (var go in Engine.LiveObjects()) {

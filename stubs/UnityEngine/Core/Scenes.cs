@@ -4,19 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine.SceneManagement {
-    public enum LoadSceneMode { Single, Additive }
-
     public struct Scene {
         internal readonly int m_handle;
         internal Scene(int handle) { m_handle = handle; }
         public int buildIndex => SceneManager.s_loaded.TryGetValue(m_handle, out var s) ? s.index : -1;
         public string name => SceneManager.s_loaded.TryGetValue(m_handle, out var s) ? s.name : (m_handle == Engine.DontDestroySceneId ? "DontDestroyOnLoad" : null);
-        public bool isLoaded => SceneManager.s_loaded.ContainsKey(m_handle);
-        public bool IsValid() => isLoaded;
-        public int handle => m_handle;
-        public GameObject[] GetRootGameObjects() { int h = m_handle; return Engine.LiveObjects().Where(g => g.transform.parent == null && g.m_sceneId == h).ToArray(); }
-        public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
         public override bool Equals(object o) => o is Scene s && s.m_handle == m_handle;
         public override int GetHashCode() => m_handle;
     }
@@ -27,9 +19,6 @@ namespace UnityEngine.SceneManagement {
         static int s_nextHandle = 2;
         static SceneManager() { s_loaded[1] = (-1, "Untitled"); }
         static (int index, string name, AsyncOperation op)? s_pending;
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static int sceneCountInBuildSettings => s_registered.Count == 0 ? 0 : s_registered.Keys.Max() + 1;
 
         /// <summary>Stand-in only: the builder that composes the scene's objects when the scene is loaded.</summary>
         public static void Register(int buildIndex, string name, Action build) => s_registered[buildIndex] = (name, build);
@@ -40,10 +29,9 @@ namespace UnityEngine.SceneManagement {
         public static void LoadScene(int sceneBuildIndex) => s_pending = (sceneBuildIndex, null, null);
         public static void LoadScene(string sceneName) => s_pending = (-1, sceneName, null);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); s_pending = (sceneBuildIndex, null, op); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); s_pending = (-1, sceneName, op); return op; }
 
         internal static void EndOfFrame() {
-            if (s_pending is var (index, name, op) && (op == null || op.allowSceneActivation)) {
+            if (s_pending is var (index, name, op)) {
                 s_pending = null;
                 LoadNow(index, name);
                 op?.Complete();
@@ -57,13 +45,10 @@ namespace UnityEngine.SceneManagement {
             foreach (var go in Engine.s_objects.ToArray())
                 if (go.transform.parent == null && go.m_sceneId == old.m_handle) Engine.DestroyNow(go);
             s_loaded.Remove(old.m_handle);
-            sceneUnloaded?.Invoke(old);
             int handle = s_nextHandle++;
             s_loaded[handle] = (index, name);
             Engine.ActiveSceneId = handle;
-            Time.LevelLoaded();
             if (s_registered.TryGetValue(index, out var reg) && reg.build != null) Engine.Build(reg.build);
-            sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
         }
     }
 }

@@ -12,11 +12,10 @@ namespace UnityEngine {
         internal Vector3 m_localScale = Vector3.one;
         internal Transform m_parent;
         internal List<Transform> m_children = new List<Transform>();
-        public bool hasChanged { get; set; }
 
-        public Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; hasChanged = true; } }
-        public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get => m_localScale; set { m_localScale = value; hasChanged = true; } }
+        public Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
+        public Quaternion localRotation { get => m_localRotation; set => m_localRotation = value; }
+        public Vector3 localScale { get => m_localScale; set => m_localScale = value; }
         public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 
         public Vector3 position {
@@ -37,26 +36,17 @@ namespace UnityEngine {
         public Matrix4x4 localToWorldMatrix {
             get { var m = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale); return m_parent == null ? m : m_parent.localToWorldMatrix * m; }
         }
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
         public Vector3 TransformPoint(Vector3 p) {
             Vector3 w = m_localRotation * Vector3.Scale(m_localScale, p) + m_localPosition;
             return m_parent == null ? w : m_parent.TransformPoint(w);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p) {
             Vector3 l = m_parent == null ? p : m_parent.InverseTransformPoint(p);
             return InvScale(Quaternion.Inverse(m_localRotation) * (l - m_localPosition), m_localScale);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
         static Vector3 InvScale(Vector3 v, Vector3 s) => new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Translate(Vector3 v, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(v) : v;
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) {
             Quaternion q = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self) localRotation = m_localRotation * q; else rotation = q * rotation;
@@ -66,12 +56,6 @@ namespace UnityEngine {
             if (relativeTo == Space.Self) localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle) {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
@@ -85,8 +69,6 @@ namespace UnityEngine {
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
         public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
-        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-        public int GetSiblingIndex() => m_parent == null ? 0 : m_parent.m_children.IndexOf(this);
         public void SetSiblingIndex(int index) {
             if (m_parent == null) return;
             m_parent.m_children.Remove(this);
@@ -94,7 +76,6 @@ namespace UnityEngine {
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
 
         public Transform Find(string n) {
             Transform t = this;

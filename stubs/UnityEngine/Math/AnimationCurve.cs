@@ -5,7 +5,6 @@ namespace UnityEngine {
     [Serializable]
     public struct Keyframe {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent) {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
         }
@@ -27,9 +26,6 @@ namespace UnityEngine {
             float t = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, t, t), new Keyframe(timeEnd, valueEnd, t, t));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 
         public float Evaluate(float time) {
             int n = m_Curve.Length;

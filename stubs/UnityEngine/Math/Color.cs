@@ -52,21 +52,11 @@ namespace UnityEngine {
         public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
     }
 
-    // Keys are kept in time order; colour and alpha blend linearly between their keys.
+    // Colour and alpha blend linearly between their keys, which are in time order.
     [Serializable]
     public class Gradient {
         [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public GradientColorKey[] colorKeys {
-            get => (GradientColorKey[])m_ColorKeys.Clone();
-            set { m_ColorKeys = (GradientColorKey[])value.Clone(); Array.Sort(m_ColorKeys, (p, q) => p.time.CompareTo(q.time)); }
-        }
-
-        public GradientAlphaKey[] alphaKeys {
-            get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-            set { m_AlphaKeys = (GradientAlphaKey[])value.Clone(); Array.Sort(m_AlphaKeys, (p, q) => p.time.CompareTo(q.time)); }
-        }
 
         public Color Evaluate(float time) {
             Color c = Color.white;

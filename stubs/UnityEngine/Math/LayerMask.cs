@@ -12,8 +12,6 @@ namespace UnityEngine {
             "Player", "Box", "Conveyour", "Interacting", "Forklift", "MainLevel", "ExcludeFromCombining", "CollideOnlyPlayer", "RespawnCollider"
         };
 
-        public int value { get => m_Mask; set => m_Mask = value; }
-
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 

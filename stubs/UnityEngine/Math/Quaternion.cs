@@ -155,30 +155,6 @@ namespace UnityEngine {
             return FromArray(r);
         }
 
-        // Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero.
-        public Matrix4x4 inverse {
-            get {
-                float[,] a = ToArray(), inv = identity.ToArray();
-                for (int c = 0; c < 4; c++) {
-                    int p = c;
-                    for (int i = c + 1; i < 4; i++) if (Math.Abs(a[i, c]) > Math.Abs(a[p, c])) p = i;
-                    if (Math.Abs(a[p, c]) < 1e-12f) return new Matrix4x4();
-                    for (int j = 0; j < 4; j++) {
-                        (a[c, j], a[p, j]) = (a[p, j], a[c, j]);
-                        (inv[c, j], inv[p, j]) = (inv[p, j], inv[c, j]);
-                    }
-                    float d = a[c, c];
-                    for (int j = 0; j < 4; j++) { a[c, j] /= d; inv[c, j] /= d; }
-                    for (int i = 0; i < 4; i++) {
-                        if (i == c || a[i, c] == 0f) continue;
-                        float f = a[i, c];
-                        for (int j = 0; j < 4; j++) { a[i, j] -= f * a[c, j]; inv[i, j] -= f * inv[c, j]; }
-                    }
-                }
-                return FromArray(inv);
-            }
-        }
-
         float[,] ToArray() => new float[4, 4] {
             { m00, m01, m02, m03 }, { m10, m11, m12, m13 }, { m20, m21, m22, m23 }, { m30, m31, m32, m33 } };
 

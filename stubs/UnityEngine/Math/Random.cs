@@ -1,9 +1,7 @@
-// Stand-in for UnityEngine: Random on a seedable System.Random (Unity's inclusive/exclusive range rules).
+// Stand-in for UnityEngine: Random on System.Random (Unity's inclusive/exclusive range rules).
 namespace UnityEngine {
     public static class Random {
         static System.Random rng = new System.Random();
-
-        public static void InitState(int seed) { rng = new System.Random(seed); }
 
         // 0..1, both ends included.
         public static float value => rng.Next(0, 0x1000001) / (float)0x1000000;

@@ -12,9 +12,8 @@ namespace UnityEngine {
     }
 
     public struct AnimatorClipInfo {
-        internal AnimatorClipInfo(AnimationClip clip) { this.clip = clip; weight = 1f; }
+        internal AnimatorClipInfo(AnimationClip clip) { this.clip = clip; }
         public AnimationClip clip { get; }
-        public float weight { get; }
     }
 
     public partial class Animator : Behaviour {
@@ -51,7 +50,6 @@ namespace UnityEngine {
             return m_layers.IndexOf(layerName);
         }
         public void SetLayerWeight(int layerIndex, float weight) => m_weights[layerIndex] = weight;
-        public float GetLayerWeight(int layerIndex) => m_weights.TryGetValue(layerIndex, out var w) ? w : 0f;
 
         public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) =>
             layerIndex == 0 && m_nextClip != null ? new[] { new AnimatorClipInfo(m_nextClip) } : new AnimatorClipInfo[0];

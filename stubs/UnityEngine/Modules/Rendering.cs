@@ -17,7 +17,6 @@ namespace UnityEngine {
             return s;
         }
         public static void SetGlobalFloat(string name, float value) => s_globalFloats[name] = value;
-        public static float GetGlobalFloat(string name) => s_globalFloats.TryGetValue(name, out var v) ? v : 0f;
     }
 
     public partial class Material : Object {
@@ -42,9 +41,7 @@ namespace UnityEngine {
         public void SetTexture(string name, Texture value) => m_textures[name] = value;
         public Texture GetTexture(string name) => m_textures.TryGetValue(name, out var v) ? v : null;
         public void SetTextureScale(string name, Vector2 value) => m_scales[name] = value;
-        public Vector2 GetTextureScale(string name) => m_scales.TryGetValue(name, out var v) ? v : Vector2.one;
         public void SetTextureOffset(string name, Vector2 value) => m_offsets[name] = value;
-        public Vector2 GetTextureOffset(string name) => m_offsets.TryGetValue(name, out var v) ? v : Vector2.zero;
 
         public void CopyPropertiesFromMaterial(Material mat) {
             shader = mat.shader; renderQueue = mat.renderQueue;
@@ -129,10 +126,9 @@ namespace UnityEngine {
             set => Array.Resize(ref m_positions, Math.Max(0, value));
         }
         public void SetPosition(int index, Vector3 position) {
-            if (index < 0 || index >= m_positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
+            if (index < 0 || index >= m_positions.Length) { Debug.LogError("LineRenderer.SetPosition: no position " + index); return; }
             m_positions[index] = position;
         }
-        public Vector3 GetPosition(int index) => m_positions[index];
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, m_positions, Math.Min(positions.Length, m_positions.Length));
     }
 
@@ -157,14 +153,7 @@ namespace UnityEngine {
             get => m_subMeshes.Count;
             set { while (m_subMeshes.Count > value) m_subMeshes.RemoveAt(m_subMeshes.Count - 1); while (m_subMeshes.Count < value) m_subMeshes.Add(new int[0]); }
         }
-        public int[] triangles {
-            get { var all = new List<int>(); foreach (var s in m_subMeshes) all.AddRange(s); return all.ToArray(); }
-            set { m_subMeshes = new List<int[]> { (int[])value.Clone() }; }
-        }
-        public int[] GetTriangles(int submesh) => (int[])m_subMeshes[submesh].Clone();
-        public void SetTriangles(int[] triangles, int submesh) => m_subMeshes[submesh] = (int[])triangles.Clone();
         public void SetUVs(int channel, List<Vector3> uvs) => m_uvs[channel] = new List<Vector3>(uvs);
-        public void GetUVs(int channel, List<Vector3> uvs) { uvs.Clear(); if (m_uvs.TryGetValue(channel, out var l)) uvs.AddRange(l); }
 
         public Bounds bounds {
             get {
