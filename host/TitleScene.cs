@@ -13,10 +13,8 @@ public static class TitleScene {
         public Animator[] introAnimators;
         public Animator controllerHint, anyKeyItem, mainSceneAnim;
         public TextMeshProUGUI pressText, continueText;
-        public StudioEventEmitterHolder music;
+        public FMODUnity.StudioEventEmitter music;
     }
-    // The menu music emitter sits on its own object in the scene.
-    public class StudioEventEmitterHolder { public FMODUnity.StudioEventEmitter emitter; }
 
     public static Objects Current { get; private set; }
 
@@ -25,7 +23,8 @@ public static class TitleScene {
         RegisterTransitionPrefab();
     }
 
-    static GameObject Child(Transform parent, string name) {
+    // A new object under parent (none: a root), at the parent's origin.
+    public static GameObject Child(Transform parent, string name) {
         var go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent, false);
         return go;
@@ -70,7 +69,7 @@ public static class TitleScene {
         o.mainSceneAnim = screenGo.AddComponent<Animator>();
         var camera = Child(screenGo.transform, "Camera").AddComponent<Camera>();
         camera.enabled = false;
-        o.music = new StudioEventEmitterHolder { emitter = Child(null, "MenuMusic").AddComponent<FMODUnity.StudioEventEmitter>() };
+        o.music = Child(null, "MenuMusic").AddComponent<FMODUnity.StudioEventEmitter>();
         var logo = Child(canvas.transform, "Logo");
         var logoLocalization = logo.AddComponent<LogoLocalization>();
         logoLocalization.Set("logoRendender", logo.AddComponent<Image>());
@@ -80,7 +79,7 @@ public static class TitleScene {
         o.screen.Set("pressText", o.pressText).Set("continueText", o.continueText)
             .Set("backgroundImage", Child(canvas.transform, "Background").transform).Set("canvas", canvas.transform)
             .Set("anyKeyItem", o.anyKeyItem).Set("m_camera", camera).Set("mainSceneAnim", o.mainSceneAnim)
-            .Set("emitter", o.music.emitter).Set("logoLocalization", logoLocalization);
+            .Set("emitter", o.music).Set("logoLocalization", logoLocalization);
 
         o.intro = Child(null, "UTIntro").AddComponent<UTIntro>();
         o.intro.Set("vPlayer", video).Set("intro", images).Set("clips", clips).Set("rawAnimator", o.introAnimators)

@@ -524,9 +524,8 @@ public class Conveyer : MonoBehaviour
             }
         }
 
-        // spawningOrder holds counts per entry. An entry with count 3 returns its index for two
-        // calls here after the call that moved to it (three at the very start), and on the next
-        // call the sequence moves to the next entry, or wraps to 0 after the last one.
+        // spawningOrder holds a count per entry: each entry's index is returned that many times in
+        // a row, then the next entry's, wrapping to 0 after the last one.
         if (sequenceElementSpawnedCount < spawningOrder[Mathf.Clamp(currentIndexSequence, 0, boxesToSpawn.Count - 1)] - 1)
         {
             sequenceElementSpawnedCount++;

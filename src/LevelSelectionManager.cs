@@ -414,7 +414,6 @@ public class LevelSelectionManager : MonoBehaviour
                 int newItem = 0;
 
                 if (m_levelsList[i].isLocked) newItem = Mathf.Clamp(i - 1, 0, m_levelsList.Length - 1);
-
                 else if (!m_levelsList[i].IsCompleted()) newItem = Mathf.Clamp(i, 0, m_levelsList.Length - 1);
 
                 currentPage = Mathf.FloorToInt(newItem / (float)GROUP_SIZE);

@@ -9,8 +9,7 @@ using UnityEngine;
 // ships and their bell. Build them in a LevelScene stage (the tracks use LevelScene's belt materials).
 public static class Boxes {
     public static GameObject Child(Transform parent, string name, string layer = null) {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent, false);
+        var go = TitleScene.Child(parent, name);
         if (layer != null) go.layer = LayerMask.NameToLayer(layer);
         return go;
     }

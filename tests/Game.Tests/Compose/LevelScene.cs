@@ -332,8 +332,7 @@ public static class LevelScene {
     // ---- building blocks ----
 
     public static GameObject Child(GameObject parent, string name, Vector3 local = default) {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent.transform, false);
+        var go = TitleScene.Child(parent?.transform, name);
         go.transform.localPosition = local;
         return go;
     }

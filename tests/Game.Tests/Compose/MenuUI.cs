@@ -13,8 +13,7 @@ public static class MenuUI {
     public static readonly Color32 Selected = new Color32(255, 200, 0, 255), NotSelected = new Color32(90, 90, 90, 255);
 
     public static GameObject Node(string name, Transform parent = null) {
-        var go = new GameObject(name);
-        if (parent != null) go.transform.SetParent(parent);
+        var go = TitleScene.Child(parent, name);
         go.AddComponent<RectTransform>();
         return go;
     }

@@ -80,8 +80,7 @@ public static class PlayerPrefab {
     static T Part<T>(GameObject parent, string name) where T : Component => (T)Part(parent, name, typeof(T));
 
     static Component Part(GameObject parent, string name, System.Type type) {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
+        var go = TitleScene.Child(parent.transform, name);
         if (typeof(Graphic).IsAssignableFrom(type) || parent.transform is RectTransform) go.AddComponent<RectTransform>();
         return go.AddComponent(type);
     }
