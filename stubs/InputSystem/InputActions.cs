@@ -19,9 +19,8 @@ namespace UnityEngine.InputSystem {
     }
 
     public struct InputControlScheme {
-        internal InputControlScheme(string name, string bindingGroup) { this.name = name; this.bindingGroup = bindingGroup; }
+        internal InputControlScheme(string name) { this.name = name; }
         public string name { get; }
-        public string bindingGroup { get; }
     }
 
     public struct ControlSchemeSyntax { }
@@ -51,7 +50,7 @@ namespace UnityEngine.InputSystem {
             return map;
         }
         public ControlSchemeSyntax AddControlScheme(string name) {
-            m_Schemes.Add(new InputControlScheme(name, name));
+            m_Schemes.Add(new InputControlScheme(name));
             return new ControlSchemeSyntax();
         }
         public void Enable() { foreach (var map in m_Maps) map.Enable(); }

@@ -64,13 +64,13 @@ namespace UnityEngine.InputSystem.Users {
         }
         public void UnpairDevices() { m_Paired.Clear(); InputSystem.UpdateActions(false); }
 
-        // Binds the actions' bindings to the scheme's binding group.
+        // Binds the actions' bindings to the scheme's binding group, named as the scheme.
         public void ActivateControlScheme(string schemeName) {
             if (m_Actions == null) throw new InvalidOperationException($"Cannot set control scheme '{schemeName}' on a user without actions");
             int i = m_Actions.m_Schemes.FindIndex(s => string.Equals(s.name, schemeName, StringComparison.OrdinalIgnoreCase));
             if (i < 0) throw new ArgumentException($"Cannot find control scheme '{schemeName}' in actions '{m_Actions.name}'");
             controlScheme = m_Actions.m_Schemes[i];
-            m_Actions.m_GroupMask = controlScheme.Value.bindingGroup;
+            m_Actions.m_GroupMask = controlScheme.Value.name;
             InputSystem.UpdateActions(false);
         }
 
@@ -78,7 +78,7 @@ namespace UnityEngine.InputSystem.Users {
         internal void Associate(InputActionAsset actions) {
             m_Actions = actions;
             actions.m_DeviceMask = m_Paired;
-            actions.m_GroupMask = controlScheme?.bindingGroup;
+            actions.m_GroupMask = controlScheme?.name;
             InputSystem.UpdateActions(false);
         }
         internal void Unpair(InputDevice device) => m_Paired.Remove(device);

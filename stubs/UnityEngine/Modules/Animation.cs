@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Animator): parameters, triggers, speed and layer weights kept; nothing animates and no animation events fire by themselves.
+// Stand-in for UnityEngine (Animator): parameters, triggers and speed kept; nothing animates and no animation events fire by themselves.
 using System;
 using System.Collections.Generic;
 
@@ -20,7 +20,6 @@ namespace UnityEngine {
         [NonSerialized] Dictionary<string, bool> m_bools = new Dictionary<string, bool>();
         [NonSerialized] Dictionary<string, float> m_floats = new Dictionary<string, float>();
         [NonSerialized] List<string> m_layers = new List<string> { "Base Layer" };
-        [NonSerialized] Dictionary<int, float> m_weights = new Dictionary<int, float> { { 0, 1f } };
         [NonSerialized] AnimationClip m_nextClip;
         [NonSerialized] string m_nextTrigger;
 
@@ -49,7 +48,7 @@ namespace UnityEngine {
             if (!m_layers.Contains(layerName)) m_layers.Add(layerName);
             return m_layers.IndexOf(layerName);
         }
-        public void SetLayerWeight(int layerIndex, float weight) => m_weights[layerIndex] = weight;
+        public void SetLayerWeight(int layerIndex, float weight) { }
 
         public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) =>
             layerIndex == 0 && m_nextClip != null ? new[] { new AnimatorClipInfo(m_nextClip) } : new AnimatorClipInfo[0];

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (rendering): renderers, materials (a property table), textures, sprites and meshes keep their state; meshes combine for real; nothing is drawn.
+// Stand-in for UnityEngine (rendering): renderers, materials (a property table of floats, colours and textures), textures, sprites and meshes keep their state; meshes combine for real; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -11,20 +11,17 @@ namespace UnityEngine.Rendering {
 namespace UnityEngine {
     public partial class Shader : Object {
         static readonly Dictionary<string, Shader> s_shaders = new Dictionary<string, Shader>();
-        static readonly Dictionary<string, float> s_globalFloats = new Dictionary<string, float>();
         public static Shader Find(string name) {
             if (!s_shaders.TryGetValue(name, out var s)) s_shaders[name] = s = new Shader { name = name };
             return s;
         }
-        public static void SetGlobalFloat(string name, float value) => s_globalFloats[name] = value;
+        public static void SetGlobalFloat(string name, float value) { }
     }
 
     public partial class Material : Object {
         Dictionary<string, float> m_floats = new Dictionary<string, float>();
         Dictionary<string, Color> m_colors = new Dictionary<string, Color>();
         Dictionary<string, Texture> m_textures = new Dictionary<string, Texture>();
-        Dictionary<string, Vector2> m_scales = new Dictionary<string, Vector2>();
-        Dictionary<string, Vector2> m_offsets = new Dictionary<string, Vector2>();
 
         public Material() { }
         public Material(Shader shader) { this.shader = shader; }
@@ -40,16 +37,14 @@ namespace UnityEngine {
         public Color GetColor(string name) => m_colors.TryGetValue(name, out var v) ? v : default;
         public void SetTexture(string name, Texture value) => m_textures[name] = value;
         public Texture GetTexture(string name) => m_textures.TryGetValue(name, out var v) ? v : null;
-        public void SetTextureScale(string name, Vector2 value) => m_scales[name] = value;
-        public void SetTextureOffset(string name, Vector2 value) => m_offsets[name] = value;
+        public void SetTextureScale(string name, Vector2 value) { }
+        public void SetTextureOffset(string name, Vector2 value) { }
 
         public void CopyPropertiesFromMaterial(Material mat) {
             shader = mat.shader; renderQueue = mat.renderQueue;
             m_floats = new Dictionary<string, float>(mat.m_floats);
             m_colors = new Dictionary<string, Color>(mat.m_colors);
             m_textures = new Dictionary<string, Texture>(mat.m_textures);
-            m_scales = new Dictionary<string, Vector2>(mat.m_scales);
-            m_offsets = new Dictionary<string, Vector2>(mat.m_offsets);
         }
     }
 
