@@ -92,8 +92,8 @@ public class Boat : MonoBehaviour
             return;
         }
 
-        // swimDelta01 is not reset here. It relies on the reset in SwimAway, or on the field's
-        // default of 0 on the first call.
+        // A departure leaves the progress at 1, so it starts again from 0.
+        swimDelta01 = 0;
         startPos = transform.position;
         targetPos = shipStandTarget.position;
 
@@ -201,6 +201,7 @@ public class Boat : MonoBehaviour
 
                 if (swimDelta01 == 1)
                 {
+                    IsShipSailing = false;
                     shipState = SHIP_STATE.IN_ACTIVE;
                     gameObject.SetActive(false);
                 }

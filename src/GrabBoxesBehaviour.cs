@@ -9,7 +9,8 @@ using DualSenseSample.Inputs;
 
 /// <summary>
 /// Holds a part above the player's hands and drives the throw power meter; Update runs at most one
-/// phase per frame, in order: grab settle, throw delay, grab cooldown, then holding.
+/// phase per frame, in order: grab settle (easing the part into the hands), throw delay, grab
+/// cooldown, then holding.
 /// </summary>
 public class GrabBoxesBehaviour : MonoBehaviour
 {
@@ -152,6 +153,7 @@ public class GrabBoxesBehaviour : MonoBehaviour
     public void ClearBoxParent()
     {
         isBoxMovingToHands = false;
+        isOnGrab = false;
         currentBoxInRange = null;
         isOnGrabDelay = true;
         grabDelay = 0;
@@ -181,8 +183,8 @@ public class GrabBoxesBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Each timer phase returns early, so the holding logic below never runs on the same frame as a
-    /// settle, throw delay or cooldown.
+    /// The throw delay, the cooldown and the frame that ends a settle return early, so the holding
+    /// logic below never runs on the same frame as a settle, throw delay or cooldown.
     /// </summary>
     void Update()
     {
@@ -201,8 +203,8 @@ public class GrabBoxesBehaviour : MonoBehaviour
                 SetBoxTargetParent();
                 isOnGrab = false;
                 grabbingBoxDelta = 0;
+                return;
             }
-            return;
         }
 
         if (isOnThrowDelay)

@@ -362,14 +362,11 @@ public class LiftableBox : MonoBehaviour
 
 			// A squared speed of 8 means the box must be moving faster than about 2.83 units/s to
 			// play a sound.
-			if (velocity.sqrMagnitude > 8f && BOX_HITS_COUNT < MAX_HITS_SOUNDS_COUNT)
+			// Completed parts, and boxes whose last hit sound is still on cooldown, play no hit
+			// sound and take no slot.
+			if (velocity.sqrMagnitude > 8f && BOX_HITS_COUNT < MAX_HITS_SOUNDS_COUNT && !isOnBoxHitSoundCD
+				&& (m_Part == null || m_Part.isCompleted == false))
 			{
-				// Completed parts never play a hit sound and take no slot.
-				if (m_Part != null && m_Part.isCompleted == true)
-				{
-					return;
-				}
-
 				BOX_HITS_COUNT++;
 
 				string eventName = SoundSystem.SFX_PATH + BOX_HIT_SOUND;

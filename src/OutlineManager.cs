@@ -17,6 +17,7 @@ public class OutlineManager : MonoBehaviour
 		if (m_gameObject.GetComponent<OutlineManager>() == null) {
 			newEffect = m_gameObject.AddComponent<OutlineManager>();
 			newEffect.m_renderer = _renderer;
+			newEffect.m_thisOutlineEffect = newEffect;
 			newEffect.SetOutline(_alwaysAvailable);
 		} else {
 			return null;

@@ -29,10 +29,9 @@ public class RigidbodyVelocityClamper : MonoBehaviour
             return;
         }
 
-        // The delta is measured before any clamping, so a clamped value becomes next step's
-        // baseline.
+        // The delta is measured before any clamping, and the velocity after clamping becomes next
+        // step's baseline.
         rbVelocityDelta = rb.velocity - rbVelocityLastFrame;
-        rbVelocityLastFrame = rb.velocity;
 
         if (rbVelocityDelta.y > 2)
         {
@@ -46,5 +45,7 @@ public class RigidbodyVelocityClamper : MonoBehaviour
         {
             rb.velocity = new Vector3(rb.velocity.x, rb.velocity.y, 0.25f);
         }
+
+        rbVelocityLastFrame = rb.velocity;
     }
 }

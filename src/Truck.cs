@@ -32,8 +32,8 @@ public class Truck : MonoBehaviour
     [SerializeField] private TYPE type; //Type of truck
 
     private Collider truckTrigger; //Main collider of truck
-    private List<ManufacturingPart> partsInsideTheTruck; //List of parts inside truck
-    private List<ICapacityBox> boxesWithCapacityInsideTheTruck; //List of capacity boxes inside truck
+    private List<ManufacturingPart> partsInsideTheTruck = new List<ManufacturingPart>(); //List of parts inside truck
+    private List<ICapacityBox> boxesWithCapacityInsideTheTruck = new List<ICapacityBox>(); //List of capacity boxes inside truck
 
     [Header("ONLY FOR FIELD TRUCKS")]
     [SerializeField] private bool isFieldActive; //The next part of level is active	
@@ -67,8 +67,7 @@ public class Truck : MonoBehaviour
 
         boxMask = LayerMask.NameToLayer("Box");
 
-        // Only FIELD_ENTER trucks create the part and capacity box lists; SetCompleted and the
-        // trigger handlers read them without null checks.
+        // Every truck has the part and capacity box lists; FIELD_ENTER trucks empty them again here.
         if (truckType == TRUCK_TYPE.FIELD_ENTER)
         {
             partsInsideTheTruck = new List<ManufacturingPart>();
@@ -120,7 +119,7 @@ public class Truck : MonoBehaviour
 
         boxesInside++;
 
-        // Non-field trucks have no part list, so the box is counted but not tracked and
+        // Non-field trucks are handed no part (null), so the box is counted but not tracked and
         // RemoveBoxFromTruck cannot remove it later.
         partsInsideTheTruck?.Add(_box);
 
@@ -259,6 +258,7 @@ public class Truck : MonoBehaviour
         if (partsInsideTheTruck.Contains(_box))
         {
             boxesInside--;
+            partsInsideTheTruck.Remove(_box);
 
             _box.RemoveFromTruck(this);
 
@@ -314,8 +314,8 @@ public class Truck : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        // Only FIELD_ENTER trucks handle box triggers, and only once their field is active.
-        if (truckType != TRUCK_TYPE.FIELD_ENTER || !isFieldActive)
+        // FIELD_ENTER trucks handle box triggers only once their field is active, as AddBox does.
+        if (truckType == TRUCK_TYPE.FIELD_ENTER && !isFieldActive)
         {
             //Return to deny further actions before i activate the field
             return;
@@ -340,9 +340,11 @@ public class Truck : MonoBehaviour
 
                     boxesWithCapacityInsideTheTruck.Add(_capacityBox);
                     boxesInside += _capacityBox.GetCapacity();
-                    // Assumes a monitor is assigned; with no monitor this throws, although AddBox
-                    // checks for one.
-                    m_monitor.UpdateBoxesCounter(boxesInside);
+
+                    if (m_monitor != null)
+                    {
+                        m_monitor.UpdateBoxesCounter(boxesInside);
+                    }
 
                     CheckLockedButtonState();
                 }
@@ -352,7 +354,7 @@ public class Truck : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        if (truckType != TRUCK_TYPE.FIELD_ENTER || !isFieldActive)
+        if (truckType == TRUCK_TYPE.FIELD_ENTER && !isFieldActive)
         {
             //Return to deny further actions before i activate the field
             return;
@@ -371,7 +373,11 @@ public class Truck : MonoBehaviour
             {
                 boxesWithCapacityInsideTheTruck.Remove(_capacityBox);
                 boxesInside -= _capacityBox.GetCapacity();
-                m_monitor.UpdateBoxesCounter(boxesInside);
+
+                if (m_monitor != null)
+                {
+                    m_monitor.UpdateBoxesCounter(boxesInside);
+                }
 
                 CheckLockedButtonState();
                 return;

@@ -93,6 +93,64 @@ public class BoxesTests : GameTest {
         Assert.Equal("0/2", van.count.text);
     }
 
+    // Truck.cs: an ordinary truck counts capacity boxes in and out as an active field truck does (one without a monitor
+    // too), and completing it completes them; a part lifted out of a field truck is no longer counted nor loaded.
+    [Fact]
+    public void OrdinaryTrucksAndTrucksWithoutAMonitorCountCapacityBoxesInAndOutAndCompleteThem() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Boxes.Van van = null, field = null;
+        BoxCapacity crate = null;
+        var l = Level(() => {
+            van = Boxes.Truck(STANDARD);
+            field = Boxes.Truck(STANDARD, Truck.TRUCK_TYPE.FIELD_ENTER);
+            field.truck.m_monitor = null;
+            crate = Boxes.CapacityBox(2, box);
+            return new[] { Boxes.Conveyor((box, 2, new[] { van.truck, field.truck })).conveyer };
+        });
+        field.truck.SetFieldActive(true);
+        Engine.Step(1);
+        var crateCollider = crate.transform.GetChild(0).GetComponent<Collider>();
+        foreach (var truck in new[] { field.truck, van.truck }) {
+            Engine.Send(truck.gameObject, "OnTriggerEnter", crateCollider);
+            Assert.Equal(2, truck.boxesInside);
+            Engine.Send(truck.gameObject, "OnTriggerExit", crateCollider);
+            Assert.Equal(0, truck.boxesInside);
+        }
+        Engine.Send(van.truck.gameObject, "OnTriggerEnter", crateCollider);
+        Assert.Equal("2/2", van.count.text);
+        van.truck.SetCompleted();
+        Assert.True(crate.IsCompleted());
+        Assert.Equal(2, l.Stages[0].boxesShipped);
+    }
+
+    [Fact]
+    public void PartLiftedOutOfAFieldTruckIsNoLongerCountedNorLoaded() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Boxes.Van van = null;
+        var l = Level(() => {
+            van = Boxes.Truck(STANDARD, Truck.TRUCK_TYPE.FIELD_ENTER);
+            return new[] { Boxes.Conveyor((box, 2, new[] { van.truck })).conveyer };
+        });
+        van.truck.SetFieldActive(true);
+        var player = l.Players[0];
+        var part = Object.Instantiate(box, player.ReturnPosition() + new Vector3(0, 0, 0.8f), Quaternion.identity);
+        Engine.Step(1);
+        var collider = part.GetCollider();
+        Engine.Send(part.gameObject, "OnTriggerStay", van.trigger);
+        Assert.Equal(1, van.truck.boxesInside);
+
+        Engine.Run(0.1f);
+        InputTest.Tap(Keyboard.current, "enter");
+        Engine.Run(0.2f);
+        Assert.Equal(BoxState.GRABBED, part.GetState());
+        Assert.Equal(0, van.truck.boxesInside);
+        Engine.Send(van.truck.gameObject, "OnTriggerExit", collider);   // carried out of the trigger
+        Assert.Equal(0, van.truck.boxesInside);
+        Assert.Equal("0/2", van.count.text);
+        van.truck.SetCompleted();
+        Assert.False(part.isCompleted);
+    }
+
     static ManufacturingPart NextBox(Boxes.Belt belt) {
         Assert.True(Engine.RunUntil(() => Spawned().Any(p => p.transform.position == belt.spawnPoint.position), 5f));
         Engine.Step(1);
@@ -124,6 +182,7 @@ public class BoxesTests : GameTest {
         Assert.Equal(van.placeholders[0], first.transform.parent);
         Assert.Equal(van.placeholders[0].position, first.transform.position);
         Assert.Null(first.GetComponent<ManufacturingPart>());
+        Assert.Null(first.GetComponentInChildren<OutlineManager>());   // its outline removed with it
 
         var second = NextBox(belt).gameObject;
         second.transform.position = van.truck.transform.position;
@@ -227,6 +286,30 @@ public class BoxesTests : GameTest {
         Assert.True(SteamTest.Achievements["BUTTERFINGERS"]);
     }
 
+    // GrabBoxesBehaviour.cs: the grabbed part eases towards the hands before it settles there, and a player killed while
+    // it does so lets it go for good.
+    [Fact]
+    public void GrabbedPartEasesIntoTheHandsAndIsLetGoWhenThePlayerDiesOnTheWay() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        var l = Level(() => new[] { Boxes.Conveyor((box, 1, AnyTruck())).conveyer });
+        var player = l.Players[0];
+        var grab = player.GetGrabBehaviour();
+        var placeholder = (Transform)Engine.Get(grab, "boxPlaceholder");
+        var part = Object.Instantiate(box, player.ReturnPosition() + new Vector3(0, 0, 0.8f), Quaternion.identity);
+        Engine.Run(0.1f);
+        InputTest.Tap(Keyboard.current, "enter");
+        Assert.True(Engine.RunUntil(() => part.GetState() == BoxState.GRABBED, 0.1f));
+        float start = Vector3.Distance(part.transform.position, placeholder.position);
+        Engine.Step(2);
+        float now = Vector3.Distance(part.transform.position, placeholder.position);
+        Assert.InRange(now, 0.1f * start, 0.9f * start);
+
+        player.Die();
+        Engine.Run(0.3f);
+        Assert.False(grab.isHolding);
+        Assert.Null(part.transform.parent);
+    }
+
     [Fact]
     public void ShredderTakesPartsBoxesAndPlayersAndAShreddedBoxIsReplacedOnItsConveyor() {
         var box = Boxes.BoxPrefab("Box", 1);
@@ -301,6 +384,36 @@ public class BoxesTests : GameTest {
         Assert.NotNull(NextBox(belt));
         Assert.Single(Spawned(), p => p.transform.position == new Vector3(3, 1.5f, 0));
         Assert.Equal(2, SteamTest.IntStats["STAT_BOX_BUSTER"]);
+    }
+
+    // LiftableBox.cs: a shot part, even a completed one, slows down once it lands on a conveyor; a box hitting again while
+    // its hit sound is on cooldown plays none, so the shared hit-sound slots all come free again.
+    [Fact]
+    public void ShotPartSlowsOnAConveyorAndRepeatedHitsKeepHitSoundsPlaying() {
+        var box = Boxes.BoxPrefab("Box", 1);
+        Level(() => new[] { Boxes.Conveyor((box, 1, AnyTruck())).conveyer });
+        var belt = Boxes.Child(null, "Belt", "Conveyour").AddComponent<BoxCollider>();
+        var parts = new[] { 3, -3, 6 }.Select(x => Object.Instantiate(box, new Vector3(x, 1, 0), Quaternion.identity)).ToArray();
+        Engine.Run(2.1f);                                          // outlines on, and with them hit sounds
+        int Hits() => FMODUnity.FMODTest.OneShots.Count(o => o.Path.EndsWith("boxHit"));
+        void Hit(ManufacturingPart p) { p.m_rigidbody.velocity = Vector3.forward * 5; Engine.Send(p.gameObject, "OnCollisionEnter", new Collision(belt, Vector3.forward * 5)); }
+
+        var shot = parts[0];
+        shot.isCompleted = true;                                   // taken by a fly-away truck without its parachute
+        shot.GetLiftable().SetShotInTheAir();
+        Hit(shot);
+        Engine.Step(1);
+        Assert.InRange(shot.m_rigidbody.velocity.magnitude, 0f, 1f);
+        Assert.False(shot.GetLiftable().isOnShootCooldown);
+
+        for (int i = 0; i < 13; i++) {
+            Hit(parts[1]);
+            Hit(parts[1]);
+            Engine.Run(0.3f);
+        }
+        Assert.Equal(13, Hits());
+        Hit(parts[2]);
+        Assert.Equal(14, Hits());
     }
 
     [Fact]
@@ -411,6 +524,31 @@ public class BoxesTests : GameTest {
         Assert.Equal(new Vector3(-30, 1, 10), loaded[0].transform.position);
         Assert.Equal(Boat.SHIP_STATE.IN_ACTIVE, boat.shipState);
         Assert.False(boat.gameObject.activeSelf);
+    }
+
+    // Boat.cs: a ship that has sailed away can be called again, and sails in again from where it went.
+    [Fact]
+    public void ShipThatSailedAwaySailsInAgainWhenCalledAgain() {
+        Boat boat = null;
+        ShipBell bell = null;
+        Level(() => {
+            var (ship, van) = Boxes.Ship(BLUE, new Vector3(30, 0, 10), new Vector3(5, 0, 10), new Vector3(-30, 0, 10));
+            (boat, bell) = (ship, Boxes.Bell(ship));
+            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1, type: BLUE), 2, new[] { van.truck })).conveyer };
+        });
+        bell.BellAction();
+        Engine.Run(10.1f);
+        bell.BellAction();
+        Engine.Run(10.1f);
+        Assert.Equal(Boat.SHIP_STATE.IN_ACTIVE, boat.shipState);
+
+        bell.BellAction();
+        Assert.Equal(Boat.SHIP_STATE.COMMING, boat.shipState);
+        Engine.Run(1f);
+        Assert.InRange(boat.transform.position.x, -28f, -25f);     // a tenth of the way back
+        Engine.Run(9.1f);
+        Assert.Equal(Boat.SHIP_STATE.WAITING, boat.shipState);
+        Assert.Equal(new Vector3(5, 0, 10), boat.transform.position);
     }
 
     [Fact]

@@ -48,6 +48,19 @@ public class PlayerTests : GameTest {
         Assert.True(player.GetAnimator().GetFloat("Speed") < 0.05f);
     }
 
+    // RigidbodyVelocityClamper.cs: a jump is clamped, and so is another one on the next physics step, measured from the
+    // clamped speed.
+    [Fact]
+    public void VelocityClamperClampsAJumpRightAfterAClampedOne() {
+        var body = new GameObject("Crate").AddComponent<Rigidbody>();
+        body.gameObject.AddComponent<RigidbodyVelocityClamper>().SetRb(body);
+        foreach (float jump in new[] { 10f, 5f }) {
+            body.velocity = Vector3.up * jump;
+            Assert.True(Engine.RunUntil(() => body.velocity.y != jump, 0.1f), "a jump to " + jump + " was not clamped");
+            Assert.Equal(0.5f, body.velocity.y);
+        }
+    }
+
     [Fact]
     public void SprintDrainsStaminaTiresThePlayerAndRecoversAfterTheCooldown() {
         var player = Assert.Single(Level().Players);
