@@ -37,8 +37,8 @@ public class BreakableConveyor : MonoBehaviour
     [SerializeField] private float customTimeToFixConveyor;
     [SerializeField, Header("Assign if part is installed from start")] private Conveyer conveyerAssigned;
     
-    private ParticleSystem[] m_startBreakingParticles;
-    private ParticleSystem.EmissionModule[] m_startBreakingParticlesEmission;
+    private ParticleSystem[] m_startBreakingParticles = new ParticleSystem[0];
+    private ParticleSystem.EmissionModule[] m_startBreakingParticlesEmission = new ParticleSystem.EmissionModule[0];
     
     private float timeToFixConveyer;
     private Transform trackParent;
@@ -120,8 +120,8 @@ public class BreakableConveyor : MonoBehaviour
     
     private void SetBreakingParticles()
     {
-        // Without a container the particle arrays stay null, so SetBreakingParticlesValues relies
-        // on this being assigned.
+        // Without a container the particle arrays stay empty, so SetBreakingParticlesValues has no
+        // particles to drive.
         if (m_startBreakingParticleCont == null) return;
         m_startBreakingParticles = m_startBreakingParticleCont.GetComponentsInChildren<ParticleSystem>();
         m_startBreakingParticlesEmission = new ParticleSystem.EmissionModule [m_startBreakingParticles.Length];

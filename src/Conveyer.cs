@@ -146,7 +146,7 @@ public class Conveyer : MonoBehaviour
         {
             for (int j = 0; j < boxesToSpawn[i].m_truckBinded.Length; j++)
             {
-                trucksInitial.AddRange(boxesToSpawn[i].m_truckBinded);
+                trucksInitial.Add(boxesToSpawn[i].m_truckBinded[j]);
             }
         }
 
@@ -371,7 +371,8 @@ public class Conveyer : MonoBehaviour
         var removedTrack = _conveyerTrackToRemove.transform.parent.GetComponentInChildren<ConveyerTrack>();
         // The speed is reset before detaching, so the piece does not keep this conveyor's
         // multiplier.
-        removedTrack.SetSpeedMultiplier(1f);
+        if (removedTrack != null)
+            removedTrack.SetSpeedMultiplier(1f);
         m_conveyerTrack.Remove(removedTrack);
         m_conveyerRenderers.Remove(_conveyerTrackToRemove);
 
@@ -464,6 +465,11 @@ public class Conveyer : MonoBehaviour
         part.count = 1;
         boxesSpawnedCount--;        
         boxesToSpawn.Add(part);
+        // On an ordered conveyor the new entry gets its own count, so the sequence reaches it once.
+        if (spawningOrder != null && spawningOrder.Count != 0)
+        {
+            spawningOrder.Add(1);
+        }
     }
 
     public CONVEYER_STATE ReturnConveyerState()
@@ -631,8 +637,8 @@ public class Conveyer : MonoBehaviour
                     if (boxesSpawnedCount < allBoxesCount && m_boxSpawnPoint != null)
                     {
                         var boxSpawnIndex = ReturnBoxIndex();
-                        // The count is decreased before spawning. Removing the entry at 0 shifts
-                        // the later indices that spawningOrder refers to.
+                        // The count is decreased before spawning. Removing an entry shifts the
+                        // later indices, so its spawningOrder count is removed with it.
                         boxesToSpawn[boxSpawnIndex].count--;
 
                         InstantiateBox(boxesToSpawn[boxSpawnIndex].m_manufacturingPart);
@@ -640,6 +646,15 @@ public class Conveyer : MonoBehaviour
                         if (boxesToSpawn[boxSpawnIndex].count == 0)
                         {
                             boxesToSpawn.RemoveAt(boxSpawnIndex);
+                            // The sequence goes on with the entry that moved into this index, or
+                            // wraps to 0 after the last one.
+                            if (spawningOrder != null && boxSpawnIndex < spawningOrder.Count)
+                            {
+                                spawningOrder.RemoveAt(boxSpawnIndex);
+                                sequenceElementSpawnedCount = -1;
+                                if (currentIndexSequence >= boxesToSpawn.Count)
+                                    currentIndexSequence = 0;
+                            }
                         }
                     }
                 }

@@ -111,10 +111,13 @@ public class ConveyerButton : MonoBehaviour
         {
 
             isClickClosed = true;
-            // Assumes m_clickHoldCont was set. Otherwise m_buttonClickHoldAnims is null here.
-            for (int j = 0; j < m_buttonClickHoldAnims.Length; j++)
+            // Without m_clickHoldCont there are no hold animators to update.
+            if (m_buttonClickHoldAnims != null)
             {
-                m_buttonClickHoldAnims[j].SetBool("Locked", isLocked);
+                for (int j = 0; j < m_buttonClickHoldAnims.Length; j++)
+                {
+                    m_buttonClickHoldAnims[j].SetBool("Locked", isLocked);
+                }
             }
         }
 

@@ -244,12 +244,9 @@ public class ConveyorSpring : MonoBehaviour
         if (other.gameObject.layer == LayerMask.NameToLayer("Box"))
         {
             LiftableBox _box = LiftableBox.ReturnByGameObject(other.transform.parent.gameObject);
-            if (_box != null)
-            {
-                // Boxes on cooldown or held kinematic are ignored.
-                if (_box.isOnShootCooldown || _box.m_rigidbody != null && _box.m_rigidbody.isKinematic)
-                    return;
-            }
+            // Objects without a liftable box, boxes on cooldown and boxes held kinematic are ignored.
+            if (_box == null || _box.isOnShootCooldown || _box.m_rigidbody != null && _box.m_rigidbody.isKinematic)
+                return;
             
             m_animator.SetTrigger("Shoot");
 

@@ -86,7 +86,7 @@ public class Lever : MonoBehaviour
 
         isAvailable = true;
 
-        if (isAvailable && !isLocked)
+        if (isAvailable && !isLocked && m_rendLockState != null)
         {
             m_rendLockState.materials[1].SetColor("_Color", new Color32(0, 255, 0, 255));
         }

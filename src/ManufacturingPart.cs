@@ -99,6 +99,7 @@ public class ManufacturingPart : MonoBehaviour
     bool wasTryingToFill;
 
     bool initialKinematicState = false;
+    bool kinematicBeforePause;
 
     float currentGrabDistance;
 
@@ -160,12 +161,14 @@ public class ManufacturingPart : MonoBehaviour
 
     private void OnGamePauseOn()
     {
+        kinematicBeforePause = m_rigidbody != null && m_rigidbody.isKinematic;
         SetInitialRigidbodyKinematic(true);
     }
 
     private void OnGamePauseOff()
     {
-        SetInitialRigidbodyKinematic(false);
+        // A box held or carried kinematic before the pause stays kinematic.
+        SetInitialRigidbodyKinematic(kinematicBeforePause);
     }
 
     Conveyer conveyerSpawned;

@@ -539,8 +539,8 @@ public class Placement : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds or removes points in availableStandingPoints one at a time, so the list keeps points
-    /// from earlier calls until they are tested again.
+    /// Adds or removes points in availableStandingPoints one at a time, so a static placement's list
+    /// keeps points from earlier calls until they are tested again; a moving one's is rebuilt.
     /// </summary>
     void UpdateStandingPoints()
     {
@@ -548,6 +548,8 @@ public class Placement : MonoBehaviour
         // use the static positions
         if (!gameObject.isStatic)
         {
+            // Points from where the belt held the placement before are no longer standing points.
+            availableStandingPoints.Clear();
             for (int i = 0; i < playerStandingPoints.Length; i++)
             {
                 // A moving placement's points are read again each call so they follow the belt.

@@ -36,8 +36,12 @@ public class RotatorDetection : MonoBehaviour
     {
         if (other.gameObject.tag == "Rotator")
         {
-            // Uses the rotator stored on enter, not the collider leaving.
-            currentRotator.m_rotatingInteractables.Remove(this);
+            // Leaves the rotator whose trigger is left, which may not be the one entered last.
+            currentRotator = other.gameObject.GetComponent<Rotator>();
+            if (currentRotator != null)
+            {
+                currentRotator.m_rotatingInteractables.Remove(this);
+            }
             currentRotator = null;
         }
     }

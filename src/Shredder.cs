@@ -112,22 +112,20 @@ public class Shredder : MonoBehaviour
         //Mechanic to destroy 
         PlayParticles();
 
-        // A target with no resource prefab is never removed from the list or destroyed here; once
-        // its transition ends it is treated again every frame.
-        if(_target == null || _target.m_prefabToSpawn == null)
+        if(_target == null)
         {
             return;
         }
 
+        // A target with no resource prefab is removed and destroyed without a replacement.
         Transform _prefabPlaced = null;
         if (_target.m_prefabToSpawn != null)
         {
             _prefabPlaced = _target.m_prefabToSpawn.transform;
+            _prefabPlaced.gameObject.SetActive(true);
+            _prefabPlaced.position = m_spawnPoint.position;
+            _prefabPlaced.rotation = m_spawnPoint.rotation;
         }
-
-        _prefabPlaced.gameObject.SetActive(true);
-        _prefabPlaced.position = m_spawnPoint.position;
-        _prefabPlaced.rotation = m_spawnPoint.rotation;
 
         m_shredderTargets.Remove(_target);
         // Destroy takes effect at the end of the frame. The Update loop then finds a null target
@@ -175,10 +173,14 @@ public class Shredder : MonoBehaviour
         }
 
         // OnTriggerStay runs on every physics step while the object overlaps, so an object that
-        // stays in the trigger can be added again on each step.
+        // is already a target is not added again.
         if(other.gameObject.layer == conveyorLayerMask)
         {
             Transform _objectDetected = other.transform.root;
+            if (m_shredderTargets.Exists(_target => _target.ReturnTarget() == _objectDetected))
+            {
+                return;
+            }
             Rigidbody _rigidbodyDetected = _objectDetected.GetComponent<Rigidbody>();
 
             //Initialization of target

@@ -60,6 +60,28 @@ public class BoxesTests : GameTest {
         Assert.Equal(5, Spawned().Length);
     }
 
+    // Conveyer.cs: an entry that runs out takes its spawningOrder count with it, so the order goes on with the next entry;
+    // a broken box's replacement joins the order once.
+    [Fact]
+    public void OrderedConveyorGoesOnWithTheNextEntryWhenOneRunsOut() {
+        var boxes = new[] { Boxes.BoxPrefab("BoxA", 1), Boxes.BoxPrefab("BoxB", 2, RED), Boxes.BoxPrefab("BoxC", 3, BLUE) };
+        Boxes.Belt belt = null;
+        Level(() => {
+            belt = Boxes.Conveyor((boxes[0], 1, AnyTruck()), (boxes[1], 2, null), (boxes[2], 2, null));
+            belt.conveyer.Set("spawningOrder", new List<int> { 1, 1, 1 });
+            return new[] { belt.conveyer };
+        });
+        belt.conveyer.SetConveyorRunning();
+        var order = new List<int>();
+        for (int i = 0; i < 7; i++) {
+            var box = NextBox(belt);
+            order.Add(box.boxID);
+            if (i < 2) { box.Die(false, true); Engine.Step(1); }   // the first two break: each comes again after the rest
+            else box.transform.position += Vector3.forward * 4f;
+        }
+        Assert.Equal(new[] { 1, 2, 3, 1, 2, 2, 3 }, order);
+    }
+
     // Truck.cs: a field truck takes nothing before its field is active (as AddBox), a capacity box found through its
     // collider's parent on entry is also taken off on exit, and a full truck takes no box more than its maximum.
     [Fact]
@@ -267,6 +289,31 @@ public class BoxesTests : GameTest {
         Assert.True(SteamTest.Achievements["I_CARE_ABOUT_OUT_PLANET"] && SteamTest.Achievements["SAFETY_VIOLATION"]);
     }
 
+    // Shredder.cs: an object staying in the trigger is taken in once; one with nothing to remake is removed all the same.
+    [Fact]
+    public void ShredderTakesInAnObjectOnceHoweverLongItStaysAndRemovesOneWithNothingToRemake() {
+        Shredder shredder = null;
+        PullableObject part = null;
+        GameObject crate = null;
+        Level(() => {
+            shredder = Boxes.Shredder(Engine.Prefab("RecycledBox"), Engine.Prefab("BurgerStack"));
+            part = ConveyorParts.Pullable("Belt", new Vector3(5, 0, 2));
+            part.transform.Find("Model").gameObject.layer = LayerMask.NameToLayer("Interacting");
+            crate = Boxes.Child(null, "Crate", "Interacting");
+            crate.AddComponent<BoxCollider>();
+            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, AnyTruck())).conveyer };
+        });
+        for (int i = 0; i < 3; i++) {
+            Engine.Send(shredder.gameObject, "OnTriggerStay", part.transform.Find("Model").GetComponent<Collider>());
+            Engine.Send(shredder.gameObject, "OnTriggerStay", crate.GetComponent<Collider>());
+            Engine.Step(1);
+        }
+        Assert.Equal(2, FMODUnity.FMODTest.OneShots.Count(o => o.Path == SoundSystem.SFX_PATH + "shredderShredMetal"));
+        Engine.Run(0.5f);
+        Assert.True(part == null && crate == null);
+        Assert.Single(Object.FindObjectsOfType<Transform>(true), t => t.name == "Belt");
+    }
+
     [Fact]
     public void FinishedBoxBreaksOnAHardLandingAndIsReplacedOnItsConveyorOrWhereItStood() {
         var box = Boxes.BoxPrefab("Box", 1);
@@ -370,6 +417,20 @@ public class BoxesTests : GameTest {
     }
 
     [Fact]
+    public void BreakableBeltWithoutWarningParticlesStillWarnsAndBreaks() {
+        BreakableConveyor belt = null;
+        Level(() => {
+            belt = Boxes.BreakablePart(2f, 1f).Set("m_startBreakingParticleCont", null);
+            belt.transform.position = new Vector3(8, 0, 8);
+            return new[] { Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, AnyTruck())).conveyer };
+        });
+        Engine.Run(1.5f);
+        Assert.True(belt.CheckIfConveyerIsGoingToBreak());
+        Engine.Run(1f);
+        Assert.True(GameObject.Find("Broken").activeSelf);
+    }
+
+    [Fact]
     public void BellCallsTheShipWhichDocksTakesBoxesAndSailsAwayWithThemCountingThemShipped() {
         var box = Boxes.BoxPrefab("Box", 1, type: BLUE);
         Boat boat = null;
@@ -452,6 +513,20 @@ public class BoxesTests : GameTest {
     }
 
     [Fact]
+    public void LeverWithoutALockLampBecomesAvailableWhenItsStageEarnsAStar() {
+        Lever lever = null;
+        var l = Level(() => {
+            var belt = Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, AnyTruck()));
+            lever = Boxes.Lever(belt.conveyer).Set("isAvailable", false);
+            return new[] { belt.conveyer };
+        });
+        Boxes.Child(null, "StageCompletion").AddComponent<StageCompletion>().Set("stage", l.Stages[0]).Set("activationLever", lever);
+        Engine.Step(1);
+        l.Stages[0].starsEarned = 1;
+        Assert.True((bool)Engine.Get(lever, "isAvailable"));
+    }
+
+    [Fact]
     public void CustomConveyorSpawnsTheBoxOfTheLastPressedButtonOneAfterAnother() {
         var red = Boxes.BoxPrefab("Red", 2, RED);
         var blue = Boxes.BoxPrefab("Blue", 3, BLUE);
@@ -480,6 +555,20 @@ public class BoxesTests : GameTest {
         Engine.Send(buttons[0].gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
         Assert.False(buttons[1].GetComponentInChildren<Animator>().GetBool("enabled"));
         Assert.Equal(2, NextBox(belt).boxID);
+    }
+
+    [Fact]
+    public void ButtonWithoutAHoldLockStillPressesAndStartsItsConveyor() {
+        Boxes.Belt belt = null;
+        ConveyerButton button = null;
+        Level(() => {
+            belt = Boxes.Conveyor((Boxes.BoxPrefab("Box", 1), 1, AnyTruck()));
+            button = Boxes.Button(belt.conveyer).Set("m_clickHoldCont", null);
+            return new[] { belt.conveyer };
+        });
+        Engine.Send(button.gameObject, "OnTriggerEnter", belt.track.GetComponent<Collider>());
+        Assert.True(button.GetComponentInChildren<Animator>().GetBool("enabled"));
+        Assert.Equal(BeltState.RUNNING, belt.conveyer.ReturnConveyerState());
     }
 
     [Fact]

@@ -62,6 +62,27 @@ public class ConveyorPartsTests : GameTest {
     }
 
     [Fact]
+    public void PieceWithoutABeltOfItsOwnIsPlacedAndInstalledToo() {
+        PullableObject part = null;
+        var l = Level(c => { ConveyorParts.Placement(c, new Vector3(0, 0, -2)); part = ConveyorParts.Pullable("Plate", new Vector3(-1, 0, -1), track: false); });
+        PullOntoPlacement(l.Players[0], part);
+        part.SetReadyForConstruction();
+        Tap("enter");
+        Assert.Equal(State.PLACED, part.interactableObject.objState);
+    }
+
+    [Fact]
+    public void PlacementOnAMovingBeltSendsThePlayerToWhereItsStandingPointsAreNow() {
+        Placement place = null;
+        var l = Level(c => place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)));
+        var p = l.Players[0];
+        place.SetReadyForPlacement(true, false, p);                   // a part brought near: the points are read
+        place.transform.parent.position += Vector3.right * 10;        // the belt carries the placement on
+        place.PlacementIsConstructing(p);
+        Assert.Contains(place.CurrentStandingPos, new[] { place.transform.GetChild(0).position, place.transform.GetChild(1).position });
+    }
+
+    [Fact]
     public void CancelledPartGoesBackToIdleFreeingItsPlacementAndARespawnPutsItBack() {
         PullableObject part = null; Placement place = null;
         var l = Level(c => { place = ConveyorParts.Placement(c, new Vector3(0, 0, -2)); part = ConveyorParts.Pullable("Belt", new Vector3(-1, 0, -1)); });
@@ -139,6 +160,10 @@ public class ConveyorPartsTests : GameTest {
         held.m_rigidbody.isKinematic = true;                          // in a player's hands
         Engine.Send(spring.gameObject, "OnTriggerEnter", held.transform.Find("Collider").GetComponent<Collider>());
         Assert.Equal(0, shots);
+        var crate = Boxes.Child(null, "Crate");                        // on the box layer, but no liftable box
+        Engine.Send(spring.gameObject, "OnTriggerEnter", Boxes.Child(crate.transform, "Collider", "Box").AddComponent<BoxCollider>());
+        Engine.Run(0.2f);
+        Assert.Equal(0, shots);
         Engine.Send(spring.gameObject, "OnTriggerEnter", box.transform.Find("Collider").GetComponent<Collider>());
         Assert.Equal(1, shots);
         var force = (Vector3.up * 0.3f + Vector3.up + part.transform.forward / 2) * power * 0.86f;
@@ -203,6 +228,9 @@ public class ConveyorPartsTests : GameTest {
         Assert.False(entry.GetBool("IsOpened"));
         Engine.Run(0.5f);
         Assert.True(box.boxIsReadyForAction);
+        PauseScreen.GetInstance().SetGamePauseState(true);           // a pause while the box waits at the station
+        PauseScreen.GetInstance().SetGamePauseState(false);
+        Assert.True(box.m_rigidbody.isKinematic);
         Assert.InRange(((UnityEngine.UI.Image)Engine.Get(station.m_indication, "m_fill")).fillAmount, 0.1f, 0.3f);
         Tap("enter");
         Assert.True(box.boxFolded);
@@ -292,6 +320,23 @@ public class ConveyorPartsTests : GameTest {
         Assert.True(p.enablePlayerMovement);
         Assert.False(push.ReturnInteractable().isSpinning);
         Assert.True(detection.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void PartLeavingOneOfTwoOverlappingRotatorsStaysOnTheOtherUntilItLeavesThatToo() {
+        Rotator a = null, b = null; RotatorDetection detection = null;
+        Level(c => {
+            a = ConveyorParts.Rotator(new Vector3(-1, 0, -2));
+            b = ConveyorParts.Rotator(new Vector3(1, 0, -2));
+            detection = ConveyorParts.Detection(ConveyorParts.Station<DriveableConveyor>(new Vector3(0, 0, -2), PushableObject.PUSHABLE_TYPE.SIMPLE));
+        });
+        Engine.Send(detection.gameObject, "OnTriggerEnter", a.GetComponent<Collider>());
+        Engine.Send(detection.gameObject, "OnTriggerEnter", b.GetComponent<Collider>());
+        Engine.Send(detection.gameObject, "OnTriggerExit", a.GetComponent<Collider>());
+        Assert.Empty(a.m_rotatingInteractables);
+        Assert.Same(detection, Assert.Single(b.m_rotatingInteractables));
+        Engine.Send(detection.gameObject, "OnTriggerExit", b.GetComponent<Collider>());
+        Assert.Empty(b.m_rotatingInteractables);
     }
 
     [Fact]

@@ -36,8 +36,8 @@ public static class ConveyorParts {
         LevelScene.Child(root, "Track").AddComponent<ConveyerTrack>();
     }
 
-    // A pullable track piece (prefab Conveyer/<name>) with grab points at its two ends.
-    public static PullableObject Pullable(string name, Vector3 position) {
+    // A pullable track piece (prefab Conveyer/<name>) with grab points at its two ends; without `track`, a piece with no belt of its own.
+    public static PullableObject Pullable(string name, Vector3 position, bool track = true) {
         var root = new GameObject(name + " (1)");
         root.transform.position = position;
         root.AddComponent<Animator>();
@@ -45,7 +45,7 @@ public static class ConveyorParts {
         var grab = LevelScene.Child(root, "GrabPoints");
         LevelScene.Child(grab, "Grab0", new Vector3(0, 0, -0.6f));
         LevelScene.Child(grab, "Grab1", new Vector3(0, 0, 0.6f)).transform.localRotation = Quaternion.Euler(0, 180, 0);
-        Track(root);
+        if (track) Track(root);
         var prefab = Engine.Prefab(name);
         Engine.RegisterPrefab("Conveyer/" + name, prefab);
         var part = root.AddComponent<PullableObject>();
