@@ -59,8 +59,8 @@ public class CharSelectionCell : MonoBehaviour
         //Set button action
         OnClick = () => { CharSelectionManager.instance.SelectSkin(m_skinData, Player.PLAYER_INDEX.PLAYER_1); };
         OnClick += () => { SetSelected(Player.PLAYER_INDEX.PLAYER_1, true); };
-        // AddListener runs on every enable and nothing here removes it, so a re-enabled cell holds
-        // more than one listener. Each one calls the OnClick assigned most recently.
+        // The listener added on an earlier enable is removed first, so a click runs OnClick once.
+        m_button.onClick.RemoveAllListeners();
         m_button.onClick.AddListener(() => { OnClick(); });
     }
 

@@ -177,7 +177,7 @@ public class CharSelectionManager : MonoBehaviour
 
             startBtn.gameObject.SetActive(false);
 
-            if (GameSettings.isP2Joined) { P2Leave(); }
+            if (GameSettings.isP2Joined) { P2Leave(); m_p2NotJoinedCont.SetActive(false); }
         }
         else
         {
@@ -316,7 +316,8 @@ public class CharSelectionManager : MonoBehaviour
     {
         if (!GameSettings.isP2Joined)
         {
-            if (Input.GetKeyDown(KeyCode.Space) || (p2InputMgr.inputType == GameSettings.InputType.Controller && p2InputMgr.ListenForClick(InputManager.PLAYER_ACTION.INTERACTION)))
+            // No join while the "controller required" prompt is shown.
+            if (!nonConnectedCont.activeSelf && (Input.GetKeyDown(KeyCode.Space) || (p2InputMgr.inputType == GameSettings.InputType.Controller && p2InputMgr.ListenForClick(InputManager.PLAYER_ACTION.INTERACTION))))
             {
                 P2Join();
                 return true;

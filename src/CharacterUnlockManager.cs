@@ -115,12 +115,12 @@ public class CharacterUnlockManager : MonoBehaviour
     {
         OnDeviceChangeAction += SetImagesAndTexts;
     }
-    private void Start() 
+    private void OnEnable() 
     {
         SetButtons();
 
 
-        // Music starts in Start and is stopped and released in SetInactive.
+        // Music starts each time the screen opens and is stopped and released in SetInactive.
         unlockMusicInstance = RuntimeManager.CreateInstance(RuntimeManager.PathToEventReference(CHAR_UNLOCK_MUSIC));
         unlockMusicInstance.start();
         charUnlockStateMusic = 0;
@@ -147,6 +147,9 @@ public class CharacterUnlockManager : MonoBehaviour
             SetButtons();
             InputSystem.onDeviceChange += OnDeviceChangeAction;
             isInteractable = true;
+            isBoxOpened = false;
+            isGoingOff = false;
+            goingOffDelta = 0f;
             
             
             skinsToUnlockRow = new List<Skin>();

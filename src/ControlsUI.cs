@@ -99,6 +99,15 @@ public class ControlsUI : MonoBehaviour
                 p2Keyboard.SetActive(true);
                 break;
             case CONTROL_TYPE.KEYBOARD_CONTROLLER:
+                // Player one on the keyboard beside player two's pad: the keyboard map and player
+                // two's pad.
+                if (_playerOneInput.inputType == GameSettings.InputType.Keyboard)
+                {
+                    SetController(Player.PLAYER_INDEX.PLAYER_2, _playerTwoInput.controllerType);
+                    bothKeyboard.SetActive(true);
+                    p2Joystick.SetActive(true);
+                    break;
+                }
                 SetController(Player.PLAYER_INDEX.PLAYER_1, _playerOneInput.controllerType);
                 backBtn.SetActive(false);
                 bothKeyboard.SetActive(false);

@@ -11,9 +11,10 @@ public class Credits : MonoBehaviour
 {
     /// <summary>
     /// Static so the caller can set it before this scene loads; it is cleared once the thank-you
-    /// screen ends, so it also picks the scene LoadOut loads.
+    /// screen ends, and Start keeps its value to pick the scene LoadOut loads.
     /// </summary>
     public static bool isWithThankYouScreen;
+    private bool isFromEndOfGame;
 
     private const float THANK_YOU_DURATION = 10.5f;
     private const float DELAY_DURATION = 3f;
@@ -53,6 +54,7 @@ public class Credits : MonoBehaviour
         var system = FMODUnity.RuntimeManager.StudioSystem;
         // Global FMOD parameter set before Play so the music starts on the right variant.
         system.setParameterByName("Credits from EOG", isWithThankYouScreen ? 1 : 0);
+        isFromEndOfGame = isWithThankYouScreen;
 
         emitter.Play();
     }
@@ -93,9 +95,9 @@ public class Credits : MonoBehaviour
         // Makes the menu scene open on the main menu rather than any other screen.
         MainMenuUIController.currentScreenAtStart = MainMenuUIController.MENU_TYPE.MAIN_MENU;
         
-        // Read before Update clears it, so only a call made while the thank-you screen is still up
-        // loads scene 2.
-        if (isWithThankYouScreen)
+        // Credits that opened with the thank-you screen load scene 2, even after Update cleared the
+        // flag.
+        if (isFromEndOfGame)
         {
             TransitionEffect.Init(TransitionEffect.TRANSITION_TYPE.TRANS_OUT, transform, 1f, () =>
             {

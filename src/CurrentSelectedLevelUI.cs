@@ -42,8 +42,6 @@ public class CurrentSelectedLevelUI : MonoBehaviour
         if (m_currentLevelSelected == _levelObject)
             return;
 
-        m_currentLevelSelected = _levelObject;
-
         // Localised texts are fetched once, on the first selection, and cached in levelText.
         if ((levelText == "" || levelText == null))
         {
@@ -56,10 +54,12 @@ public class CurrentSelectedLevelUI : MonoBehaviour
             m_backgroundMaterial = m_backgroundImage.material;
         }
 
+        // The image shown so far stays as the main sprite and the new one is the blend target.
         if (m_currentLevelSelected != null)
         {
             m_backgroundImage.sprite = m_currentLevelSelected.BackgroundImage();
         }
+        m_currentLevelSelected = _levelObject;
 
         m_animator.SetTrigger("Refresh");
         m_backgroundMaterial.SetTexture("_TargetTex", _levelObject.BackgroundImage().texture);

@@ -233,12 +233,14 @@ public class DropdownMenu : MonoBehaviour
             case DROPDOWN_TYPE.HINTS:
                 selectingDirection = 1;
                 currentSection = 1 - GameSettingData.instance.hints;
+                verticalLayout.reverseArrangement = false;
                 CreateSelection(_on, () => SettingsScreen.HintsMode(true, _on));
                 CreateSelection(_off, () => SettingsScreen.HintsMode(false, _off));
             break;
             case DROPDOWN_TYPE.INVERTED_CRANE:
                 selectingDirection = 1;
                 currentSection = 1 - GameSettingData.instance.invertedCrane;
+                verticalLayout.reverseArrangement = false;
                 CreateSelection(_on, () => SettingsScreen.InvertCraneMode(true, _on));
                 CreateSelection(_off, () => SettingsScreen.InvertCraneMode(false, _off));
             break;

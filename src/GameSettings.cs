@@ -195,9 +195,11 @@ public class GameSettings
 		m_instance.languageSelected = ((LANGUAGE_SHORTENED)GameSettingData.instance.langaugageSelected);
 		var curLang = Resources.Load<TextAsset>("Phrases_" + m_instance.languageSelected.ToString());
 
-		// Only Korean takes the text path here, while Init also sends Chinese and Japanese through
-		// it.
-		if (m_instance.languageSelected == LANGUAGE_SHORTENED.KOR)
+		// The same languages as in Init take the text path.
+		if (m_instance.languageSelected == LANGUAGE_SHORTENED.KOR ||
+			m_instance.languageSelected == LANGUAGE_SHORTENED.CNS ||
+			m_instance.languageSelected == LANGUAGE_SHORTENED.CNT ||
+			m_instance.languageSelected == LANGUAGE_SHORTENED.JA)
 		{
 			m_instance.m_gameLanguage = JsonUtility.FromJson<GameLanguage>(curLang.text);
 		}

@@ -96,7 +96,7 @@ public class SaveSlotTab : MonoBehaviour {
 
         // In new game mode an empty slot swaps its empty panel for the selected panel while
         // highlighted.
-        if (!slotData.isOcuppied && slotSelectionUI.GetSelectionType() == SlotSelectionManager.SLOT_SELECTION_TYPE.NEW_GAME) {
+        if ((slotData == null || !slotData.isOcuppied) && slotSelectionUI.GetSelectionType() == SlotSelectionManager.SLOT_SELECTION_TYPE.NEW_GAME) {
             emptyCont.SetActive(!_state);
             selectedCont.SetActive(_state);
         }
@@ -189,7 +189,7 @@ public class SaveSlotTab : MonoBehaviour {
     /// Applies the current font to every text under the tab, including inactive children.
     /// </summary>
     private void SetLanguage() {
-        TextMeshProUGUI[] texts = GetComponentsInChildren<TextMeshProUGUI>();
+        TextMeshProUGUI[] texts = GetComponentsInChildren<TextMeshProUGUI>(true);
 
         for (int i = 0; i < texts.Length; i++) {
             texts[i].font = GameSettings.GetCurrentFontAsset();

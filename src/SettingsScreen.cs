@@ -112,12 +112,16 @@ public class SettingsScreen : MonoBehaviour
         dropDown.Init(DropdownMenu.DROPDOWN_TYPE.INVERTED_CRANE, isConsoleSettings);
     }
     /// <summary>
-    /// Subscribed only here and never removed, so SetData reruns on every language change while
+    /// Subscribed here and removed in OnDestroy, so SetData reruns on every language change while
     /// this object exists.
     /// </summary>
     private void Start()
     {
         GameLanguage.OnLangChange += SetData;
+    }
+    private void OnDestroy()
+    {
+        GameLanguage.OnLangChange -= SetData;
     }
     private void OnEnable()
     {

@@ -45,10 +45,11 @@ public class SoundSystem : MonoBehaviour
 
     public void PlaySound(SOUND_TYPE _sound, float volume)
     {
-        // Creates a new GameObject per call, and it is never destroyed here.
+        // Creates a new GameObject per call; it is destroyed once its clip has played.
         AudioSource _aus = new GameObject().AddComponent<AudioSource>();
         _aus.clip = sounds[(int)_sound];
         _aus.Play();
+        Destroy(_aus.gameObject, _aus.clip.length);
         // Final volume is the volume argument times the sound volume from the settings.
         _aus.volume = volume * GameSettingData.instance.soundVol;
     }

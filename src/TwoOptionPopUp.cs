@@ -128,6 +128,10 @@ public class TwoOptionPopUp : MonoBehaviour
 
     void SetByType(POP_UP_TYPE _areYouSure)
     {
+        // Typed pop-ups act through their own buttons, so a custom pop-up's callbacks are dropped.
+        Accept = null;
+        Decline = null;
+
         // Typed pop-ups, except those with their own No, make No just close without recording a
         // choice.
         if (_areYouSure != POP_UP_TYPE.DEV_MODE && _areYouSure != POP_UP_TYPE.SKIP_STAGE)

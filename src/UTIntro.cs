@@ -44,6 +44,8 @@ public class UTIntro : MonoBehaviour
         if (Gamepad.all.Count == 0)
         {
             controllerAdviseScreen.gameObject.SetActive(true);
+            // The clip timer waits while the hint shows; ControllerAdvice starts it again.
+            isIntroFinished = true;
             StartCoroutine(ControllerAdvice());
             return;
         }
@@ -150,6 +152,7 @@ public class UTIntro : MonoBehaviour
         yield return new WaitForSeconds(CONTROLLER_ADVICE_DURATION);
 
         controllerAdviseScreen.gameObject.SetActive(false);
+        isIntroFinished = false;
 
         vPlayer.Prepare();
         vPlayer.prepareCompleted += OnPrepare;

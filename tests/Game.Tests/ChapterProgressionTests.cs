@@ -52,6 +52,17 @@ public class ChapterProgressionTests : GameTest {
         Assert.False(unlock.gameObject.activeSelf);
         Assert.False(music.Paused);
         Assert.False(DropdownMenu.isActive);
+
+        // a later unlock opens the same screen again: its music plays and holding opens the box
+        var box = (Animator)Engine.Get(unlock, "boxAnimator");
+        box.ResetTrigger("Open");
+        unlock.UnlockSkins(new[] { Skin.GetSkinByIndex(2) });
+        Engine.Step();
+        Assert.Contains(FMODTest.Instances, e => e.Path == "event:/Menus/Character Unlock" && e.State == FMOD.Studio.PLAYBACK_STATE.PLAYING);
+        InputTest.Press(Keyboard.current, "enter");
+        Engine.Run(2.1f);
+        InputTest.Release(Keyboard.current, "enter");
+        Assert.True(box.GetBool("Open"));
     }
 
     [Fact]

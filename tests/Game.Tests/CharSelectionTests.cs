@@ -93,5 +93,23 @@ public class CharSelectionTests : GameTest {
         Hold("o");                                 // up: skin 2, and up past the top row: skin 0
         Hold("o");
         Assert.Equal(0, P1Skin);
+
+        int shots = FMODUnity.FMODTest.OneShots.Count;  // the cells were enabled twice: a click still acts once
+        M.Cells[1].GetComponent<UnityEngine.UI.Button>().OnPointerClick(null);
+        Assert.Equal(1, P1Skin);
+        Assert.Equal(3, FMODUnity.FMODTest.OneShots.Count - shots);   // old cell off, new cell on, its own click
+    }
+
+    // On a Steam Deck player 2 needs a controller: on the keyboard the "controller required" prompt shows and Space does not join.
+    [Fact]
+    public void OnASteamDeckPlayer2OnTheKeyboardCannotJoin() {
+        Steamworks.SteamTest.SteamDeck = true;
+        Engine.Build(() => new GameObject("SteamWorks").AddComponent<SteamManager>());
+        Open();
+        Assert.True(M["NoController"].activeSelf);
+        InputTest.Tap(KeyCode.Space);
+        Engine.Step();
+        Assert.False(GameSettings.isP2Joined);
+        Assert.False(M["P2Joined"].activeSelf);
     }
 }

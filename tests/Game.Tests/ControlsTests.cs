@@ -49,6 +49,11 @@ public class ControlsTests : GameTest {
         M.Menu.SetControlsScreen();
         M.PopOff(MENU_TYPE.MAIN_MENU);
         Engine.Step(2);
+        int declined = 0;
+        M.Popup.SetPopUp("Sure?", () => { }, () => declined++);
+        M.Popup.SetActive(true);
+        ((ButtonSelection[])Engine.Get(M.Popup, "m_OptionActionBtns"))[1].GetBtn().onClick.Invoke();   // No
+        Engine.Send(M.Popup.gameObject, "OnUIPopOff");
         void Enter(params string[] keys) { foreach (var key in keys) { InputTest.Tap(Keyboard.current, key); Engine.Step(2); } }
         Enter("upArrow", "downArrow");   // a wrong key restarts the code (up, up, down)
         Assert.False(TwoOptionPopUp.isActive);
@@ -57,6 +62,22 @@ public class ControlsTests : GameTest {
         Assert.Equal("ENABLE DEVELOPER MODE?", ((TextMeshProUGUI)Engine.Get(M.Popup, "m_Text")).text);
         ((ButtonSelection[])Engine.Get(M.Popup, "m_OptionActionBtns"))[0].GetBtn().onClick.Invoke();   // Yes
         Assert.True(GameSettings.developmentMode);
+        Engine.Send(M.Popup.gameObject, "OnUIPopOff");
+        Assert.Equal(1, declined);                      // an earlier custom pop-up's No does not run again
+    }
+
+    // In a level player 1's pad is unplugged while player 2 keeps the other: the controls show the keyboard and player 2's pad.
+    [Fact]
+    public void PlayerOneOnTheKeyboardBesidePlayerTwosPadGetsTheKeyboardMap() {
+        var pad = InputTest.Add<Gamepad>("XInputControllerWindows");
+        InputTest.Add<DualSenseGamepadHID>("DualSenseGamepadHID");
+        var l = LevelScene.Load(new LevelScene.Options { P2Joined = true });
+        Engine.Step();
+        InputSystem.RemoveDevice(pad);
+        var ui = l.Pause.GetControlsUI();
+        bool Shown(string field) => ((GameObject)Engine.Get(ui, field)).activeSelf;
+        Assert.True(Shown("bothKeyboard") && Shown("p2Joystick") && ((GameObject[])Engine.Get(ui, "p2Controllers"))[1].activeSelf);
+        Assert.False(Shown("combined") || Shown("p2keyboardCombined"));
     }
 
     [Fact]

@@ -49,7 +49,7 @@ public class CreditsTests : GameTest {
     }
 
     [Fact]
-    public void AfterTheLastCinematicTheThankYouScreenCannotBeSkippedAndTheScrollRunsToItsEnd() {
+    public void AfterTheLastCinematicTheThankYouScreenCannotBeSkippedAndTheScrollRunsToLevelSelection() {
         Credits.isWithThankYouScreen = true;
         Load();
         Assert.Equal(1f, FMODTest.GlobalParameters["Credits from EOG"]);
@@ -64,6 +64,7 @@ public class CreditsTests : GameTest {
         Assert.Equal(5950f, cont.anchoredPosition.y, 0);
         Assert.Equal(1f, Fade);
         Engine.Run(1.1f);
-        Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);   // back to level selection
+        Assert.False(Credits.isWithThankYouScreen);
     }
 }

@@ -98,4 +98,22 @@ public class LocalisationTests : GameTest {
         Assert.Equal("YES", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
         Assert.Equal("kept", Text(label));
     }
+
+    // A Japanese phrase file saved with a byte-order mark reads as it does at start when the language is switched to it.
+    [Fact]
+    public void SwitchingToJapaneseReadsAPhraseFileWithAByteOrderMark() {
+        GameSettingData.Init();
+        GameSettings.Init();
+        string root = Resources.Root, dir = System.IO.Path.Combine(DataPath, "Resources");
+        System.IO.Directory.CreateDirectory(dir);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "Phrases_JA.json"),
+            System.IO.File.ReadAllText(System.IO.Path.Combine(root, "Phrases_JA.json")), new System.Text.UTF8Encoding(true));
+        Resources.Root = dir;
+        GameLanguage.OnLangChange += () => { };   // the open settings page listens
+        try {
+            GameSettingData.instance.langaugageSelected = (int)GameSettings.LANGUAGE_SHORTENED.JA;
+            GameSettings.ChangeLanguage();
+            Assert.Equal("はい", GameLanguage.ReturnTextArray(L.YES_NO)[0]);
+        } finally { Resources.Root = root; }
+    }
 }

@@ -115,6 +115,16 @@ public class SaveSlotTests : GameTest {
         Assert.Equal((5, 1), (Saved().savedSlots[0].p1SelectedSkinID, Saved().currentSaveSlotSelected));
     }
 
+    // A tab given no slot data is an empty slot: in new game mode hovering it shows its selected panel.
+    [Fact]
+    public void ATabWithNoSlotDataHighlightsAsAnEmptySlot() {
+        LoadMenu();
+        Open(2);
+        tabs[2].Init(null, 2);
+        tabs[2].BtnSelection.OnPointerEnter(null);
+        Assert.True(((GameObject)Engine.Get(tabs[2], "selectedCont")).activeSelf);
+    }
+
     // Load game offers no empty slot, to the mouse or to the keys; right and Enter load the next occupied one.
     [Fact]
     public void LoadGameIgnoresAnEmptySlotFromMouseAndKeys() {

@@ -122,4 +122,28 @@ public class SettingsTests : GameTest {
         Assert.Equal("OFF", sections[4].GetActionText().text);
         Assert.Contains("\"vibrations\": 0", ReadData("SettingsData.json"));
     }
+
+    // After the bottom-up resolution list, the hints list is laid out top-down again and scrolls to its row at the top.
+    [Fact]
+    public void TheHintsListAfterTheResolutionListRunsTopDown() {
+        OpenSettings();
+        Pick(2, 0);
+        sections[5].GetBtn().OnPointerClick(null);
+        Engine.Run(0.5f);
+        Assert.False(((UnityEngine.UI.VerticalLayoutGroup)Engine.Get(dropdown, "verticalLayout")).reverseArrangement);
+        Assert.Equal(1f, ((UnityEngine.UI.ScrollRect)Engine.Get(dropdown, "scrollRect")).verticalNormalizedPosition);
+    }
+
+    // Once the page's scene is gone, a language change on the next scene's settings page no longer rewrites it.
+    [Fact]
+    public void ALanguageChangeAfterThePageIsGoneLeavesIt() {
+        OpenSettings();
+        var gone = sections[0].GetActionText();
+        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        Engine.Step();
+        OpenSettings();
+        Pick(0, 1);
+        Assert.Equal("DEUTSCH", sections[0].GetActionText().text);
+        Assert.Equal("ENGLISH", gone.text);
+    }
 }

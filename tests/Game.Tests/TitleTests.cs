@@ -31,6 +31,20 @@ public class TitleTests : GameTest {
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, 3f));
     }
 
+    // Without a gamepad the first clip (3 s) starts after the 6 s hint and plays to its end before it fades.
+    [Fact]
+    public void AfterTheControllerHintTheFirstClipPlaysItsWholeLength() {
+        TitleScene.Register();
+        Engine.Boot(typeof(GameManager).Assembly);
+        var fade = TitleScene.Current.introAnimators[0];
+        Engine.Run(6.1f);
+        Assert.True(((UnityEngine.Video.VideoPlayer)Engine.Get(TitleScene.Current.intro, "vPlayer")).isPlaying);
+        Engine.Run(3.5f);
+        Assert.False(fade.GetBool("Fade"));
+        Engine.Run(0.6f);
+        Assert.True(fade.GetBool("Fade"));
+    }
+
     [Fact]
     public void KeyBeforeThePromptDoesNotStartTheTransition() {
         var title = Boot();

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine (audio): clips are blank placeholders and sources keep their clip, volume and play state; nothing sounds.
 namespace UnityEngine {
-    public partial class AudioClip : Object { }
+    public partial class AudioClip : Object {
+        public float length { get; set; }
+    }
 
     public partial class AudioSource : Behaviour {
         public AudioClip clip { get; set; }

@@ -166,6 +166,7 @@ public static class MenuScene {
         button.targetGraphic = image;
         var cell = go.AddComponent<CharSelectionCell>();
         foreach (var f in new[] { "m_lockCont", "m_P1SelectedCont", "m_P2SelectedCont", "m_bothSelectedCont" }) cell.Set(f, MenuUI.Node(f, go.transform));
-        return cell.Set("m_iconImage", MenuUI.Node("Icon", go.transform).AddComponent<Image>()).Set("m_button", button).Set("m_skinData", skin);
+        return cell.Set("m_iconImage", MenuUI.Node("Icon", go.transform).AddComponent<Image>()).Set("m_button", button).Set("m_skinData", skin)
+            .Set("clickEvent", new FMODUnity.EventReference { Path = "event:/Sound Effects/Menu UI/click" });
     }
 }
