@@ -60,6 +60,7 @@ public class BossPhysics : MonoBehaviour
 
         isChanginPos = true;
         isOnDelay = true;
+        delayDelta = 0f;
         positionStartX = transform.position.x;
         positionTargetX = _posX;
         positionDeltaTime = 0f;

@@ -320,6 +320,12 @@ public class CraneController : MonoBehaviour
             if(!m_playerMovingCrane.inputManager.ListenForClick(InputManager.PLAYER_ACTION.PAUSE) && m_playerMovingCrane.inputManager.ListenForClick(InputManager.PLAYER_ACTION.CANCEL))
             {
                 pushDelta = 0f;
+                // With nobody driving, RotateSoundControl no longer runs, so the drag loop is
+                // stopped here.
+                if (m_playerDriving == null)
+                {
+                    rotateInstance.stop(STOP_MODE.ALLOWFADEOUT);
+                }
                 m_playerMovingCrane.ChangeState(Player.PLAYER_STATE.Running);
                 transform.SetParent(null, true);
                 m_playerMovingCrane.m_playerTransform.SetParent(null);

@@ -80,14 +80,15 @@ public class CranePlierCollider : MonoBehaviour
     {
         if (m_playerDriving.inputManager.ListenForClick(InputManager.PLAYER_ACTION.INTERACTION))
         {
-            if (plierMode == PLIER_MODE.CLOSED)
+            // Pliers holding a box stay closed until the grab cooldown has run out.
+            if (plierMode == PLIER_MODE.CLOSED && (m_boxCatched == null || !isOnGrabCooldown))
             {
                 RuntimeManager.PlayOneShot($"{SoundSystem.SFX_PATH}{GRAB_SOUND_EMPTY}");
                 pliersDeltaTime = 0;
                 plierMode = PLIER_MODE.OPENED;
                 pliersAngle = (int) plierMode;
                 // Opening always plays the empty sound and resets the jaw animation; a box is only
-                // dropped when one is held and the cooldown has run out.
+                // dropped when one is held.
                 if (m_boxCatched != null && !isOnGrabCooldown) //release logic  
                 {
                     m_playerDriving.inputManager.Rumble(true, 0.1f, 0.123f, 0.234f);

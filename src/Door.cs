@@ -189,20 +189,18 @@ public class Door : MonoBehaviour
         {
             if (!firstTimeOpen)
             {
-                // The open sound plays on closing and the close sound on opening; swapping these
-                // fields changes which event plays.
                 if (_state == DOOR_STATE.CLOSED)
-                {
-                    if (!customOpenSound.IsNull)
-                    {
-                        RuntimeManager.PlayOneShot(customOpenSound);
-                    }
-                }
-                else if (_state == DOOR_STATE.OPENED)
                 {
                     if (!customCloseSound.IsNull)
                     {
                         RuntimeManager.PlayOneShot(customCloseSound);
+                    }
+                }
+                else if (_state == DOOR_STATE.OPENED)
+                {
+                    if (!customOpenSound.IsNull)
+                    {
+                        RuntimeManager.PlayOneShot(customOpenSound);
                     }
                 }
             }
@@ -326,6 +324,14 @@ public class Door : MonoBehaviour
             // it.
             if (doorDeltaTime == 1f)
             {
+                // The last step of a sliding door is applied here, since FixedUpdate no longer
+                // moves the leaves once the change has ended or reversed.
+                if (doorType == DOOR_TYPE.SLIDING)
+                {
+                    UpdateDoorPos(-1, m_doorLeft);
+                    UpdateDoorPos(1, m_doorRight);
+                }
+
                 // A looping door reverses on arrival, so the finish event and the open callback
                 // never run.
                 if (isLooping)
@@ -361,7 +367,7 @@ public class Door : MonoBehaviour
     private void FixedUpdate()
     {
         // Sliding movement runs in FixedUpdate, alongside the right rigidbody, while its progress
-        // advances in Update.
+        // advances in Update, which also applies the last step.
         if (doorType == DOOR_TYPE.SLIDING)
         {
             if (isStateChanging)

@@ -208,7 +208,7 @@ public class ForkliftController : MonoBehaviour
         transform.eulerAngles = startEulerAngles;
         transform.position = startPos;
         isSitting = false;
-        m_grabbedObject = null;
+        ReleaseCurrentTarget();
     }
 
     #endregion

@@ -43,7 +43,7 @@ public class LaserTurret : MonoBehaviour
     public void SetTurretActive(bool _state)
     {
         // The hum instance is created and started once, on the first call of either state, and
-        // then reused.
+        // then reused; switching on after off starts it again.
         if (!laserInstance.isValid())
         {
             laserInstance = FMODUnity.RuntimeManager.CreateInstance(FMODUnity.RuntimeManager.PathToEventReference(SoundSystem.SFX_PATH + LASER_SOUND));
@@ -51,11 +51,14 @@ public class LaserTurret : MonoBehaviour
             GameManager.soundEventInstances.Add(laserInstance);
             laserInstance.start();
         }
+        else if (_state && !isActive)
+        {
+            laserInstance.start();
+        }
         isActive = _state;
         if (!isActive)
         {
-            // Switching off only fades the hum out; it stays valid, so a later call to switch on
-            // does not restart it.
+            // Switching off only fades the hum out; the instance stays valid for the next switch on.
             laserInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
         }
         lineRenderer.enabled = _state;

@@ -27,7 +27,7 @@ public static class MeshCombiner
 			if (_parent != null &&
 				!_parent.GetComponent<MeshRenderer>())
 			{
-                for (int j = 0; j < _parent.childCount; j++)
+                for (int j = _parent.childCount - 1; j >= 0; j--)
                 {
 					_parent.GetChild(j).SetParent(null, true);
 				}
@@ -35,7 +35,7 @@ public static class MeshCombiner
 
 			MeshFilter currentMeshFilter = _renderers[i].GetComponent<MeshFilter>();
 
-			for (int j = 0; j < _renderers[i].transform.childCount; j++)
+			for (int j = _renderers[i].transform.childCount - 1; j >= 0; j--)
             {
 				_renderers[i].transform.GetChild(j).SetParent(null, true);
 			}
@@ -93,7 +93,7 @@ public static class MeshCombiner
                 if (parentObj != null &&
                     !parentObj.GetComponent<MeshRenderer>())
                 {
-                    for (int j = 0; j < parentObj.childCount; j++)
+                    for (int j = parentObj.childCount - 1; j >= 0; j--)
                     {
                         parentObj.transform.GetChild(j).SetParent(null, true);
                     }

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Volume that disables gravity for rigidbodies inside while active and restores it on exit.
+/// Volume that disables gravity for rigidbodies inside while active and restores it on exit or
+/// when switched off.
 /// </summary>
 public class NoGravityZone : MonoBehaviour
 {
@@ -27,6 +28,17 @@ public class NoGravityZone : MonoBehaviour
                 rigidbodies[i].useGravity = false;
                 // Integer Random.Range excludes the maximum, so each axis is -1 or 0.
                 rigidbodies[i].AddForce(new Vector3(Random.Range(-1, 1), Random.Range(-1, 1), Random.Range(-1, 1)), ForceMode.Impulse);
+            }
+        }
+        else
+        {
+            for (int i = 0; i < rigidbodies.Count; i++)
+            {
+                if(rigidbodies[i] == null)
+                {
+                    continue;
+                }
+                rigidbodies[i].useGravity = true;
             }
         }
     }

@@ -94,11 +94,11 @@ public class Pigeon : MonoBehaviour
         }
 
         // The body container keeps the pigeon's yaw, with its pitch and roll clamped to plus or
-        // minus 7 degrees.
+        // minus 7 degrees; eulerAngles reads 0..360, so angles past 180 are taken as negative.
         cont.eulerAngles = new Vector3(
-            Mathf.Clamp(cont.eulerAngles.x,-7,7),
+            Mathf.Clamp(cont.eulerAngles.x > 180 ? cont.eulerAngles.x - 360 : cont.eulerAngles.x,-7,7),
             transform.eulerAngles.y,
-            Mathf.Clamp(cont.eulerAngles.z, -7, 7)
+            Mathf.Clamp(cont.eulerAngles.z > 180 ? cont.eulerAngles.z - 360 : cont.eulerAngles.z, -7, 7)
             );
     }
 }

@@ -38,7 +38,9 @@ public class TextureTilingSet : MonoBehaviour
 
         for (int i = 0; i < m_renderersGroup.Length; i++)
         {
-            m_renderersGroup[i].sharedMaterial = m_sharedMaterialForGroup;
+            Material[] materials = m_renderersGroup[i].sharedMaterials;
+            materials[materialIndex] = m_sharedMaterialForGroup;
+            m_renderersGroup[i].sharedMaterials = materials;
         }
     }
 
@@ -64,7 +66,9 @@ public class TextureTilingSet : MonoBehaviour
 
             for (int i = 0; i < m_renderersGroup.Length; i++)
             {
-                m_renderersGroup[i].sharedMaterial = m_sharedMaterialForGroup;
+                Material[] materials = m_renderersGroup[i].sharedMaterials;
+                materials[materialIndex] = m_sharedMaterialForGroup;
+                m_renderersGroup[i].sharedMaterials = materials;
             }
         }
     }

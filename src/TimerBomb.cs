@@ -67,7 +67,7 @@ public class TimerBomb : MonoBehaviour
         for (int i = 0; i < _players.Length; i++)
         {
             //--- CHECK DISTANCE AND KILL
-            if (Vector3.SqrMagnitude(transform.position - _players[i].transform.position) < 4f)
+            if (Vector3.SqrMagnitude(dynamite.transform.position - _players[i].transform.position) < 4f)
             {
                 if (BossLevelMgr.instance != null)
                 {

@@ -66,6 +66,10 @@ public class HazardTests : GameTest {
 
         grid.SetTurretActive(false);
         Assert.False(grid.GetComponent<LineRenderer>().enabled);
+        var hum = FMODTest.Instances.Single(i => i.AttachedTo == grid.transform);
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, hum.State);
+        grid.SetTurretActive(true);                             // on again: its hum with it
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, hum.State);
     }
 
     [Fact]
@@ -138,8 +142,9 @@ public class HazardTests : GameTest {
         var warning = (UnityEngine.UI.Image)Engine.Get(bomb, "fillImage");
         var radial = (UnityEngine.UI.Image)Engine.Get(bomb, "radialImage");
 
-        dynamite.velocity = Vector3.zero;                       // it lands, next to the player
-        p.transform.position = bomb.transform.position + new Vector3(1, 0, 1);
+        dynamite.velocity = Vector3.zero;                       // it lands 3 m off its drop point, next to the player
+        dynamite.position = bomb.transform.position + new Vector3(3, 0, 0);
+        p.transform.position = dynamite.position + new Vector3(1, 0, 1);
         Engine.Run(0.2f);
         Assert.InRange(warning.rectTransform.localScale.x, 0.3f, 0.9f);     // the warning circle grows
         Assert.True(Engine.RunUntil(() => !dynamite.gameObject.activeSelf, 1));
@@ -207,6 +212,8 @@ public class HazardTests : GameTest {
         Assert.False(box.useGravity);
         Engine.Run(2.1f);
         Assert.False(r.field.IsActive);
+        r.zone.SetZoneActive(false);                            // switched off, the zone gives gravity back
+        Assert.True(box.useGravity);
 
         Enter(r.eject.transform, P(l));
         Assert.True(Steamworks.SteamTest.Achievements["SPACE_SPRINKLE"]);
@@ -254,6 +261,63 @@ public class HazardTests : GameTest {
         Assert.Equal(0f, looping.Opened(), 1);
         Engine.Run(1f);
         Assert.Equal(1f, looping.Opened(), 1);
+    }
+
+    // Door.SetDoorState and Update: each way plays its own sound, and the leaves end exactly where they are set to.
+    [Fact]
+    public void DoorPlaysItsOwnSoundEachWayAndItsLeavesReachTheirEnds() {
+        Door door = null;
+        Level(() => door = Hazards.Door("Door").Set("doorOpenDuration", 1.33f).Set("customOpenSound", RuntimeManager.PathToEventReference("event:/Sound Effects/doorOpen"))
+            .Set("customCloseSound", RuntimeManager.PathToEventReference("event:/Sound Effects/doorClose")));
+        var left = ((Transform)Engine.Get(door, "m_doorLeft"));
+        door.OpenDoor(null);
+        Assert.Equal("event:/Sound Effects/doorOpen", FMODTest.OneShots.Last().Path);
+        Engine.Run(1.4f);
+        Assert.Equal(1f, door.Opened(), 4);
+        Assert.Equal(-2f, left.localPosition.x, 4);
+        door.CloseDoor(null);
+        Assert.Equal("event:/Sound Effects/doorClose", FMODTest.OneShots.Last().Path);
+        Engine.Run(1.4f);
+        Assert.Equal(0f, door.Opened(), 4);
+    }
+
+    // MeshCombiner: the objects under a merged renderer, or beside it under a renderer-less parent, stay in the scene.
+    [Fact]
+    public void MeshCombinerKeepsTheChildrenOfWhatItMerges() {
+        GameObject cords = null, lamp = null;
+        Level(() => {
+            cords = LevelScene.Child(null, "Cords");
+            lamp = LevelScene.Child(null, "Lamp");
+            foreach (var (parent, layer) in new[] { (cords, 0), (lamp, 4) }) {
+                var r = LevelScene.Child(parent, "Mesh");
+                r.layer = layer;
+                r.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+                r.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+                for (int i = 0; i < 3; i++) LevelScene.Child(parent == cords ? r : parent, "Part" + i);
+            }
+        });
+        var kept = new[] { cords, lamp }.SelectMany(g => g.GetComponentsInChildren<Transform>().Where(t => t.name.StartsWith("Part"))).ToArray();
+        MeshCombiner.CombineMeshFromArray(cords.GetComponentsInChildren<Renderer>(), "Cords", false, false, 11, cords.transform);
+        MeshCombiner.CombineMesh(4, false, false, "Lamp");
+        Engine.Step();
+        Assert.Equal(6, kept.Length);
+        Assert.All(kept, t => Assert.True(t != null, "destroyed"));
+    }
+
+    // TextureTilingSet: the tiled copy of the chosen material slot goes back into that slot on every renderer of the group.
+    [Fact]
+    public void TextureTilingReplacesOnlyItsMaterialSlot() {
+        MeshRenderer[] renderers = null;
+        Level(() => {
+            var group = LevelScene.Child(null, "Shelves");
+            renderers = new[] { LevelScene.Child(group, "A"), LevelScene.Child(group, "B") }.Select(g => g.AddComponent<MeshRenderer>()).ToArray();
+            foreach (var r in renderers) r.sharedMaterials = new[] { new Material { name = "Top" }, new Material { name = "Wood" } };
+            group.AddComponent<TextureTilingSet>().Set("materialIndex", 1).Set("multiplier", new Vector2(2, 3));
+        });
+        Assert.All(renderers, r => {
+            Assert.StartsWith("Top", r.sharedMaterials[0].name);
+            Assert.Equal("GroupMaterial", r.sharedMaterials[1].name);
+        });
     }
 
     [Fact]
@@ -315,6 +379,9 @@ public class HazardTests : GameTest {
         Enter(pigeons.zones[from], P(l));
         Assert.True(((Animator)Engine.Get(bird, "animator")).GetBool("Fly"));
         Assert.True(Played("pigeonFlyAway"));
+        Engine.Step(10);                                        // climbing nose up: the body tilts back, by 7 degrees at most
+        float pitch = bird.transform.GetChild(0).eulerAngles.x;
+        Assert.InRange(pitch > 180 ? pitch - 360 : pitch, -7.01f, -0.01f);
         Assert.True(Engine.RunUntil(() => !((Animator)Engine.Get(bird, "animator")).GetBool("Fly"), 10));
         Assert.Contains(bird.transform.position, perches[1 - from]);
     }

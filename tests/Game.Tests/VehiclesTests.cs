@@ -188,6 +188,28 @@ public class VehiclesTests : GameTest {
         Assert.Null(c.controller.DrivingPlayer);
     }
 
+    // CraneController.Idle: once someone has driven the crane, a pusher letting it go with nobody in the seat stops its drag loop.
+    [Fact]
+    public void RailCranePushedAfterADriveStopsItsDragSoundWhenLetGo() {
+        Vehicles.CraneParts c = null;
+        var rails = new Bounds(new Vector3(-1, 0, 0.5f), new Vector3(1, 1, 3));
+        var player = Assert.Single(Level(() => c = Vehicles.Crane(new Vector3(-1, 0, -0.5f), rope: false, rails: rails)).Players);
+        Board(player, () => c.controller.ReturnIsOcuppied());
+        InputTest.Tap(Keyboard.current, "backspace");
+        Engine.Step(2);
+        Engine.Send(player.gameObject, "ReturnToIdle");
+        Engine.Run(0.1f);
+        var drag = FMODTest.Instances.Single(e => e.AttachedTo == c.controller.transform && e.Path.EndsWith("draggingPiece"));
+
+        InputTest.Tap(Keyboard.current, "rightShift");
+        Assert.True(Engine.RunUntil(() => player.GetPlayerState() == Player.PLAYER_STATE.Pushing, 5));
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, drag.State);
+        InputTest.Tap(Keyboard.current, "backspace");
+        Engine.Step(2);
+        Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
+        Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, drag.State);
+    }
+
     static bool Sitting(Vehicles.ForkliftParts f) => (bool)Engine.Get(f.controller, "isSitting");
 
     [Fact]
@@ -288,6 +310,12 @@ public class VehiclesTests : GameTest {
         Engine.Run(0.3f);
         Assert.Equal(-450f, f.wheelL.motorTorque, 1);
         Assert.True(Sound("bigCraneTransition").Volume > 0.2f);
+        // A box taken on the raised fork: the fork's wall is off until the box is let go, or the forklift is reset.
+        var box = Box(f.grabCheck.position + Vector3.up * 0.3f);
+        InputTest.Press(pad, "rightShoulder");
+        Engine.Run(0.2f);
+        Engine.Send(f.controller.gameObject, "OnTriggerStay", box.GetComponentInChildren<Collider>());
+        Assert.False(f.forkWall.enabled);
 
         f.controller.transform.position = new Vector3(3, -5, 0);
         f.controller.transform.eulerAngles = new Vector3(0, 0, 90);
@@ -302,6 +330,7 @@ public class VehiclesTests : GameTest {
         Assert.Equal(Player.PLAYER_STATE.Dead, player.GetPlayerState());
         Assert.Null(player.transform.parent);
         Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
+        Assert.True(f.forkWall.enabled);
         Engine.Step();
         Assert.Equal(DualSenseTriggerEffectType.Normal, pad.gamepadState.RightTrigger.Value.EffectType);
     }
