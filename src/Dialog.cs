@@ -315,6 +315,7 @@ public class Dialog : MonoBehaviour
             //The text to show, if it's custom or not
             if (customDialog == null)
             {
+                m_instance.isCustomDialog = false;
                 m_instance.textToShow = GameLanguage.ReturnCurrentLevelObjectiveDialog().ReturnCurrentObjectiveString();
             }
             else
@@ -379,8 +380,8 @@ public class Dialog : MonoBehaviour
                 m_dialogText.text = "";
                 EventTracker.CallEvent(new EventTracker.GameEvent(EventTracker.GameEvent.EVENT_TYPE.FINISH_SPEAKING, null));
                 // The dialog stays open when the current objective is completed by advancing the
-                // dialog itself.
-                if (Mission.m_itself.GetCurrentObjective().m_completionEvent[0].ReturnEventType()
+                // dialog itself; with no objective left it closes.
+                if (Mission.m_itself.GetCurrentObjective()?.m_completionEvent[0].ReturnEventType()
                     != EventTracker.GameEvent.EVENT_TYPE.NEXT_DIALOG_LINE)
                 {
                     SetDialogUI(false);

@@ -26,7 +26,7 @@ public static class EventTracker
         }
 
         // Every completion event of the current objective is compared with the incoming event.
-        for (int i = 0; i < m_mission.GetCurrentObjective().m_completionEvent.Length; i++)
+        for (int i = 0; m_mission.GetCurrentObjective() != null && i < m_mission.GetCurrentObjective().m_completionEvent.Length; i++)
         {
             //check if a certain object is required to complete the objective
             GameObject specialConditionObject = m_mission.GetCurrentObjective().m_completionEvent[i].ReturnEventObject();

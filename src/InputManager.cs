@@ -104,12 +104,12 @@ public class InputManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A vibrations setting of 0 turns off all rumble. A _time of 0 keeps the motors running with
-    /// no timer, until a call with _state false.
+    /// A vibrations setting of 0 starts no rumble; a stop still goes through. A _time of 0 keeps
+    /// the motors running with no timer, until a call with _state false.
     /// </summary>
     public void Rumble(bool _state = true, float _time = 0.1f, float _intensity01Low = 0.123f, float _intensinty01High = 0.234f)
     {
-        if (GameSettingData.instance != null && GameSettingData.instance.vibrations == 0)
+        if (_state && GameSettingData.instance != null && GameSettingData.instance.vibrations == 0)
             return;
 
         if (gamepadSubscribed != null)
@@ -139,12 +139,12 @@ public class InputManager : MonoBehaviour
         if (device == null)
             return;
 
+        if (device == null || inputScheme == null)
+            return;
+
         // Existing pairings are dropped before pairing again, so a refresh never leaves the user
         // with two devices.
         inputScheme.user.UnpairDevices();
-
-        if (device == null || inputScheme == null)
-            return;
 
         InputUser.PerformPairingWithDevice(GetDevice(playerIndex), inputScheme.user);
         inputScheme.user.ActivateControlScheme(GetScheme(playerIndex));

@@ -80,12 +80,12 @@ public class InteractionBubble  {
     }
 
     /// <summary>
-    /// Clears the pending-hide flag only if the object is still active. If it was already hidden,
-    /// the flag stays set.
+    /// Clears the pending-hide flag, also when the object was already hidden (a dialog opened
+    /// during the delay), so later hide requests still run.
     /// </summary>
     public void SetInactive() {
+        m_isBeingDisabled = false;
         if (m_InteractionTransform.gameObject.activeInHierarchy) {
-            m_isBeingDisabled = false;
             m_InteractionTransform.gameObject.SetActive(false);
         }
     }

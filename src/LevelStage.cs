@@ -130,10 +130,10 @@ public class LevelStage : MonoBehaviour
             }
             else
             {
-                // Removing inside a forward loop shifts the next item into index i, which the loop
-                // then skips, so not every extra target is removed when there are more than two.
+                // Removing shifts the next item into index i, so i steps back to look at it too.
                 Destroy(leavingTargets[i].m_stageLeavePoint.gameObject);
                 leavingTargets.RemoveAt(i);
+                i--;
             }
         }
     }

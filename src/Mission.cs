@@ -65,7 +65,7 @@ public class Mission : MonoBehaviour
     /// </summary>
     public void ObjectiveDialog()
     {
-        if (m_objectives[currentObjective].hasTextLine)
+        if (GetCurrentObjective()?.hasTextLine == true)
         {
             Dialog.SetDialogUI(true);
         }
@@ -81,9 +81,10 @@ public class Mission : MonoBehaviour
     /// </summary>
     public void NextObjective()
     {
-        //  Change objective.
-        if (m_objectives.Count > currentObjective + 1)
-            currentObjective++;
+        //  Change objective; past the last one there is none left to start.
+        currentObjective++;
+        if (m_objectives.Count <= currentObjective)
+            return;
 
         //  Start the objective.
         m_objectives[currentObjective].StartObjective();

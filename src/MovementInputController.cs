@@ -66,10 +66,10 @@ public class MovementInputController
     /// </summary>
     public void InputUpdate()
     {        
-        // Zeroes output only when player movement is enabled; otherwise the axes are still read
-        // below. m_playerBinded is used below without a null check, so InputUpdate needs a bound
+        // Zeroes output while input is off or the player's movement is off; the axes are not read
+        // then. m_playerBinded is used below without a null check, so InputUpdate needs a bound
         // player.
-        if(!GameManager.enablePlayerInput && m_playerBinded != null && m_playerBinded.enablePlayerMovement)
+        if(!GameManager.enablePlayerInput || (m_playerBinded != null && !m_playerBinded.enablePlayerMovement))
         {
             magnitude = 0;
             state = State.NOT_USED;

@@ -30,8 +30,9 @@ public class RaceManager : MonoBehaviour
         {
             isRaceStarted = true;
 
-            // Crossing the start again mid-race restarts the clock.
+            // Crossing the start again mid-race restarts the clock and asks for the checkpoint again.
             secondsSpent = 0;
+            isCheckpointTaken = false;
 
             FMODUnity.RuntimeManager.StudioSystem.setParameterByName(raceStartParam, 1);
         }
@@ -93,9 +94,9 @@ public class RaceManager : MonoBehaviour
     {
         int minutes = Mathf.FloorToInt(_timer / 60);
         int seconds = Mathf.FloorToInt(_timer - minutes * 60);
-        // The remainder is scaled by 9 and rounded, giving one digit from 0 to 9; for 75.5 s this
-        // prints "01:15:5".
-        float milliseconds = Mathf.Round(((_timer - (seconds + minutes * 60))) * 9);
+        // The remainder is scaled by 10 and floored, giving the tenths digit from 0 to 9; for
+        // 75.5 s this prints "01:15:5".
+        float milliseconds = Mathf.FloorToInt(((_timer - (seconds + minutes * 60))) * 10);
 
         string stringSeconds = seconds.ToString();
         if (seconds < 10)

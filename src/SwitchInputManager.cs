@@ -14,8 +14,8 @@ public class SwitchInputManager : MonoBehaviour
     public static List<InputManager> players;
     public static SwitchInputManager instance;
 
-    private SwitchInput m_p1Input;
-    private SwitchInput m_p2Input;
+    private SwitchInput m_p1Input = new SwitchInput { playerIndex = Player.PLAYER_INDEX.PLAYER_1 };
+    private SwitchInput m_p2Input = new SwitchInput { playerIndex = Player.PLAYER_INDEX.PLAYER_2 };
     private SwitchControllerMaps controllerMapping;
 
     private bool isAppletShown;

@@ -322,7 +322,8 @@ public class TimerUI : MonoBehaviour
                 m_clockFillBg.color = m_targetTimerFillBg.color = m_greenColor;
 
                 m_targetTime.text = FormatTimeToString(levelTimers[0]);
-                timerTarget = levelTimers[0];
+                // A single-stage run keeps timing its clock against the whole level.
+                timerTarget = GameManager.specificStage ? allTimer : levelTimers[0];
 
                 break;
             case TIMER_STATE.YELLOW:

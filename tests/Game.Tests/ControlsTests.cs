@@ -124,6 +124,19 @@ public class ControlsTests : GameTest {
         Engine.Run(0.2f);
         Assert.False(bubble.m_InteractionTransform.gameObject.activeSelf);
 
+        // A dialog opening while the bubble is being hidden leaves later hides working.
+        bubble.SetActiveAndUpdate();
+        bubble.SetActiveAndUpdate(false);
+        Dialog.SetDialogUI(true, new[] { "Hi" });
+        bubble.SetActiveAndUpdate(false);
+        Dialog.SetDialogUI(false);
+        Engine.Run(1);
+        bubble.SetActiveAndUpdate();
+        Assert.True(bubble.m_InteractionTransform.gameObject.activeSelf);
+        bubble.SetActiveAndUpdate(false);
+        Engine.Run(0.2f);
+        Assert.False(bubble.m_InteractionTransform.gameObject.activeSelf);
+
         GameSettingData.instance.hints = 0;
         Assert.False(new InteractionBubble(lever, 2f, KeyBindPopup.ACTION.REACH).m_InteractionTransform.gameObject.activeSelf);
     }

@@ -69,12 +69,39 @@ public class InputTests : GameTest {
         Assert.Equal(DualSenseTriggerEffectType.Section, pad.gamepadState.RightTrigger.Value.EffectType);
         Assert.Equal(255, pad.gamepadState.RightTrigger.Value.Continuous.Force);
 
+        // Vibrations turned off while a timed rumble runs: its stop still reaches the pad.
+        input.Rumble(true, 0.1f);
         GameSettingData.instance.vibrations = 0;
+        Engine.Run(0.2f);
+        Assert.Equal(0f, pad.lowFrequencyMotorSpeed);
+
         input.SetSprinting(0f, false);
         input.Rumble(true, 0.1f);
         Engine.Step();
         Assert.Equal(DualSenseTriggerEffectType.Section, pad.gamepadState.RightTrigger.Value.EffectType);
         Assert.Equal(0f, pad.lowFrequencyMotorSpeed);
+    }
+
+    [Fact]
+    public void AManagerWithoutPlayerInputStillFindsItsDeviceAndTheSwitchRotateAxisReadsZero() {
+        var input = new GameObject("Player").AddComponent<InputManager>();
+        input.Init(Player.PLAYER_INDEX.PLAYER_1);
+        Assert.Same(Keyboard.current, input.GetDevice());
+
+        SwitchInputManager.instance = new GameObject("SwitchInput").AddComponent<SwitchInputManager>();
+        Assert.Equal(Vector2.zero, input.GetAxis(InputManager.PLAYER_ACTION.ROTATE));
+    }
+
+    [Fact]
+    public void AStickHeldWhileMovementIsOffIsNotReadAsMovement() {
+        var player = LevelScene.Load().Players[0];
+        player.enablePlayerMovement = false;                       // as an emote or a repair does
+        InputTest.Press(Keyboard.current, "rightArrow");
+        Engine.Step(2);
+        Assert.Equal(MovementInputController.State.NOT_USED, player.m_movementInputSystem.state);
+        player.enablePlayerMovement = true;
+        Engine.Step(2);
+        Assert.Equal(MovementInputController.State.CLICKED, player.m_movementInputSystem.state);
     }
 
     [Fact]

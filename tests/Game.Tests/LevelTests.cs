@@ -85,6 +85,50 @@ public class LevelTests : GameTest {
         for (int i = 0; i < players.Length; i++) Assert.True(Vector3.Distance(leave[i].m_nextStageEnterPoint.position, players[i].transform.position) <= 0.1f);
     }
 
+    [Fact]
+    public void ASinglePlayerStageKeepsOneOfItsThreeLeavingPointsAndThePlayerLeavesThere() {
+        var l = Load(stage: (s, i) => ((List<LevelStage.LeavingTarget>)Engine.Get(s.GetComponent<LevelStage>(), "leavingTargets")).Add(new LevelStage.LeavingTarget {
+            m_stageLeavePoint = LevelScene.Child(s, "Leave2", new Vector3(8, 0, 3)).transform, m_nextStageEnterPoint = LevelScene.Child(s, "Enter2", new Vector3(14, 0, 3)).transform }));
+        Assert.Single((List<LevelStage.LeavingTarget>)Engine.Get(l.Stages[0], "leavingTargets"));
+        Engine.Run(1);
+        Ship(l, 3);
+        NextStage(l);
+    }
+
+    [Fact]
+    public void TheLastObjectiveOnceDoneIsNotStartedAgain() {
+        int starts = 0;
+        var last = LevelScene.Objective(true, EV.FINISH_SPEAKING);
+        UnityEditor.Events.UnityEventTools.AddPersistentListener(last.onObjectiveStart, () => starts++);
+        var l = Load(objectives: new List<Mission.Objective> { last });
+        Engine.Run(1);
+        for (int i = 0; i < 3; i++) {
+            InputTest.Tap(Keyboard.current, "space");
+            Engine.Run(0.6f);
+        }
+        Engine.Run(1);
+        Assert.False(Dialog.isDialogEnabled);
+        Ship(l, 3);
+        Assert.Equal(1, starts);
+    }
+
+    [Fact]
+    public void AnObjectiveDialogAfterACustomOneClosedEarlyStepsThroughItsOwnLines() {
+        var l = Load(objectives: new List<Mission.Objective> { LevelScene.Objective(false, EV.STAGE_CLEARED), LevelScene.Objective(true, EV.FINISH_SPEAKING) });
+        Engine.Run(1);
+        Dialog.SetDialogUI(true, new[] { "One", "Two" });
+        Engine.Run(1);
+        Dialog.SetDialogUI(false);
+        Engine.Run(1);
+        Ship(l, 3);
+        Engine.Run(1);
+        var dialog = Object.FindObjectOfType<Dialog>();
+        Assert.Equal("Pick up the boxes from the conveyor.", dialog.m_dialogText.text);
+        InputTest.Tap(Keyboard.current, "space");
+        Engine.Run(0.6f);
+        Assert.Equal("Carry each box to the truck.", dialog.m_dialogText.text);
+    }
+
     // The level scene loaded again after a restart (transition, loading screen, then the level).
     static bool Reloaded(LevelScene.Level l) {
         var old = l.Manager;
@@ -190,6 +234,16 @@ public class LevelTests : GameTest {
         Assert.True(Engine.RunUntil(() => l.Win.isWinActive, 5));
         Assert.False(outOfTime.gameObject.activeSelf);
         Assert.True(Engine.RunUntil(() => Time.timeScale == 1f, 3));
+    }
+
+    [Fact]
+    public void ASingleStageRunTimesItsClockAgainstTheWholeLevel() {
+        GameSaveData.Init();                                       // a played level, its first stage chosen again
+        GameSaveData.ReturnCurrentSlotLevelData().m_allLevels.Add(new LevelsDataManager.LevelData { buildIndex = 4, index = 1, stageBoxesShipped = new[] { 1, 1, 1 } });
+        GameManager.specificStage = true;
+        var l = Load(timers: new[] { 2, 2, 2 });
+        Engine.Run(1.9f);
+        Assert.InRange(((UnityEngine.UI.Image)Engine.Get(l.Timer, "m_clockFill")).fillAmount, 0.6f, 0.75f);
     }
 
     [Fact]

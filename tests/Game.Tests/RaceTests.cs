@@ -27,6 +27,22 @@ public class RaceTests : GameTest {
         Assert.Equal("WINNER!\n01:02:4", c.Board.text);
     }
     [Fact]
+    public void BackThroughTheStartNeedsTheCheckpointAgainAndTheBoardShowsTenths() {
+        var (c, player) = Course();
+        void Pass(GameObject gate) => Engine.Send(gate, "OnTriggerEnter", player);
+        Pass(c.Start);
+        Pass(c.Checkpoint);
+        Pass(c.Start);
+        Pass(c.Finish);
+        Assert.Equal("CHEATER", c.Board.text);
+
+        Pass(c.Start);
+        Pass(c.Checkpoint);
+        Engine.Run(1.92f);
+        Pass(c.Finish);
+        Assert.Equal("WINNER!\n00:01:9", c.Board.text);
+    }
+    [Fact]
     public void SkippingTheCheckpointIsCheatingAndAWinStandsUntilTheRaceIsReset() {
         var (c, player) = Course();
         var crate = new GameObject("Crate").AddComponent<BoxCollider>();
