@@ -33,6 +33,8 @@ public class ControllerInputLineMainMenu : MonoBehaviour
         // The assignments below still run.
         TryToSetActive(true);
         SetLanguage();
+        // Removed first, so a Reset leaves one subscription; OnDestroy removes it.
+        GameLanguage.OnLangChange -= SetLanguage;
         GameLanguage.OnLangChange += SetLanguage;
 
         if (versionText != null)
@@ -75,13 +77,17 @@ public class ControllerInputLineMainMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts the setup again, so SetLanguage is added to OnLangChange once more on every Reset and
-    /// then runs once per subscription.
+    /// Starts the setup again; SetLanguage stays subscribed to OnLangChange once.
     /// </summary>
     public void Reset()
     {
         Start();
         CheckIfValid();
+    }
+
+    private void OnDestroy()
+    {
+        GameLanguage.OnLangChange -= SetLanguage;
     }
 
     #region Switch

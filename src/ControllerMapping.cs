@@ -33,9 +33,13 @@ public class ControllerMapping : MonoBehaviour
     private void Start()
     {
         SetLanguage();
-        // The handler is added on every Start and never removed, so the event keeps a reference to
-        // this component after it is destroyed.
+        // The handler is removed again in OnDestroy, so the event keeps no destroyed component.
         GameLanguage.OnLangChange += SetLanguage;
+    }
+
+    private void OnDestroy()
+    {
+        GameLanguage.OnLangChange -= SetLanguage;
     }
 
     /// <summary>

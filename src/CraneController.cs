@@ -135,6 +135,8 @@ public class CraneController : MonoBehaviour
     {
         m_craneBody.isKinematic = false;
         m_craneBody.angularVelocity = initialVelocity;
+        // The fork loops are unpaused by ForkSoundHandle; the drag loop only here.
+        rotateInstance.setPaused(false);
     }
 
     public LayerMask ReturnCollisionMask()

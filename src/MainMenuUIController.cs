@@ -201,6 +201,9 @@ public class MainMenuUIController : MonoBehaviour {
     public void ClearOnDeviceChange() {
         InputSystem.onDeviceChange -= OnDeviceChangeAction;
     }
+    void OnDestroy() {
+        GameLanguage.OnLangChange -= SetLanguage;
+    }
     /// <summary>
     /// Lays out the top buttons by save count: 0 hides the first two and selects index 2; 1 moves
     /// button 0 into button 1's place and hides button 1; 2 or more restores both.

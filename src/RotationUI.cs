@@ -54,8 +54,7 @@ public class RotationUI : MonoBehaviour {
         // m_currentRotationUI; it also registers the instance in m_rotationUIs.
         rotationUIView.SetRotationUIParameters();
 
-        // Subscribes the instance so label text follows language changes; the handler stays
-        // attached for the life of the program since nothing here unsubscribes it.
+        // Subscribes the instance so label text follows language changes, until it is destroyed.
         GameLanguage.OnLangChange += rotationUIView.SetLanguage;
 
         UISystem.AddObjectsToIgnoreDisable(rotationUIView.gameObject);
@@ -227,6 +226,11 @@ public class RotationUI : MonoBehaviour {
         keyboardRotationUI.rotateText.text = GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.ROTATION_BUTTONS)[0];
         keyboardRotationUI.installText.text = GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.ROTATION_BUTTONS)[1];
         keyboardRotationUI.cancelText.text = GameLanguage.ReturnTextArray(GameLanguage.LANGAUGE_ARRAY.ROTATION_BUTTONS)[2];
+    }
+
+    void OnDestroy()
+    {
+        GameLanguage.OnLangChange -= SetLanguage;
     }
 
     /// <summary>

@@ -61,6 +61,11 @@ public class SlotSelectionManager : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        GameLanguage.OnLangChange -= SetLanguage;
+    }
+
     public SLOT_SELECTION_TYPE GetSelectionType()
     {
         return currentSelectionType;

@@ -137,13 +137,19 @@ public class SettingsTests : GameTest {
     // Once the page's scene is gone, a language change on the next scene's settings page no longer rewrites it.
     [Fact]
     public void ALanguageChangeAfterThePageIsGoneLeavesIt() {
+        MenuScene.Load();
+        var menuText = MenuScene.Current.Buttons[3].GetActionText();
+        var hintText = (TMPro.TextMeshProUGUI)Engine.Get(MenuScene.Current.HintLine, "m_selectText");
         OpenSettings();
+        var (menuLabel, hintLabel) = (menuText.text, hintText.text);
         var gone = sections[0].GetActionText();
-        UnityEngine.SceneManagement.SceneManager.LoadScene(1);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(2);
         Engine.Step();
         OpenSettings();
         Pick(0, 1);
         Assert.Equal("DEUTSCH", sections[0].GetActionText().text);
         Assert.Equal("ENGLISH", gone.text);
+        Assert.Equal(menuLabel, menuText.text);    // the main menu and its hint line are gone too
+        Assert.Equal(hintLabel, hintText.text);
     }
 }

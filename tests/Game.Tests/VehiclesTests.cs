@@ -204,6 +204,10 @@ public class VehiclesTests : GameTest {
         InputTest.Tap(Keyboard.current, "rightShift");
         Assert.True(Engine.RunUntil(() => player.GetPlayerState() == Player.PLAYER_STATE.Pushing, 5));
         Assert.Equal(FMOD.Studio.PLAYBACK_STATE.PLAYING, drag.State);
+        PauseScreen.GetInstance().SetGamePauseState(true);
+        Assert.True(drag.Paused);
+        PauseScreen.GetInstance().SetGamePauseState(false);
+        Assert.False(drag.Paused);                 // the drag sounds again after a pause
         InputTest.Tap(Keyboard.current, "backspace");
         Engine.Step(2);
         Assert.Equal(Player.PLAYER_STATE.Running, player.GetPlayerState());
