@@ -200,6 +200,8 @@ public class ForkliftController : MonoBehaviour
 
         acceleration.stop(STOP_MODE.ALLOWFADEOUT);
         reverse.stop(STOP_MODE.ALLOWFADEOUT);
+        forkUpInstance.setPaused(true);
+        forkDownInstance.setPaused(true);
         // High brake torque holds the reset forklift in place until someone drives it.
         m_steeringCollider.brakeTorque = m_frontWheelL.brakeTorque = m_frontWheelR.brakeTorque = 1000;
         m_steeringCollider.motorTorque = m_frontWheelL.motorTorque = m_frontWheelR.motorTorque = 0;
@@ -357,6 +359,8 @@ public class ForkliftController : MonoBehaviour
             m_playerDriving.transform.SetParent(null);
             acceleration.stop(STOP_MODE.ALLOWFADEOUT);
             reverse.stop(STOP_MODE.ALLOWFADEOUT);
+            forkUpInstance.setPaused(true);
+            forkDownInstance.setPaused(true);
 
             m_playerDriving.inputManager.SetHapticsActive(false);
 

@@ -334,6 +334,7 @@ public class VehiclesTests : GameTest {
         Assert.Equal(Player.PLAYER_STATE.Dead, player.GetPlayerState());
         Assert.Null(player.transform.parent);
         Assert.Equal(FMOD.Studio.PLAYBACK_STATE.STOPPED, Sound("bigCraneTransition").State);
+        Assert.True(Sound("forkliftDown").Paused);   // the fork loop stops with no driver to hold it up
         Assert.True(f.forkWall.enabled);
         Engine.Step();
         Assert.Equal(DualSenseTriggerEffectType.Normal, pad.gamepadState.RightTrigger.Value.EffectType);
