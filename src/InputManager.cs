@@ -139,7 +139,7 @@ public class InputManager : MonoBehaviour
         if (device == null)
             return;
 
-        if (device == null || inputScheme == null)
+        if (inputScheme == null)
             return;
 
         // Existing pairings are dropped before pairing again, so a refresh never leaves the user
